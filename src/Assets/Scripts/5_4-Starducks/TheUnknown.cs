@@ -1,0 +1,12 @@
+using DG.Tweening;
+using UnityEngine;
+
+public class TheUnknown : Actor {
+
+    void Start() {
+    }
+
+    void Update() {
+        
+    }
+}

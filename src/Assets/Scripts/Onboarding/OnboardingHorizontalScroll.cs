@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class OnboardingHorizontalScroll : AbstractHoriztonalDataScroll<OnboardingStage, ComponentOnboardingPanel>
+{
+
+}

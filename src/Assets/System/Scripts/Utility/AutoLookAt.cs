@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AutoLookAt : MonoBehaviour {
+    void Update() {
+        this.transform.LookAt(Camera.main.transform);
+    }
+}

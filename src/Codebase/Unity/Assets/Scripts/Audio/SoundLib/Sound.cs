@@ -1,0 +1,124 @@
+using UnityEngine;
+using Timeline;
+namespace SoundLib
+{
+	public class Sound : Actor
+	{
+		
+		AudioSource audioSource;
+		TimeLineEventData eventData;
+		
+		public void InitialiseSound(AudioClip clip, TimeLineEventData e)
+		{
+			transform.position = Camera.main.transform.position;
+			
+			audioSource = gameObject.AddComponent<AudioSource> ();
+			audioSource.clip = clip;
+			audioSource.Play ();
+			
+			eventData = e;
+			
+			EventManager.StartListening ("Pause", Pause);
+			EventManager.StartListening ("Resume", Resume);
+			EventManager.StartListening ("InteractionResume", Resume);
+		}
+		
+		public void InitialiseSoundWhilePaused(AudioClip clip, TimeLineEventData e, float startTime=0.0f)
+		{
+			transform.position = Camera.main.transform.position;
+			
+			audioSource = gameObject.AddComponent<AudioSource> ();
+			audioSource.clip = clip;
+			audioSource.time = startTime;
+			audioSource.Play ();
+			audioSource.Pause();
+			
+			eventData = e;
+			
+			EventManager.StartListening ("Pause", Pause);
+			EventManager.StartListening ("Resume", Resume);
+			EventManager.StartListening ("InteractionResume", Resume);
+		}
+
+		public float getElapsedTime()
+		{
+			if(audioSource.clip == null){
+				return 0;
+			}
+			return audioSource.time;
+		}
+
+		public float GetRemainingTime()
+		{
+			if(audioSource.clip == null){
+				return 0;
+			}
+			return audioSource.clip.length - audioSource.time;
+		}
+		public void SetEventData(TimeLineEventData e)
+		{
+			eventData = e;
+		}
+
+		public void SetSoundLevel(float level)
+		{
+			audioSource.volume = level;
+		}
+		
+		void OnDisable()
+		{
+			EventManager.StopListening ("Pause", Pause);
+			EventManager.StopListening ("Resume", Resume);
+			EventManager.StopListening ("InteractionResume", Resume);
+		}
+		
+		public override void Pause(string param, TimeLineEventData eventData)
+		{
+			
+			Timeline.Timeline.PauseType param2 = (Timeline.Timeline.PauseType)((int.Parse(param)));
+			
+			// Dont stop sounds being played during user interaction, to prevent page turn audio getting lost as its playing
+			if(param2 == Timeline.Timeline.PauseType.Interaction){
+				return;
+			}
+			audioSource.Pause();
+		}
+		
+		public override void Resume(string param, TimeLineEventData eventData)
+		{
+			Timeline.Timeline.PauseType param2 = (Timeline.Timeline.PauseType)((int.Parse(param)));
+			if(param2 == Timeline.Timeline.PauseType.Interaction)
+			{
+				return;
+			}
+			audioSource.UnPause();
+		}
+
+		
+		public override void DestroyActor()
+		{
+			audioSource.Stop();
+			Destroy(gameObject);
+		}
+
+		
+		void Update () {
+			if(audioSource.clip == null){
+				return;
+			}
+			float progress = Mathf.Clamp01(audioSource.time/audioSource.clip.length);
+			if(progress >= 0.99f)
+			{
+				if(eventData != null){
+					eventData.parentEpisode.OnEventComplete(eventData.uid);
+				}
+				ActorPool.DestroyActor (this);
+			}
+		}
+
+		public override bool CanBeDestroyed()
+		{	
+			return  true;
+		}
+	}	
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[ Serializable ]
+public class AudioLibraryItem
+{
+	public string		key;
+	public AudioClip	clip;
+}
