@@ -301,7 +301,7 @@ public sealed class InteractionAtom : BaseInteraction
                 else
                 { // quarks
                     var quarkPosition = _quarkRotationPositions[cursor];
-                    var quarkOffset = (quarkPosition - _atomPositions[n]);
+                    var quarkOffset = (quarkPosition - (Vector3)_atomPositions[n]);
 
                     var quarkDirection = Vector3.Normalize(quarkOffset);
                     var randomVariation = 0.5f;
@@ -362,7 +362,7 @@ public sealed class InteractionAtom : BaseInteraction
                 }
                 else
                 { // quarks
-                    var center = _atomPositions[n];
+                    Vector3 center = _atomPositions[n];
                     var theta = angle + Mathf.PI / 2f * (cursor % 4);
                     var direction = Vector3.Normalize(Mathf.Cos(theta) * right + Mathf.Sin(theta) * up);
                     var previousPosition = _quarkRotationPositions[cursor]; // here we just recycle this variable
