@@ -78,7 +78,7 @@ public class LabelFactory : Singleton<LabelFactory>
         }
     }
 
-    public void Cleanup(string parameters, TimeLineEventData e)
+    public void Cleanup(string parameters = null, TimeLineEventData e = null)
     {
         foreach (LabelHelper uiElement in mLabels)
         {

@@ -50,7 +50,7 @@ public class ViewAnimationController : MonoBehaviour
         return GetDuration(clipName) * (1f - normalizedTime);
     }
 
-    public void SampleAndHold(string clipName, float normalizedTime)
+    public void SampleAndHold(string clipName, float normalizedTime = 1f)
     {
         _animator.speed = 0f;
         _animator.Play(clipName, 0, normalizedTime);

@@ -37,7 +37,7 @@ public class ViewEventResponder : MonoBehaviour
         _labels.enabled = true;
     }
 
-    public void Resume( bool reset )
+    public void Resume( bool reset = true )
     {
         if ( _timeline == null )
         {

@@ -312,7 +312,7 @@ public sealed class InteractionAtom : BaseInteraction
                     quarkPosition = quarkPosition + 0.0003f * randomPull * additionalRandomness;
                     var currentDistance = Vector3.Distance(quarkPosition, _atomPositions[n]);
                     var pushBack = Mathf.Clamp(currentDistance, 0.02f, 0.03f) * quarkDirection;
-                    _quarkRotationPositions[cursor] = Vector3.Lerp(quarkPosition, _atomPositions[n] + pushBack, 0.6f);
+                    _quarkRotationPositions[cursor] = Vector3.Lerp(quarkPosition, (Vector3)_atomPositions[n] + pushBack, 0.6f);
                     _quarkData[cursor].position = Vector3.Lerp(_quarkStartPositions[cursor], _quarkRotationPositions[cursor], i);
                 }
             }

@@ -104,7 +104,7 @@ public class SoundController : Singleton<SoundController> {
 		}
 	}
 
-	public void PlaySoundWithTransform(string name, Transform parent, bool loop, float fadeInTime = 0)
+	public void PlaySoundWithTransform(string name, Transform parent, bool loop = false, float fadeInTime = 0)
 	{
 		if(!stringClip.ContainsKey( name))
 		{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Timeline;
 namespace SoundLib
 {
 	public class Sound : Actor
@@ -75,10 +74,10 @@ namespace SoundLib
 		public override void Pause(string param, TimeLineEventData eventData)
 		{
 			
-			Timeline.Timeline.PauseType param2 = (Timeline.Timeline.PauseType)((int.Parse(param)));
+			Timeline.PauseType param2 = (Timeline.PauseType)((int.Parse(param)));
 			
 			// Dont stop sounds being played during user interaction, to prevent page turn audio getting lost as its playing
-			if(param2 == Timeline.Timeline.PauseType.Interaction){
+			if(param2 == Timeline.PauseType.Interaction){
 				return;
 			}
 			audioSource.Pause();
@@ -86,8 +85,8 @@ namespace SoundLib
 		
 		public override void Resume(string param, TimeLineEventData eventData)
 		{
-			Timeline.Timeline.PauseType param2 = (Timeline.Timeline.PauseType)((int.Parse(param)));
-			if(param2 == Timeline.Timeline.PauseType.Interaction)
+			Timeline.PauseType param2 = (Timeline.PauseType)((int.Parse(param)));
+			if(param2 == Timeline.PauseType.Interaction)
 			{
 				return;
 			}
