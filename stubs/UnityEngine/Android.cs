@@ -9,9 +9,7 @@ namespace UnityEngine
         const string PermissionsPlugin = "com.unity3d.plugin.UnityAndroidPermissions";
         // Stand-in only: Android permissions the phone's user refuses (e.g. "android.permission.CAMERA"); all others are granted.
         public static readonly HashSet<string> DeniedPermissions = new HashSet<string>();
-        static readonly HashSet<string> s_granted = new HashSet<string>();
-
-        internal static void ResetPermissions() { DeniedPermissions.Clear(); s_granted.Clear(); }
+        internal static void ResetPermissions() { DeniedPermissions.Clear(); }
 
         protected readonly string className;
 
@@ -26,7 +24,7 @@ namespace UnityEngine
         {
             if (className == PermissionsPlugin)
             {
-                if (methodName == "IsPermissionGranted") return (T)(object)s_granted.Contains((string)args[1]);
+                if (methodName == "IsPermissionGranted") return (T)(object)!DeniedPermissions.Contains((string)args[1]);
                 if (methodName == "RequestPermissionAsync") { RequestPermissions((string[])args[1], (AndroidJavaProxy)args[2]); return default; }
             }
             Debug.Log("[Android] " + className + "." + methodName + "(" + string.Join(", ", args ?? new object[0]) + ")");
@@ -54,7 +52,6 @@ namespace UnityEngine
                 foreach (var n in names)
                 {
                     bool granted = !DeniedPermissions.Contains(n);
-                    if (granted) s_granted.Add(n);
                     callback?.Invoke(granted ? "OnPermissionGranted" : "OnPermissionDenied", new object[] { n });
                 }
             });
