@@ -17,7 +17,7 @@ public static class App
     static readonly Dictionary<string, string> Permissions = new Dictionary<string, string>
     {
         { "camera", "android.permission.CAMERA" },
-        { "location", "android.permission.ACCESS_FINE_LOCATION" },
+        { "location", "android.permission.ACCESS_COARSE_LOCATION" },
     };
 
     // Sets the data and preferences folders and the phone's answers, then builds the boot scene.
@@ -30,7 +30,7 @@ public static class App
         foreach (string d in denied)
         {
             if (d == "gallery") NativeGallery.permissionGranted = false;
-            else if (Permissions.TryGetValue(d, out string p)) AndroidJavaObject.DeniedPermissions.Add(p);
+            else if (Permissions.TryGetValue(d, out string p)) { AndroidJavaObject.DeniedPermissions.Add(p); if (d == "location") Input.location.isEnabledByUser = false; }
             else Console.WriteLine("[host] unknown permission " + d);
         }
         Scenes.Register();
@@ -82,11 +82,27 @@ public static class App
             text.AppendLine((view == controller.currentLocation ? "location " : "overlay ") + view.GetType().Name);
             foreach (Component c in view.GetComponentsInChildren<Component>())
             {
+                if (Clipped(c.transform)) continue;
                 if (c is Button b && b.IsInteractable()) text.AppendLine("  button " + b.name);
+                if (c is TimelineRenderer r) text.AppendLine("  chapter bar: " + string.Join(" ", r.GetComponentsInChildren<RawImage>().Select(i => i.name)));
                 string shown = c is TMP_Text t ? t.text : c is Text u ? u.text : null;
                 if (!string.IsNullOrEmpty(shown)) text.AppendLine("  " + c.name + ": " + shown.Replace("\n", " / "));
             }
         }
+        // The AR labels and hotspots over the camera view, while shown (not scaled to zero or faded out).
+        foreach (TMP_Text t in UnityEngine.Object.FindObjectsOfType<LabelFactory>().SelectMany(f => f.GetComponentsInChildren<TMP_Text>()))
+            if (t.transform.lossyScale.x != 0 && (t.GetComponentInParent<CanvasGroup>()?.alpha ?? 1) > 0) text.AppendLine("AR label " + t.text);
         return text.ToString();
+    }
+
+    // Outside the rect of a RectMask2D above it (e.g. the cards beside the current one in a scroll).
+    static bool Clipped(Transform t)
+    {
+        for (Transform p = t.parent; p != null; p = p.parent)
+        {
+            Vector3 d = t.position - p.position;
+            if (p.GetComponent<RectMask2D>() != null && !((RectTransform)p).rect.Contains(new Vector2(d.x, d.y))) return true;
+        }
+        return false;
     }
 }

@@ -37,7 +37,8 @@ public static class NativeGallery
         {
             string folder = Path.Combine(Application.persistentDataPath, "Gallery", album);
             Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, filename);
+            // as the plugin does, a name without the image's extension gets ".png"
+            string path = Path.Combine(folder, filename.EndsWith(".png") ? filename : filename + ".png");
             File.WriteAllBytes(path, image.EncodeToPNG());
             Debug.Log("[NativeGallery] saved " + path);
             callback?.Invoke(null);

@@ -42,11 +42,11 @@ namespace UnityEngine
             set => time = _clip == null ? 0 : value / (float)_clip.frequency;
         }
 
-        public void Play() { if (_clip == null) return; _paused = false; isPlaying = true; if (_time >= _clip.length) _time = 0; }
+        public void Play() { if (_clip == null) return; _paused = false; isPlaying = true; if (_time >= _clip.length) _time = 0; Debug.Log("[Audio] " + name + " plays " + _clip.name + (loop ? " (loop)" : "")); }
         public void Stop() { isPlaying = false; _paused = false; _time = 0; }
         public void Pause() { if (isPlaying) { isPlaying = false; _paused = true; } }
         public void UnPause() { if (_paused) { _paused = false; isPlaying = true; } }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { if (clip != null) Debug.Log("[Audio] " + name + " plays " + clip.name + " once"); }
 
         void Update()
         {

@@ -83,6 +83,7 @@ namespace UnityEngine
                 var so = ScriptableObject.CreateInstance(st);
                 so.name = name;
                 FillFields(so, null, goDepth, depth + 1);
+                (so as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 return so;
             }
             if (typeof(Object).IsAssignableFrom(t))

@@ -24,6 +24,7 @@ namespace UnityEngine
         // Runs one frame of dt seconds: Start, Update, Invoke, coroutines, LateUpdate, end of frame, destruction.
         public static void Step(float dt)
         {
+            RunDestroys(); // what the host's input destroyed between frames goes before the next frame, as in Unity's input frame
             Time.Advance(dt);
             Input.BeginFrame();
             foreach (var op in s_ops.ToArray())
@@ -36,11 +37,16 @@ namespace UnityEngine
             s_inEndOfFrame = true;
             RunCoroutines(true);
             s_inEndOfFrame = false;
-            foreach (var d in s_destroy.ToArray())
-                if (d.at <= Time.time) { s_destroy.Remove(d); if (d.obj) DestroyNow(d.obj); }
+            RunDestroys();
             s_objects.RemoveAll(o => o._destroyed);
             s_comps.RemoveAll(c => c._destroyed);
             s_coroutines.RemoveAll(c => c.done);
+        }
+
+        static void RunDestroys()
+        {
+            foreach (var d in s_destroy.ToArray())
+                if (d.at <= Time.time) { s_destroy.Remove(d); if (d.obj) DestroyNow(d.obj); }
         }
 
         // Destroys every object, clears the frame state and the clock (for tests).

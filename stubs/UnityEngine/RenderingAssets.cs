@@ -241,6 +241,8 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; }
+        // The GameObjects (paths below the animator) the clip turns on or off: its IsActive curves.
+        public (string path, bool active)[] activeKeys { get; set; } = new (string, bool)[0];
     }
 
     public class RuntimeAnimatorController : Object

@@ -60,7 +60,13 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         string stateName;
         float normalizedTime;
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { this.stateName = stateName; this.normalizedTime = normalizedTime; }
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
+        {
+            this.stateName = stateName; this.normalizedTime = normalizedTime;
+            foreach (var c in runtimeAnimatorController?.animationClips ?? new AnimationClip[0])
+                if (c != null && c.name == stateName)
+                    foreach (var (path, active) in c.activeKeys) transform.Find(path)?.gameObject.SetActive(active);
+        }
         public void StopPlayback() { }
         // Samples the animation (no visuals here); only moves the state's time.
         public void Update(float deltaTime)

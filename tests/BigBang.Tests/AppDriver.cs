@@ -47,5 +47,12 @@ public sealed class AppDriver : IDisposable
     {
         Application.logMessageReceived -= Record;
         Player.Reset();
+        Localisation.LocalisationController.instance.currentLanguage = "en";
+        // the app's process ends: its static flags and event handlers start blank on the next start
+        foreach (Type t in typeof(Timeline).Assembly.GetTypes())
+            if (!t.ContainsGenericParameters)
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    if (!f.IsInitOnly && !f.IsLiteral && (f.FieldType.IsPrimitive || typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                        f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
     }
 }

@@ -36,6 +36,9 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
+    // Clips the UI under it to its rect (the host's screen leaves out what lies outside).
+    public class RectMask2D : UIBehaviour { }
+
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {

@@ -50,6 +50,8 @@ public class Timeline : MonoBehaviour
 	private int mPlayheadIndex;
 	private float mChapterTime;
 	private bool mPendingStart;
+	// a clean start waits a frame, until the cleared actors are gone and no longer listen
+	private bool mCleanStartPending;
 
 	private bool mPaused;
 	private PauseType mPauseType = PauseType.None;
@@ -88,6 +90,12 @@ public class Timeline : MonoBehaviour
 
 	void Update()
 	{
+		if (mCleanStartPending)
+		{
+			mCleanStartPending = false;
+			mCurrentChapter.CleanStart();
+		}
+
 		if (mPendingStart && !mPaused)
 		{
 			StartPlayheadChapter();
@@ -177,7 +185,7 @@ public class Timeline : MonoBehaviour
 
 		if (cleanStart)
 		{
-			mCurrentChapter.CleanStart();
+			mCleanStartPending = true;
 		}
 		else
 		{
@@ -198,6 +206,7 @@ public class Timeline : MonoBehaviour
 		mChapterRunning = false;
 		mStarFace = false;
 		mPendingStart = false;
+		mCleanStartPending = false;
 	}
 
 	private void StartPlayheadChapter()

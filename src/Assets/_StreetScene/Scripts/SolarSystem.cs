@@ -235,6 +235,7 @@ public class SolarSystem : Actor
 
     private void HandlePermissions(bool serviceAllowed)
     {
+        AllowLocationPlugin.OnLocationPermissionFinished -= HandlePermissions;
         if (!serviceAllowed)
         {
             Debug.Log("not allowed");

@@ -398,7 +398,6 @@ public class SoundController : Singleton<SoundController> {
 		EventManager.StartListening("StopVO", this.StopVO);
 		EventManager.StartListening("PlayVOAndWait", this.PlayVOAndWait);
 		EventManager.StartListening("WaitForCurrentVO", this.WaitForCurrentVO);
-		EventManager.StartListening("ShowInstructionsUI", this.ShowInstructionsUI);
 		EventManager.StartListening("Pause", this.Pause);
         EventManager.StartListening("Resume", this.Resume);
         EventManager.StartListening("InteractionResume", this.Resume);
@@ -544,7 +543,7 @@ public class SoundController : Singleton<SoundController> {
 			GameObject newObject = new GameObject ("Sound: " + cName);
 			Sound mSound = newObject.AddComponent<Sound> ();
 			ActorPool.AddActor (mSound);
-			mSound.InitialiseSoundWhilePaused (nClip, null, mCcurrentTime);
+			mSound.InitialiseSoundWhilePaused (nClip, cSound.GetEventData(), mCcurrentTime);
 		}
 	}
 	

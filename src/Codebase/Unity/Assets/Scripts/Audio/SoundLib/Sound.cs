@@ -54,6 +54,10 @@ namespace SoundLib
 			}
 			return audioSource.clip.length - audioSource.time;
 		}
+		public TimeLineEventData GetEventData()
+		{
+			return eventData;
+		}
 		public void SetEventData(TimeLineEventData e)
 		{
 			eventData = e;

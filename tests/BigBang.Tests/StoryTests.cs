@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class StoryTests
+{
+    static int Count(AppDriver app, string line) => app.Log.Count(l => l.EndsWith(line));
+
+    // Job 7: a returning user replays chapter 2 from the chapter selection; its clean start and episodes
+    // run from the real data, a Wait holds while the timeline is paused and goes on where it stood.
+    [Fact]
+    public void ChapterPlaysFromItsCleanStartAndAPauseHoldsItsWait()
+    {
+        string prefs = Path.Combine(Path.GetTempPath(), "bigbang-story-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(prefs);
+        File.WriteAllText(Path.Combine(prefs, "PlayerPrefs.json"), "{\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1,\"keyLastChapter\":1}");
+        using var app = new AppDriver(prefs);
+        app.Start().Wait(8).Do("click _buttonContinue").Wait(2).Do("click _buttonReplay").Wait(3);
+
+        var timeline = UnityEngine.Object.FindObjectOfType<Timeline>();
+        Assert.Same(timeline.GetPlayheadChapter(1), timeline.GetCurrentChapter());
+        Assert.Equal(1, Count(app, "Event: StartAfterAtom completed."));
+        Assert.Equal(1, Count(app, "Event: DisableElementaryParticle completed."));
+        Assert.Equal(1, Count(app, "Triggering event: EnableCord"));
+
+        timeline.Pause(Timeline.PauseType.Timeline);
+        app.Wait(10);
+        timeline.Resume(Timeline.PauseType.Interaction);
+        app.Wait(1);
+        Assert.True(timeline.IsPaused());
+        Assert.Equal(0, Count(app, "Triggering event: FadeoutAtoms"));
+
+        timeline.Resume(Timeline.PauseType.Timeline);
+        app.Wait(3.5f);
+        Assert.Equal(0, Count(app, "Triggering event: FadeoutAtoms"));
+        app.Wait(1);
+        Assert.Equal(1, Count(app, "Triggering event: FadeoutAtoms"));
+        Assert.Empty(app.Errors);
+    }
+
+    static ChapterSO Chapter(params string[] events)
+    {
+        var data = ScriptableObject.CreateInstance<ChapterSO>();
+        string episodes = string.Join(",", events.Select(e => "{\"events\":[{\"mEvent\":\"" + e + "\",\"mParamater\":\"\"}]}"));
+        JsonUtility.FromJsonOverwrite("{\"soundEffects\":[],\"cleanStartEpisode\":{\"events\":[]},\"time\":{\"_animationDuration\":10,\"_sections\":[]},\"episodes\":[" + episodes + "]}", data);
+        return data;
+    }
+
+    // An episode that ends while the story is paused leads on only once it resumes; a chapter
+    // selection resume lifts a pause of any kind.
+    [Fact]
+    public void EpisodeEndingDuringAPauseGoesOnAtTheResume()
+    {
+        using var app = new AppDriver();
+        Resources.Register("StoryTest/One", Chapter("Hold", "Mark"));
+        var go = new GameObject("Timeline");
+        go.SetActive(false);
+        var timeline = go.AddComponent<Timeline>();
+        Scenes.Set(timeline, ("_chapterFolder", "StoryTest"), ("_chapterNames", new[] { "One" }), ("_firstPlayheadChapter", 0), ("_starFaceChapterName", "One"));
+        go.SetActive(true);
+        TimeLineEventData held = null;
+        var marks = new List<string>();
+        EventManager.StartListening("Hold", (p, e) => held = e);
+        EventManager.StartListening("Mark", (p, e) => { marks.Add("mark"); e.parentEpisode.OnEventComplete(e.uid); });
+
+        timeline.StartOnboarding(false);
+        timeline.Pause(Timeline.PauseType.Interaction);
+        held.parentEpisode.OnEventComplete(held.uid);
+        app.Wait(0.5f);
+        Assert.Empty(marks);
+
+        timeline.Resume(Timeline.PauseType.ChapterSelect);
+        Assert.False(timeline.IsPaused());
+        Assert.Equal(new[] { "mark" }, marks);
+    }
+}
