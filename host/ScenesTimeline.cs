@@ -23,8 +23,9 @@ public static partial class Scenes
         cam.AddComponent<ARCoreBackgroundRenderer>();
 
         Mesh sphere = Sphere(7);
-        Node(prefabs.transform, "SphereMesh", typeof(MeshFilter)).GetComponent<MeshFilter>().sharedMesh = sphere;
-        Resources.Register("Mesh/SphereMesh", prefabs.transform.Find("SphereMesh").gameObject);
+        var sphereObject = Node(prefabs.transform, "SphereMesh", typeof(MeshFilter));
+        sphereObject.GetComponent<MeshFilter>().sharedMesh = sphere;
+        Resources.Register("Mesh/SphereMesh", sphereObject);
 
         var factoryObject = new GameObject("ActorFactory");
         factoryObject.SetActive(false);
@@ -56,7 +57,6 @@ public static partial class Scenes
         var views = UnityEngine.Object.FindObjectOfType<ViewController>();
         if (views == null) return;
         var menu = ViewPrefab<ViewMenu>(views).transform;
-        if (menu.Find("ARModeSelector") != null) return;
         var selector = Node(menu, "ARModeSelector", typeof(RectTransform));
         var fields = new System.Collections.Generic.List<(string, object)>();
         foreach (string mode in new[] { "Space", "Auto", "Reality" })
@@ -64,7 +64,7 @@ public static partial class Scenes
             fields.Add(("_button" + mode, Node(selector.transform, "_button" + mode, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>()));
             fields.Add(("_animation" + mode, Node(selector.transform, "_animation" + mode, typeof(RectTransform), typeof(Image)).GetComponent<Image>()));
         }
-        fields.Add(("_audio", new AudioLibraryReference { library = Resources.Load<AudioLibrary>("AudioLibrary") ?? ScriptableObject.CreateInstance<AudioLibrary>(), key = "click" }));
+        fields.Add(("_audio", new AudioLibraryReference { library = Resources.Load<AudioLibrary>("AudioLibrary"), key = "click" }));
         Set(selector.AddComponent<ARModeSelector>(), fields.ToArray());
     }
 
