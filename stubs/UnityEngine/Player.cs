@@ -34,6 +34,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(false);
             RunMessage("LateUpdate");
+            RunRender();
             s_inEndOfFrame = true;
             RunCoroutines(true);
             s_inEndOfFrame = false;
@@ -200,10 +201,18 @@ namespace UnityEngine
             foreach (var c in s_comps.ToArray())
                 if (!c._started && c._enabledCalled && !c._destroyed) { c._started = true; Call(c, "Start"); }
         }
-        static void RunMessage(string name)
+        static void RunMessage(string name, Func<Component, bool> where = null)
         {
             foreach (var c in s_comps.ToArray())
-                if (c._started && c._enabledCalled && !c._destroyed) Call(c, name);
+                if (c._started && c._enabledCalled && !c._destroyed && (where == null || where(c))) Call(c, name);
+        }
+        // The render messages: scripts on an enabled camera before and after it draws, every script after drawing.
+        static void RunRender()
+        {
+            Func<Component, bool> onCamera = c => c.GetComponent<Camera>() is Camera cam && cam.enabled;
+            RunMessage("OnPreRender", onCamera);
+            RunMessage("OnRenderObject");
+            RunMessage("OnPostRender", onCamera);
         }
 
         // Destruction.

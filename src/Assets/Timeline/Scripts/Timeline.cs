@@ -52,6 +52,9 @@ public class Timeline : MonoBehaviour
 	private bool mPendingStart;
 	// a clean start waits a frame, until the cleared actors are gone and no longer listen
 	private bool mCleanStartPending;
+	// a stopped chapter keeps its events until the next chapter is announced, so that the
+	// listeners clearing up on "ChapterChange" can still complete them
+	private Chapter mStoppedChapter;
 
 	private bool mPaused;
 	private PauseType mPauseType = PauseType.None;
@@ -182,6 +185,11 @@ public class Timeline : MonoBehaviour
 		mPlayheadIndex = mStarFace ? GetPlayheadChapterCount() : Mathf.Max(0, index - _firstPlayheadChapter);
 
 		EventManager.TriggerEvent(cleanStart ? "ChapterChange" : "EnterNewChapter", mStarFace ? string.Empty : index.ToString(), null);
+		if (mStoppedChapter != null)
+		{
+			mStoppedChapter.DestroyChapterAndEvents();
+			mStoppedChapter = null;
+		}
 
 		if (cleanStart)
 		{
@@ -199,7 +207,7 @@ public class Timeline : MonoBehaviour
 		{
 			// a paused chapter ignores the late completion of its events
 			mCurrentChapter.Pause();
-			mCurrentChapter.DestroyChapterAndEvents();
+			mStoppedChapter = mCurrentChapter;
 			mCurrentChapter = null;
 		}
 		mCurrentIndex = -1;
