@@ -198,7 +198,7 @@ public class InteractionTests
     public void EachParticlePhaseHasItsLabels()
     {
         using var app = Chapter1();
-        Until(app, () => ActorPool.FindActor<Blackwhite>() != null);
+        Until(app, () => UnityEngine.Object.FindObjectOfType<Blackwhite>() != null);
         foreach (var (phase, keys) in new[] { ("proton", "TapInteractionProton TapInteractionNeutron TapInteractionElectron"),
             ("nuclei", "TapInteractionProton TapInteractionHelium"), ("atom", "TapInteractionHydrogen TapInteractionHeliumAtom") })
         {
