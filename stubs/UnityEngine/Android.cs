@@ -18,6 +18,8 @@ namespace UnityEngine
             this.className = className;
             if (!(this is AndroidJavaClass) && className != PermissionsPlugin) Debug.Log("[Android] new " + className);
         }
+        // An object the phone hands back (not one the app makes): not logged.
+        private AndroidJavaObject(bool answer, string className) { this.className = className; }
 
         public void Call(string methodName, params object[] args) => Call<object>(methodName, args);
         public T Call<T>(string methodName, params object[] args)
@@ -40,7 +42,7 @@ namespace UnityEngine
         public void Dispose() { }
 
         T Answer<T>(string member) =>
-            typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(className + "." + member)
+            typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(true, className + "." + member)
             : typeof(T) == typeof(string) ? (T)(object)"" : default;
 
         static void RequestPermissions(string[] names, AndroidJavaProxy callback)
