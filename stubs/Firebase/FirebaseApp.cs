@@ -3,7 +3,7 @@ using System;
 
 namespace Firebase
 {
-    public enum DependencyStatus { Available, UnavailableOther }
+    public enum DependencyStatus { Available }
 
     public static class FirebaseApp
     {

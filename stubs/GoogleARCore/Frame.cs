@@ -18,7 +18,6 @@ namespace GoogleARCore
         public struct HitPose
         {
             public Vector3 position;
-            public Quaternion rotation;
         }
 
         public HitPose Pose { get; }

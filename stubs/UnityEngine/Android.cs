@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         const string PermissionsPlugin = "com.unity3d.plugin.UnityAndroidPermissions";
         // Stand-in only: Android permissions the phone's user refuses (e.g. "android.permission.CAMERA"); all others are granted.
@@ -39,7 +39,6 @@ namespace UnityEngine
             return Answer<T>(methodName);
         }
         public T GetStatic<T>(string fieldName) => Answer<T>(fieldName);
-        public void Dispose() { }
 
         T Answer<T>(string member) =>
             typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(true, className + "." + member)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application (no engine here): data folders, URL opening and quitting are logged.
+// Stand-in for UnityEngine.Application (no engine here): data folders and URL opening are logged, a request to quit is recorded.
 using System;
 using System.IO;
 
@@ -36,7 +36,6 @@ namespace UnityEngine
         public static bool quitRequested { get; set; }
 
         public static void OpenURL(string url) => Debug.Log("[Application] OpenURL " + url);
-        public static void Quit() { Debug.Log("[Application] Quit"); quitRequested = true; }
 
         static string FindDataPath()
         {

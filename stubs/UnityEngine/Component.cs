@@ -18,12 +18,10 @@ namespace UnityEngine
 
         internal virtual bool IsEnabled => true;
 
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
     }
@@ -54,8 +52,6 @@ namespace UnityEngine
         public void StopAllCoroutines() => Player.StopAllCoroutines(this);
 
         public void Invoke(string methodName, float time) => Player.AddInvoke(this, methodName, time);
-        public void CancelInvoke() => Player.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
     }
 }

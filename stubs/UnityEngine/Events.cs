@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 
         protected void Add(Delegate call) { if (call != null) _calls.Add(call); }
         protected void Remove(Delegate call) { _calls.RemoveAll(c => c.Equals(call)); }
-        public void RemoveAllListeners() { _calls.Clear(); }
 
         protected Delegate[] Calls() { return _calls.ToArray(); }
 
@@ -30,7 +29,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { Add(call); }
-        public void RemoveListener(UnityAction call) { Remove(call); }
         public void Invoke() { foreach (var c in Calls()) if (Alive(c)) ((UnityAction)c)(); }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's immediate-mode GUI (no renderer here: drawing records nothing).
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft }
 
     public class GUIStyleState
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere }
 
     public sealed class GameObject : Object
     {
@@ -84,14 +84,12 @@ namespace UnityEngine
             return l.Count > 0 ? l[0] : null;
         }
         public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var l = new List<Component>(); Collect(this, type, includeInactive, l, false);
             return l.ToArray();
         }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Cast<T>(GetComponentsInChildren(typeof(T), includeInactive));
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public Component GetComponentInParent(Type type)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";
@@ -22,7 +21,6 @@ namespace UnityEngine
             return Encoding.UTF8.GetString(ms.ToArray());
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type)
         {
             if (typeof(Object).IsAssignableFrom(type))

@@ -57,16 +57,8 @@ namespace UnityEngine
             m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
             m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
             m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !a.Equals(b);
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            var v = this * new Vector4(p.x, p.y, p.z, 1);
-            return new Vector3(v.x / v.w, v.y / v.w, v.z / v.w);
-        }
         public Vector3 MultiplyPoint3x4(Vector3 p) => (Vector3)(this * new Vector4(p.x, p.y, p.z, 1));
-        public Vector3 MultiplyVector(Vector3 p) => (Vector3)(this * new Vector4(p.x, p.y, p.z, 0));
 
         public static Matrix4x4 Translate(Vector3 t) { var m = identity; m.m03 = t.x; m.m13 = t.y; m.m23 = t.z; return m; }
         public static Matrix4x4 Scale(Vector3 s) => new Matrix4x4 { m00 = s.x, m11 = s.y, m22 = s.z, m33 = 1 };
@@ -85,11 +77,8 @@ namespace UnityEngine
             return new Matrix4x4 { m00 = f / aspect, m11 = f, m22 = (far + near) / d, m23 = 2 * far * near / d, m32 = -1 };
         }
 
-        public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
-        public Quaternion rotation => Quaternion.LookRotation(GetColumn(2), GetColumn(1));
 
         public Matrix4x4 inverse { get { Inv(out var m); return m; } }
-        public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
 
         // Gauss-Jordan in double; a singular matrix gives zero, as Unity.
         void Inv(out Matrix4x4 result)

@@ -6,8 +6,8 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGBFloat = 11, RGHalf = 13, RFloat = 14, RHalf = 15, ARGB64 = 21 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
+    public enum RenderTextureFormat { ARGBHalf = 2, Default = 7, ARGB64 = 21 }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
@@ -47,11 +47,7 @@ namespace UnityEngine
         public void SetFloat(string name, float v) => props[Id(name)] = v;
         public void SetFloat(int id, float v) => props[id] = v;
         public float GetFloat(string name) => Get(Id(name), 0f);
-        public float GetFloat(int id) => Get(id, 0f);
         public void SetInt(string name, int v) => props[Id(name)] = (float)v;
-        public void SetInt(int id, int v) => props[id] = (float)v;
-        public int GetInt(string name) => (int)Get(Id(name), 0f);
-        public int GetInt(int id) => (int)Get(id, 0f);
         // An unset colour reads white, as a shader's usual default.
         public void SetColor(string name, Color v) => props[Id(name)] = v;
         public void SetColor(int id, Color v) => props[id] = v;
@@ -63,7 +59,6 @@ namespace UnityEngine
         public void SetTexture(int id, Texture t) => props[id] = t;
         public void SetBuffer(string name, ComputeBuffer b) => props[Id(name)] = b;
         public void SetVectorArray(string name, Vector4[] v) => props[Id(name)] = (Vector4[])v.Clone();
-        public void SetVectorArray(string name, List<Vector4> v) => props[Id(name)] = v.ToArray();
         public void SetFloatArray(string name, float[] v) => props[Id(name)] = (float[])v.Clone();
         public bool SetPass(int pass) => true;
     }
@@ -193,13 +188,12 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
+        Vector3[] _vertices = new Vector3[0];
         Vector2[] _uv = new Vector2[0];
         Vector4[] _tangents = new Vector4[0];
         int[] _triangles = new int[0];
         // As Unity: the getters hand out copies.
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])_uv.Clone(); set => _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Vector4[] tangents { get => (Vector4[])_tangents.Clone(); set => _tangents = (Vector4[])(value ?? new Vector4[0]).Clone(); }
         public int[] triangles { get => (int[])_triangles.Clone(); set => _triangles = (int[])(value ?? new int[0]).Clone(); }

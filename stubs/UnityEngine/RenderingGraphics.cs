@@ -26,10 +26,7 @@ namespace UnityEngine.Rendering
 {
     public enum CameraEvent
     {
-        BeforeDepthTexture, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer,
-        BeforeLighting, AfterLighting, BeforeFinalPass, AfterFinalPass, BeforeForwardOpaque, AfterForwardOpaque,
-        BeforeImageEffectsOpaque, AfterImageEffectsOpaque, BeforeSkybox, AfterSkybox, BeforeForwardAlpha, AfterForwardAlpha,
-        BeforeImageEffects, AfterImageEffects, AfterEverything, BeforeReflections, AfterReflections, BeforeHaloAndLensFlares, AfterHaloAndLensFlares
+        BeforeForwardOpaque, AfterForwardOpaque, BeforeImageEffectsOpaque, AfterForwardAlpha, AfterImageEffects, AfterEverything
     }
 
     public enum BuiltinRenderTextureType { CurrentActive = 1, CameraTarget = 2 }

@@ -37,7 +37,6 @@ namespace UnityEngine
         public static void Register(string path, Object asset) { s_registered[path] = asset; s_paths[asset] = path; }
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (string.IsNullOrEmpty(path)) return null;

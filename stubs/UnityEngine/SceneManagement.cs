@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name) { this.name = name; }
         public string name { get; }
         public bool isLoaded => name != null && SceneManager.s_loaded.Contains(name);
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager
@@ -47,7 +46,6 @@ namespace UnityEngine.SceneManagement
             builder();
         }
 
-        public static Scene GetActiveScene() => new Scene(s_active);
         public static Scene GetSceneByName(string name) => s_loaded.Contains(name) ? new Scene(name) : default;
         public static bool SetActiveScene(Scene scene)
         {

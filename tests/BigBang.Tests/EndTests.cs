@@ -84,7 +84,7 @@ public class EndTests
         Assert.Contains("location ViewChapterSelection", app.Screen);
         Assert.Contains("The Earth", app.Screen);
         Assert.Equal(4, Object.FindObjectOfType<Timeline>().GetPlayheadChapterIndex());
-        Assert.DoesNotContain(app.Errors, e => !e.Contains("Actor cannot be destroyed"));
+        Assert.Empty(app.Errors);
     }
 
     [Fact]
