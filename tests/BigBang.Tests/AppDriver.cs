@@ -9,6 +9,9 @@ using Xunit;
 
 public sealed class AppDriver : IDisposable
 {
+    // The PlayerPrefs members of a user who has done the onboarding and the hand detection.
+    public const string ReturningUser = "\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1";
+
     public readonly string Prefs;
     public readonly List<string> Log = new List<string>();
 
@@ -17,6 +20,25 @@ public sealed class AppDriver : IDisposable
         Prefs = prefs ?? Path.Combine(Path.GetTempPath(), "bigbang-test-" + Guid.NewGuid().ToString("N"));
         Application.logMessageReceived += Record;
     }
+
+    // Before the start: the preferences folder with a PlayerPrefs file that holds these JSON members.
+    public AppDriver WithPrefs(string members)
+    {
+        Directory.CreateDirectory(Prefs);
+        File.WriteAllText(Path.Combine(Prefs, "PlayerPrefs.json"), "{" + members + "}");
+        return this;
+    }
+
+    // A chapter's data from the JSON of its episodes (see Event), with no sound effects, an empty clean start and no time sections.
+    public static ChapterSO Chapter(params string[] episodes)
+    {
+        var data = ScriptableObject.CreateInstance<ChapterSO>();
+        JsonUtility.FromJsonOverwrite("{\"soundEffects\":[],\"cleanStartEpisode\":{\"events\":[]},\"time\":{\"_animationDuration\":10,\"_sections\":[]},\"episodes\":[" + string.Join(",", episodes) + "]}", data);
+        return data;
+    }
+
+    // The JSON of an episode with this one event.
+    public static string Event(string name, string parameter = "") => "{\"events\":[{\"mEvent\":\"" + name + "\",\"mParamater\":\"" + parameter + "\"}]}";
 
     void Record(string message, string stackTrace, LogType type) => Log.Add(type + ": " + message);
 

@@ -7,13 +7,8 @@ using Xunit;
 public class EndTests
 {
     // A returning user (onboarding and hand detection done, last chapter the Earth), at the welcome back.
-    static AppDriver Returning(params string[] denied)
-    {
-        var app = new AppDriver();
-        Directory.CreateDirectory(app.Prefs);
-        File.WriteAllText(Path.Combine(app.Prefs, "PlayerPrefs.json"), "{\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1,\"keyLastChapter\":4}");
-        return app.Start(denied).Wait(2);
-    }
+    static AppDriver Returning(params string[] denied) =>
+        new AppDriver().WithPrefs(AppDriver.ReturningUser + ",\"keyLastChapter\":4").Start(denied).Wait(2);
 
     // From the chapter selection's star-selfie entry, closing the star face leads to the end screen.
     static AppDriver AtEnd()

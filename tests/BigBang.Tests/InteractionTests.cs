@@ -1,6 +1,5 @@
 // Jobs 14-18: hints and hand prompt, hand tracking, tap interactions, tap labels, AR labels and hotspots.
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Localisation;
@@ -16,21 +15,13 @@ public class InteractionTests
     static string Text(string key) => LocalisationController.instance.GetString(key);
     static T Field<T>(object o, string name) => o == null ? default : (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
-    static AppDriver WithPrefs(string prefs)
-    {
-        string folder = Path.Combine(Path.GetTempPath(), "bigbang-test-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), "{" + prefs + "}");
-        return new AppDriver(folder).Start();
-    }
-
     // A user who did the onboarding: the logo, then the first chapter from its start.
-    static AppDriver Chapter1() => WithPrefs("\"keyCompletedOnboarding\":1");
+    static AppDriver Chapter1() => new AppDriver().WithPrefs("\"keyCompletedOnboarding\":1").Start();
 
     // A returning user who plays chapter n (1..5) from the chapter selection.
     static AppDriver Chapter(int n)
     {
-        var app = WithPrefs("\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1").Wait(1).Do("click _buttonContinue").Wait(1);
+        var app = new AppDriver().WithPrefs(AppDriver.ReturningUser).Start().Wait(1).Do("click _buttonContinue").Wait(1);
         for (int i = 1; i < n; i++) app.Do("click _buttonNext").Wait(0.5f);
         return app.Do("click _buttonPlay");
     }

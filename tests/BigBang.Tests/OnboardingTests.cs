@@ -1,6 +1,5 @@
 // Jobs 4-6: the onboarding pages and permission requests, the camera permission recovery, the back key.
 using System;
-using System.IO;
 using UnityEngine;
 using UView;
 using Xunit;
@@ -10,13 +9,7 @@ public class OnboardingTests
     static ViewController Views => UnityEngine.Object.FindObjectOfType<ViewController>();
     static Type Location => Views.currentLocation?.GetType();
 
-    static AppDriver Returning(params string[] denied)
-    {
-        var app = new AppDriver();
-        Directory.CreateDirectory(app.Prefs);
-        File.WriteAllText(Path.Combine(app.Prefs, "PlayerPrefs.json"), "{\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1}");
-        return app.Start(denied).Wait(1);
-    }
+    static AppDriver Returning(params string[] denied) => new AppDriver().WithPrefs(AppDriver.ReturningUser).Start(denied).Wait(1);
 
     [Fact]
     public void AFirstRunGoesThroughThePagesKeepsTheSubtitlesChoiceAndStartsTheStory()

@@ -1,5 +1,4 @@
 // Voice-over and subtitles, sound, the menu and its pages, analytics (jobs 12, 13, 25, 26).
-using System.IO;
 using System.Linq;
 using Localisation;
 using SoundLib;
@@ -10,16 +9,9 @@ using Xunit;
 public class SoundMenuTests
 {
     // A returning user: onboarding and hand detection done, plus the given settings.
-    static AppDriver Returning(string prefs = null, string settings = "")
-    {
-        var app = new AppDriver(prefs);
-        if (prefs == null)
-        {
-            Directory.CreateDirectory(app.Prefs);
-            File.WriteAllText(Path.Combine(app.Prefs, "PlayerPrefs.json"), "{\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1" + settings + "}");
-        }
-        return app.Start().Wait(3);
-    }
+    // (Or, given the folder of an earlier run, that run's user again.)
+    static AppDriver Returning(string prefs = null, string settings = "") =>
+        (prefs == null ? new AppDriver().WithPrefs(AppDriver.ReturningUser + settings) : new AppDriver(prefs)).Start().Wait(3);
 
     static AppDriver ToMenu(AppDriver app) => app.Do("click _buttonContinue").Wait(1).Do("click _buttonMenu").Wait(1);
 

@@ -12,15 +12,6 @@ public class StartTests
     static ViewController Views => UnityEngine.Object.FindObjectOfType<ViewController>();
     static Type Location => Views.currentLocation?.GetType();
 
-    // A preferences folder whose PlayerPrefs hold the given JSON members.
-    static string Prefs(string members)
-    {
-        string folder = Path.Combine(Path.GetTempPath(), "bigbang-test-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), "{" + members + "}");
-        return folder;
-    }
-
     [Fact]
     public void FirstStartGoesFromLoadingToLogoToOnboarding()
     {
@@ -66,12 +57,12 @@ public class StartTests
     [Fact]
     public void BootRoutesAReturningUserByWhatThePreferencesAndThePhoneSay()
     {
-        using (var app = new AppDriver(Prefs("\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1")).Start().Wait(1))
+        using (var app = new AppDriver().WithPrefs(AppDriver.ReturningUser).Start().Wait(1))
         {
             Assert.Equal(typeof(ViewWelcomeBack), Location);
             Assert.Empty(app.Errors);
         }
-        using (var app = new AppDriver(Prefs("\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1")).Start("camera").Wait(1))
+        using (var app = new AppDriver().WithPrefs(AppDriver.ReturningUser).Start("camera").Wait(1))
         {
             Assert.Equal(typeof(ViewLogo), Location);
             app.Wait(6.5f);
@@ -82,7 +73,7 @@ public class StartTests
     [Fact]
     public void LogoPlaysTheTitleVoiceOverThenTheStoryStarts()
     {
-        using var app = new AppDriver(Prefs("\"keyCompletedOnboarding\":1")).Start().Wait(1);
+        using var app = new AppDriver().WithPrefs("\"keyCompletedOnboarding\":1").Start().Wait(1);
         Assert.Equal(typeof(ViewLogo), Location);
         Assert.Equal("Sound: 1_0", SoundController.Instance.GetCurrentVO()?.name);
         var timeline = UnityEngine.Object.FindObjectOfType<Timeline>();
@@ -96,7 +87,7 @@ public class StartTests
     [Fact]
     public void RestartFromTheEndScreenShowsTheLogoAndRestartsTheTimeline()
     {
-        using var app = new AppDriver(Prefs("\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1")).Start().Wait(1);
+        using var app = new AppDriver().WithPrefs(AppDriver.ReturningUser).Start().Wait(1);
         var timeline = UnityEngine.Object.FindObjectOfType<Timeline>();
         Views.ChangeLocation<ViewEnd>();
         app.Wait(1).Do("click _buttonRestart");

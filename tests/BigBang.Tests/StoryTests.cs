@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -14,10 +12,7 @@ public class StoryTests
     [Fact]
     public void ChapterPlaysFromItsCleanStartAndAPauseHoldsItsWait()
     {
-        string prefs = Path.Combine(Path.GetTempPath(), "bigbang-story-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(prefs);
-        File.WriteAllText(Path.Combine(prefs, "PlayerPrefs.json"), "{\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1,\"keyLastChapter\":1}");
-        using var app = new AppDriver(prefs);
+        using var app = new AppDriver().WithPrefs(AppDriver.ReturningUser + ",\"keyLastChapter\":1");
         app.Start().Wait(8).Do("click _buttonContinue").Wait(2).Do("click _buttonReplay").Wait(3);
 
         var timeline = UnityEngine.Object.FindObjectOfType<Timeline>();
@@ -41,21 +36,13 @@ public class StoryTests
         Assert.Empty(app.Errors);
     }
 
-    static ChapterSO Chapter(params string[] events)
-    {
-        var data = ScriptableObject.CreateInstance<ChapterSO>();
-        string episodes = string.Join(",", events.Select(e => "{\"events\":[{\"mEvent\":\"" + e + "\",\"mParamater\":\"\"}]}"));
-        JsonUtility.FromJsonOverwrite("{\"soundEffects\":[],\"cleanStartEpisode\":{\"events\":[]},\"time\":{\"_animationDuration\":10,\"_sections\":[]},\"episodes\":[" + episodes + "]}", data);
-        return data;
-    }
-
     // An episode that ends while the story is paused leads on only once it resumes; a chapter
     // selection resume lifts a pause of any kind.
     [Fact]
     public void EpisodeEndingDuringAPauseGoesOnAtTheResume()
     {
         using var app = new AppDriver();
-        Resources.Register("StoryTest/One", Chapter("Hold", "Mark"));
+        Resources.Register("StoryTest/One", AppDriver.Chapter(AppDriver.Event("Hold"), AppDriver.Event("Mark")));
         var go = new GameObject("Timeline");
         go.SetActive(false);
         var timeline = go.AddComponent<Timeline>();

@@ -1,6 +1,5 @@
 // Jobs 8-11: the timeline HUD, chapter title cards, chapter selection and discover, from a returning user's start.
 using System;
-using System.IO;
 using System.Linq;
 using Localisation;
 using UnityEngine;
@@ -18,10 +17,7 @@ public class StoryViewTests
     // A returning user (onboarding and hand detection done) at the chapter selection, reached from the welcome back.
     static AppDriver AtChapterSelection(string prefs = "")
     {
-        string folder = Path.Combine(Path.GetTempPath(), "bigbang-test-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), "{\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1" + prefs + "}");
-        var app = new AppDriver(folder).Start().Wait(1);
+        var app = new AppDriver().WithPrefs(AppDriver.ReturningUser + prefs).Start().Wait(1);
         Assert.Equal(typeof(ViewWelcomeBack), Location);
         app.Do("click _buttonContinue").Wait(1);
         Assert.Equal(typeof(ViewChapterSelection), Location);
@@ -61,11 +57,9 @@ public class StoryViewTests
         string prompt = Text("TimelinePrompt");
         Action show = () => { var c = new Chapter(); c.Pause(); new Episode(new[] { new StringDict { mEvent = "ShowTimelinePrompt", mParamater = "" } }, c).Trigger(); };
         string folder;
-        using (var app = new AppDriver())
+        using (var app = new AppDriver().WithPrefs(AppDriver.ReturningUser))
         {
             folder = app.Prefs;
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "PlayerPrefs.json"), "{\"keyCompletedOnboarding\":1,\"keyCompletedHandDetection\":1}");
             app.Start().Wait(1);
             Assert.DoesNotContain(prompt, app.Screen);
             show();

@@ -4,21 +4,12 @@ using Xunit;
 
 public class TimelineTests
 {
-    static ChapterSO Chapter(string episodes)
-    {
-        var data = ScriptableObject.CreateInstance<ChapterSO>();
-        JsonUtility.FromJsonOverwrite("{\"soundEffects\":[],\"cleanStartEpisode\":{\"events\":[]},\"time\":{\"_animationDuration\":10,\"_sections\":[]},\"episodes\":" + episodes + "}", data);
-        return data;
-    }
-
-    static string Event(string name, string parameter) => "{\"events\":[{\"mEvent\":\"" + name + "\",\"mParamater\":\"" + parameter + "\"}]}";
-
     [Fact]
     public void ChapterPlaysItsEpisodesInOrderWaitsAndLeadsToTheNextChapter()
     {
         using var app = new AppDriver();
-        Resources.Register("TestChapters/One", Chapter("[" + Event("Mark", "a") + "," + Event("Wait", "1") + "," + Event("Mark", "b") + "]"));
-        Resources.Register("TestChapters/Two", Chapter("[" + Event("Mark", "c") + "]"));
+        Resources.Register("TestChapters/One", AppDriver.Chapter(AppDriver.Event("Mark", "a"), AppDriver.Event("Wait", "1"), AppDriver.Event("Mark", "b")));
+        Resources.Register("TestChapters/Two", AppDriver.Chapter(AppDriver.Event("Mark", "c")));
         var go = new GameObject("Timeline");
         go.SetActive(false);
         var timeline = go.AddComponent<Timeline>();
