@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
     {
         static readonly Dictionary<string, Action> s_builders = new Dictionary<string, Action>();
         internal static readonly List<string> s_loaded = new List<string> { "Main" };
-        static string s_active = "Main";
 
         // Stand-in only: the host's code that builds the named scene (stands in for the scene file).
         public static void Register(string name, Action builder) => s_builders[name] = builder;
@@ -38,7 +37,6 @@ namespace UnityEngine.SceneManagement
                 foreach (var go in Player.Objects())
                     if (go.transform.parent == null && !go._dontDestroy) Player.DestroyNow(go);
                 s_loaded.Clear();
-                s_active = name;
             }
             s_loaded.Remove(name);
             s_loaded.Add(name);
@@ -49,10 +47,8 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByName(string name) => s_loaded.Contains(name) ? new Scene(name) : default;
         public static bool SetActiveScene(Scene scene)
         {
-            if (!scene.isLoaded) return false;
-            s_active = scene.name;
-            return true;
+            return scene.isLoaded;
         }
-        internal static void ResetScenes() { s_loaded.Clear(); s_loaded.Add("Main"); s_active = "Main"; }
+        internal static void ResetScenes() { s_loaded.Clear(); s_loaded.Add("Main"); }
     }
 }
