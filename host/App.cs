@@ -27,14 +27,21 @@ public static class App
         NativeGallery.permissionGranted = true;
         Directory.CreateDirectory(preferencesFolder);
         Application.persistentDataPath = Path.GetFullPath(preferencesFolder);
-        foreach (string d in denied)
-        {
-            if (d == "gallery") NativeGallery.permissionGranted = false;
-            else if (Permissions.TryGetValue(d, out string p)) { AndroidJavaObject.DeniedPermissions.Add(p); if (d == "location") Input.location.isEnabledByUser = false; }
-            else Console.WriteLine("[host] unknown permission " + d);
-        }
+        foreach (string d in denied) SetPermission(d, false);
         Scenes.Register();
         Scenes.BuildBoot();
+    }
+
+    // The phone's answer for a permission, as its user sets it.
+    static void SetPermission(string name, bool granted)
+    {
+        if (name == "gallery") NativeGallery.permissionGranted = granted;
+        else if (Permissions.TryGetValue(name, out string p))
+        {
+            if (granted) AndroidJavaObject.DeniedPermissions.Remove(p); else AndroidJavaObject.DeniedPermissions.Add(p);
+            if (name == "location") Input.location.isEnabledByUser = granted;
+        }
+        else Console.WriteLine("[host] unknown permission " + name);
     }
 
     public static void Wait(float seconds)
@@ -50,10 +57,12 @@ public static class App
         switch (w[0])
         {
             case "wait": Wait(Number(w[1])); break;
-            case "click": if (!EventSystem.Click(w[1])) output.WriteLine("[host] nothing to click: " + w[1]); Wait(FrameTime); break;
+            case "click": if (!Pointer(w, 2, EventSystem.Click)) output.WriteLine("[host] nothing to click: " + w[1]); Wait(FrameTime); break;
             case "tap": Input.QueueTap(new Vector2(Number(w[1]), Number(w[2]))); Wait(2 * FrameTime); break;
             case "key": Input.QueueKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Wait(FrameTime); break;
-            case "drag": if (!EventSystem.Drag(w[1], new Vector2(Number(w[2]), Number(w[3])))) output.WriteLine("[host] nothing to drag: " + w[1]); Wait(FrameTime); break;
+            case "drag": if (!Pointer(w, 4, go => EventSystem.Drag(go, new Vector2(Number(w[2]), Number(w[3]))))) output.WriteLine("[host] nothing to drag: " + w[1]); Wait(FrameTime); break;
+            // the user changes a permission in the phone's settings, then comes back to the app
+            case "grant": case "revoke": SetPermission(w[1], w[0] == "grant"); Player.Focus(true); Wait(FrameTime); break;
             case "screen": output.Write(Screen()); break;
             case "quit": return false;
             default: output.WriteLine("[host] unknown command: " + w[0]); break;
@@ -68,41 +77,51 @@ public static class App
 
     static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
+    // Delivers to the N-th object of that name (word nAt) that a pointer reaches, in the order `screen` lists them;
+    // when N is left out, to the last one that takes it.
+    static bool Pointer(string[] w, int nAt, Func<GameObject, bool> deliver)
+    {
+        var shown = Views().Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<LabelFactory>())
+            .SelectMany(v => v.GetComponentsInChildren<Transform>())
+            .Where(t => t.name == w[1] && EventSystem.Reachable(t)).Select(t => t.gameObject).ToList();
+        if (w.Length <= nAt) return Enumerable.Reverse(shown).Any(deliver);
+        int n = int.Parse(w[nAt]);
+        return n >= 1 && n <= shown.Count && deliver(shown[n - 1]);
+    }
+
+    // The open views: the location, then the overlays.
+    static List<AbstractView> Views()
+    {
+        var controller = UnityEngine.Object.FindObjectOfType<ViewController>();
+        var views = new List<AbstractView>();
+        if (controller?.currentLocation != null) views.Add(controller.currentLocation);
+        if (controller != null) views.AddRange(controller.overlays);
+        return views;
+    }
+
     // The open views, with the texts and buttons they show.
     public static string Screen()
     {
         var controller = UnityEngine.Object.FindObjectOfType<ViewController>();
         var text = new System.Text.StringBuilder();
         if (controller == null) return "no views\n";
-        var views = new List<AbstractView>();
-        if (controller.currentLocation != null) views.Add(controller.currentLocation);
-        views.AddRange(controller.overlays);
-        foreach (AbstractView view in views)
+        foreach (AbstractView view in Views())
         {
             text.AppendLine((view == controller.currentLocation ? "location " : "overlay ") + view.GetType().Name);
             foreach (Component c in view.GetComponentsInChildren<Component>())
             {
-                if (Clipped(c.transform)) continue;
+                if (EventSystem.Clipped(c.transform)) continue;
                 if (c is Button b && b.IsInteractable()) text.AppendLine("  button " + b.name);
                 if (c is TimelineRenderer r) text.AppendLine("  chapter bar: " + string.Join(" ", r.GetComponentsInChildren<RawImage>().Select(i => i.name)));
                 string shown = c is TMP_Text t ? t.text : c is Text u ? u.text : null;
                 if (!string.IsNullOrEmpty(shown)) text.AppendLine("  " + c.name + ": " + shown.Replace("\n", " / "));
             }
         }
-        // The AR labels and hotspots over the camera view, while shown (not scaled to zero or faded out).
-        foreach (TMP_Text t in UnityEngine.Object.FindObjectsOfType<LabelFactory>().SelectMany(f => f.GetComponentsInChildren<TMP_Text>()))
-            if (t.transform.lossyScale.x != 0 && (t.GetComponentInParent<CanvasGroup>()?.alpha ?? 1) > 0) text.AppendLine("AR label " + t.text);
+        // The AR labels and hotspots over the camera view, while shown (on the screen, not scaled to zero or faded out).
+        foreach (LabelFactory f in UnityEngine.Object.FindObjectsOfType<LabelFactory>())
+            foreach (TMP_Text t in f.GetComponentsInChildren<TMP_Text>())
+                if (t.transform.lossyScale.x != 0 && (t.GetComponentInParent<CanvasGroup>()?.alpha ?? 1) > 0
+                    && ((RectTransform)f.transform).rect.Contains(t.transform.position - f.transform.position)) text.AppendLine("AR label " + t.text);
         return text.ToString();
-    }
-
-    // Outside the rect of a RectMask2D above it (e.g. the cards beside the current one in a scroll).
-    static bool Clipped(Transform t)
-    {
-        for (Transform p = t.parent; p != null; p = p.parent)
-        {
-            Vector3 d = t.position - p.position;
-            if (p.GetComponent<RectMask2D>() != null && !((RectTransform)p).rect.Contains(new Vector2(d.x, d.y))) return true;
-        }
-        return false;
     }
 }

@@ -15,6 +15,7 @@ public static partial class Scenes
         var factory = IxPart(responder.transform, "ARLabels", true, typeof(Canvas)).AddComponent<LabelFactory>();
         ((RectTransform)factory.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         var hotspot = IxPart(prefabs.transform, "Hotspot", true);
+        IxTopLeft(hotspot);
         IxPart(IxPart(hotspot.transform, "Button", true, typeof(Image), typeof(Button)).transform, "TextMeshPro Text", true, typeof(TextMeshProUGUI));
         factory.labelPrefab = label;
         factory.hotspotPrefab = hotspot.AddComponent<HotspotHelper>();
@@ -85,10 +86,14 @@ public static partial class Scenes
     static LabelHelper IxLabel(string name, bool line)
     {
         var go = IxPart(prefabs.transform, name, true, typeof(CanvasGroup));
+        IxTopLeft(go);
         IxPart(go.transform, "LabelText", true, typeof(TextMeshProUGUI));
         if (line) IxPart(go.transform, "DiagonalLine", true, typeof(Image));
         return go.AddComponent<LabelHelper>();
     }
+
+    // Anchored at the canvas's top left corner, where the label and hotspot helpers count their screen positions from.
+    static void IxTopLeft(GameObject go) => ((RectTransform)go.transform).anchorMin = ((RectTransform)go.transform).anchorMax = new Vector2(0, 1);
 
     static GameObject IxPart(Transform parent, string name, bool ui, params Type[] components)
     {

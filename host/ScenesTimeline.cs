@@ -47,6 +47,7 @@ public static partial class Scenes
         arrow.transform.localScale = 0.05f * Vector3.one;
         Set(cord.AddComponent<ArtefactCord>(), ("targetCamera", Camera.main), ("arrowIndicator", arrow.transform));
         cord.SetActive(true);
+        Set(cord.GetComponent<ArtefactCord>(), ("target", null), ("targetCollider", null)); // empty in the scene, as its Update expects
 
         ARModeButtons();
     }

@@ -43,45 +43,43 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() { return pointerOverUI; }
         public bool IsPointerOverGameObject(int pointerId) { return pointerOverUI; }
 
-        // Stand-in only (host `click NAME`): a click on the active object of that name, delivered as Unity's
-        // input module does to the nearest object up its parents that handles clicks (Button.onClick, IPointerClickHandler).
-        public static bool Click(string name)
+        // Stand-in only (host `click NAME [N]`): a click on that object, delivered as Unity's input module does to the nearest
+        // object up its parents that handles clicks (Button.onClick, IPointerClickHandler); false when nothing there takes it.
+        public static bool Click(GameObject go)
         {
-            foreach (var go in Candidates(name))
+            var target = Handler<IPointerClickHandler>(go);
+            if (target == null) return false;
+            var data = NewData(go, Input.mousePosition);
+            bool delivered = false;
+            foreach (var h in Handlers<IPointerClickHandler>(target))
             {
-                var target = Handler<IPointerClickHandler>(go);
-                if (target == null) continue;
-                var data = NewData(go, Input.mousePosition);
-                bool delivered = false;
-                foreach (var h in Handlers<IPointerClickHandler>(target))
-                {
-                    if (h is Selectable s && !s.IsInteractable()) continue;
-                    h.OnPointerClick(data);
-                    delivered = true;
-                }
-                if (delivered) return true;
+                if (h is Selectable s && !s.IsInteractable()) continue;
+                Execute(() => h.OnPointerClick(data));
+                delivered = true;
             }
-            return false;
+            return delivered;
         }
 
-        // Stand-in only (host `drag NAME DX DY`): begin, one drag step by delta (screen pixels, y up), end.
-        public static bool Drag(string name, Vector2 delta)
+        // Stand-in only (host `drag NAME DX DY [N]`): begin, one drag step by delta (screen pixels, y up), end.
+        public static bool Drag(GameObject go, Vector2 delta)
         {
-            foreach (var go in Candidates(name))
-            {
-                var target = Handler<IDragHandler>(go);
-                if (target == null) continue;
-                var start = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
-                var data = NewData(go, start);
-                foreach (var h in Handlers<IBeginDragHandler>(target)) h.OnBeginDrag(data);
-                data.position = start + delta;
-                data.delta = delta;
-                foreach (var h in Handlers<IDragHandler>(target)) h.OnDrag(data);
-                data.delta = Vector2.zero;
-                foreach (var h in Handlers<IEndDragHandler>(target)) h.OnEndDrag(data);
-                return true;
-            }
-            return false;
+            var target = Handler<IDragHandler>(go);
+            if (target == null) return false;
+            var start = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+            var data = NewData(go, start);
+            foreach (var h in Handlers<IBeginDragHandler>(target)) Execute(() => h.OnBeginDrag(data));
+            data.position = start + delta;
+            data.delta = delta;
+            foreach (var h in Handlers<IDragHandler>(target)) Execute(() => h.OnDrag(data));
+            data.delta = Vector2.zero;
+            foreach (var h in Handlers<IEndDragHandler>(target)) Execute(() => h.OnEndDrag(data));
+            return true;
+        }
+
+        // As in Unity's event execution: an exception in a handler is logged and the app goes on.
+        static void Execute(System.Action handler)
+        {
+            try { handler(); } catch (System.Exception e) { Debug.LogException(e); }
         }
 
         static PointerEventData NewData(GameObject go, Vector2 position)
@@ -89,18 +87,11 @@ namespace UnityEngine.EventSystems
             return new PointerEventData(current) { position = position, pointerEnter = go };
         }
 
-        // Active objects with that name that a pointer can hit, newest first.
-        static List<GameObject> Candidates(string name)
+        // Stand-in only: whether a pointer can hit the object: active, under no disabled canvas or CanvasGroup with
+        // blocksRaycasts off, and not clipped away.
+        public static bool Reachable(Transform t)
         {
-            var list = new List<GameObject>();
-            foreach (var t in Object.FindObjectsOfType<Transform>())
-                if (t.name == name && t.gameObject.activeInHierarchy && Raycastable(t)) list.Insert(0, t.gameObject);
-            return list;
-        }
-
-        // A disabled canvas or a CanvasGroup with blocksRaycasts off above the object hides it from the pointer.
-        static bool Raycastable(Transform t)
-        {
+            if (!t.gameObject.activeInHierarchy || Clipped(t)) return false;
             for (; t != null; t = t.parent)
             {
                 var canvas = t.GetComponent<Canvas>();
@@ -109,6 +100,17 @@ namespace UnityEngine.EventSystems
                     if (g.enabled && !g.blocksRaycasts) return false;
             }
             return true;
+        }
+
+        // Stand-in only: outside the rect of a RectMask2D above it (e.g. the cards beside the current one in a scroll).
+        public static bool Clipped(Transform t)
+        {
+            for (Transform p = t.parent; p != null; p = p.parent)
+            {
+                Vector3 d = t.position - p.position;
+                if (p.GetComponent<RectMask2D>() != null && !((RectTransform)p).rect.Contains(new Vector2(d.x, d.y))) return true;
+            }
+            return false;
         }
 
         static GameObject Handler<T>(GameObject go) where T : class

@@ -83,6 +83,18 @@ namespace UnityEngine
                 if (!c._destroyed && type.IsInstanceOfType(c) && c._gameObject.activeInHierarchy) yield return c;
         }
 
+        // Stand-in only (host `grant`/`revoke`): the app comes back to the front; OnApplicationFocus to every active script.
+        public static void Focus(bool hasFocus)
+        {
+            foreach (var c in s_comps.ToArray())
+            {
+                if (!c._enabledCalled || c._destroyed) continue;
+                for (var t = c.GetType(); t != null; t = t.BaseType)
+                    if (t.GetMethod("OnApplicationFocus", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(bool) }, null) is MethodInfo m)
+                    { Guard(() => m.Invoke(c, new object[] { hasFocus })); break; }
+            }
+        }
+
         static void Guard(Action a)
         {
             try { a(); } catch (Exception e) { Debug.LogException(e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e); }

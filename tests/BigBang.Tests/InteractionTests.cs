@@ -43,7 +43,9 @@ public class InteractionTests
     }
 
     static Transform Pin => GameObject.Find("Earth").transform.Find("LocationTrigger(Clone)");
-    static string[] ARLabels(AppDriver app) => app.Screen.Split('\n').Where(l => l.StartsWith("AR label ")).Select(l => l.Substring(9)).ToArray();
+    // The AR labels shown (not scaled to zero or faded out), on the screen or beside it, as the particles drift at random.
+    static string[] ARLabels() => Find<LabelFactory>().GetComponentsInChildren<TMPro.TMP_Text>()
+        .Where(t => t.transform.lossyScale.x != 0 && (t.GetComponentInParent<CanvasGroup>()?.alpha ?? 1) > 0).Select(t => t.text).ToArray();
     static int Count(AppDriver app, string e) => app.Log.Count(l => l == "Log: Triggering event: " + e);
 
     // Steps frames until the condition holds (fails after max seconds).
@@ -167,10 +169,10 @@ public class InteractionTests
             app.Do("tap 540 1200").Wait(0.5f);
             Assert.True(Views.IsOverlayOpen<ViewLabel>());
             Assert.True((ActorPool.FindActor<Blackwhite>() as Blackwhite).enabled);
-            Assert.Equal(new[] { Text("TapInteractionQuark"), Text("TapInteractionGluon") }, ARLabels(app));
+            Assert.Equal(new[] { Text("TapInteractionQuark"), Text("TapInteractionGluon") }, ARLabels());
             app.Wait(2.6f);
             Assert.False(Views.IsOverlayOpen<ViewLabel>());
-            Assert.Empty(ARLabels(app));
+            Assert.Empty(ARLabels());
             app.Do("tap 540 200").Wait(0.5f);
             Assert.False(Views.IsOverlayOpen<ViewLabel>());
         }
@@ -178,7 +180,7 @@ public class InteractionTests
         {
             Until(app, () => Triggered(app, "ShowProtoDisk"));
             app.Do("tap 540 960").Wait(0.5f);
-            Assert.Equal(new[] { Text("ARLabelSecondGenStar"), Text("ARLabelProtoDisk") }, ARLabels(app));
+            Assert.Equal(new[] { Text("ARLabelSecondGenStar"), Text("ARLabelProtoDisk") }, ARLabels());
             app.Wait(2.6f);
             Assert.False(Views.IsOverlayOpen<ViewLabel>());
             Assert.Empty(Errors(app));
@@ -195,7 +197,7 @@ public class InteractionTests
         {
             Views.OpenOverlay<ViewLabel>(new LabelData(phase, null), false);
             app.Wait(0.5f);
-            Assert.Equal(keys.Split(' ').Select(Text), ARLabels(app));
+            Assert.Equal(keys.Split(' ').Select(Text), ARLabels());
             app.Wait(3);
         }
     }
@@ -208,21 +210,21 @@ public class InteractionTests
             Until(app, () => Find<FirstGenStar>() != null);
             Find<FirstGenStar>().prepareHotspot();
             app.Wait(0.2f);
-            Assert.Equal(new[] { Text("ARLabelExplode") }, ARLabels(app));
+            Assert.Equal(new[] { Text("ARLabelExplode") }, ARLabels());
             app.Do("click _buttonPause");
-            Assert.Empty(ARLabels(app));
+            Assert.Empty(ARLabels());
             app.Do("click _buttonPause");
-            Assert.Equal(new[] { Text("ARLabelExplode") }, ARLabels(app));
+            Assert.Equal(new[] { Text("ARLabelExplode") }, ARLabels());
             app.Do("click Button").Wait(0.2f);
-            Assert.Empty(ARLabels(app));
+            Assert.Empty(ARLabels());
         }
         using (var app = Chapter(5))
         {
-            Until(app, () => ARLabels(app).Contains(Text("ARLabelEarth")));
+            Until(app, () => ARLabels().Contains(Text("ARLabelEarth")));
             app.Do("click _buttonPause");
-            Assert.Empty(ARLabels(app));
+            Assert.Empty(ARLabels());
             app.Do("click _buttonPause");
-            Assert.Contains(Text("ARLabelMars"), ARLabels(app));
+            Assert.Contains(Text("ARLabelMars"), ARLabels());
             Until(app, () => Triggered(app, "WaitForTap"));
             TapAt(app, Pin.position);
             Until(app, () => Triggered(app, "InteractionStart"), 2);

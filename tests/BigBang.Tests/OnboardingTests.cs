@@ -21,7 +21,7 @@ public class OnboardingTests
             Assert.Equal(typeof(ViewOnBoarding), Location);
             Assert.Contains("button _buttonNext", app.Screen);
             Assert.DoesNotContain("button _buttonPrev", app.Screen);
-            app.Do("click _buttonNext").Wait(0.5f).Do("click _buttonNext").Wait(0.5f).Do("click _buttonNext").Wait(0.5f);
+            app.Do("click _buttonNext").Wait(0.5f).Do("click _buttonNext").Wait(0.5f).Do("click _buttonYes").Do("click _buttonNext").Wait(0.5f);
             Assert.Contains("button _buttonPrev", app.Screen);
             Assert.DoesNotContain("button _buttonNext", app.Screen);
             Assert.Contains("Would you like subtitles?", app.Screen);
@@ -60,21 +60,27 @@ public class OnboardingTests
         Assert.Contains("Big Bang AR needs your camera", app.Screen);
         app.Do("click _buttonSettings");
         Assert.Contains(app.Log, l => l.Contains("startActivity"));
-        AndroidJavaObject.DeniedPermissions.Remove("android.permission.CAMERA");
-        app.Wait(1);
+        app.Do("grant camera").Wait(1);
         Assert.Equal(typeof(ViewLogo), Location);
     }
 
     [Fact]
-    public void ThePermissionViewAsksTheSettingsAndOnceGrantedWelcomesBack()
+    public void ThePermissionViewAsksTheSettingsAndOnceGrantedWelcomesBackAlsoWhenTakenDuringTheStory()
     {
         using var app = Returning("camera").Wait(6.5f);
         Assert.Equal(typeof(ViewPermission), Location);
         app.Do("click _buttonSettings").Wait(1);
         Assert.Contains(app.Log, l => l.Contains("startActivity"));
         Assert.Equal(typeof(ViewPermission), Location);
-        AndroidJavaObject.DeniedPermissions.Remove("android.permission.CAMERA");
-        app.Wait(1);
+        app.Do("grant camera").Wait(1);
+        Assert.Equal(typeof(ViewWelcomeBack), Location);
+
+        app.Do("click _buttonContinue").Wait(1).Do("click _buttonReplay").Wait(2);
+        Assert.Equal(typeof(ViewMain), Location);
+        app.Do("revoke camera").Wait(1);
+        Assert.Equal(typeof(ViewPermission), Location);
+        Assert.False(Views.IsOverlayOpen<ViewTimeline>());
+        app.Do("click _buttonSettings").Do("grant camera").Wait(1);
         Assert.Equal(typeof(ViewWelcomeBack), Location);
         Assert.Empty(app.Errors);
     }

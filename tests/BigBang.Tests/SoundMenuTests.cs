@@ -42,7 +42,7 @@ public class SoundMenuTests
             }
             app.Do("click _buttonSubtitles").Wait(1).Do("click _buttonOn").Do("click _buttonBack").Wait(1);
             app.Do("click _buttonLanguages").Wait(1).Do("click _buttonGerman").Do("key Escape").Wait(1);
-            app.Do("click _toggleSound");
+            app.Do("click _toggleSound").Do("click _buttonSpace");
             Assert.Equal(0f, AudioListener.volume);
             Assert.Contains("_textTitle: Menü", app.Screen);
             Assert.Contains("Log: [Analytics] screen Menu (Menu)", app.Log);
@@ -56,6 +56,7 @@ public class SoundMenuTests
             Assert.Equal("de", LocalisationController.instance.currentLanguage);
             Assert.True(ApplicationController.Instance.SubtitlesEnabled);
             Assert.Equal(0f, AudioListener.volume);
+            Assert.Equal(0, ApplicationController.Instance.ARMode);
         }
         LocalisationController.instance.currentLanguage = "en";
         AudioListener.volume = 1;

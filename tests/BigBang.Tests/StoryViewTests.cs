@@ -180,10 +180,10 @@ public class StoryViewTests
         Assert.NotEmpty(cards);
         foreach (InfoCard card in cards) Assert.Contains("_text: " + Text(card.ButtonText), app.Screen);
 
-        app.Do("click _buttonQuestion(Clone)").Wait(1);
+        app.Do("click _buttonQuestion(Clone) 1").Wait(1);
         Assert.Equal(typeof(ViewDiscoverContent), Location);
-        Assert.Contains("_textTitle: " + Text(cards[^1].Title), app.Screen);
-        Assert.Contains("_textBody: " + Text(cards[^1].BodyText).Replace("\n", " / "), app.Screen);
+        Assert.Contains("_textTitle: " + Text(cards[0].Title), app.Screen);
+        Assert.Contains("_textBody: " + Text(cards[0].BodyText).Replace("\n", " / "), app.Screen);
         app.Do("click _buttonCern").Do("click _buttonGoogle");
         Assert.Contains("Log: [Application] OpenURL https://home.cern", app.Log);
         Assert.Contains("Log: [Application] OpenURL https://artsandculture.google.com", app.Log);

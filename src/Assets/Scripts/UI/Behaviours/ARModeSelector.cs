@@ -82,7 +82,7 @@ public sealed class ARModeSelector : MonoBehaviour
 	{
 		Singleton<ApplicationController>.Instance.SetARMode( 0 );
 		SetActive( GetImageForMode( 0 ) );
-		FindObjectOfType<ARFeed>().SetARBackgroundMode( 0 );
+		FindObjectOfType<ARFeed>()?.SetARBackgroundMode( 0 );
 		Singleton<SoundController>.Instance.PlayUISound( _audio.GetClip() );
 	}
 
@@ -91,7 +91,7 @@ public sealed class ARModeSelector : MonoBehaviour
 	{
 		Singleton<ApplicationController>.Instance.SetARMode( 1 );
 		SetActive( GetImageForMode( 1 ) );
-		FindObjectOfType<ARFeed>().SetARBackgroundMode( 1 );
+		FindObjectOfType<ARFeed>()?.SetARBackgroundMode( 1 );
 		Singleton<SoundController>.Instance.PlayUISound( _audio.GetClip() );
 	}
 
@@ -100,7 +100,7 @@ public sealed class ARModeSelector : MonoBehaviour
 	{
 		Singleton<ApplicationController>.Instance.SetARMode( 2 );
 		SetActive( GetImageForMode( 2 ) );
-		FindObjectOfType<ARFeed>().SetARBackgroundMode( 2 );
+		FindObjectOfType<ARFeed>()?.SetARBackgroundMode( 2 );
 		Singleton<SoundController>.Instance.PlayUISound( _audio.GetClip() );
 	}
 }
