@@ -84,6 +84,17 @@ public class SoundMenuTests
         LocalisationController.instance.currentLanguage = "en";
     }
 
+    // The French 3_2 outlasts its episode's 10 s wait: the next episode waits for that voice-over, and the story moves on.
+    [Fact]
+    public void AVoiceOverOutlastingItsEpisodesWaitIsWaitedForAndTheStoryMovesOn()
+    {
+        using var app = Returning(settings: ",\"keyLanguage\":\"fr\",\"keyLastChapter\":1");
+        app.Do("click _buttonContinue").Wait(1).Do("click _buttonReplay").Wait(30);
+        var timeline = Object.FindObjectOfType<Timeline>();
+        Assert.Same(timeline.GetPlayheadChapter(2), timeline.GetCurrentChapter());
+        Assert.Empty(app.Errors);
+    }
+
     [Fact]
     public void ChapterSoundsLoadPlayLoopFadeDimAndFollowPositionsAndActors()
     {

@@ -112,10 +112,10 @@ namespace SoundLib
 			float progress = Mathf.Clamp01(audioSource.time/audioSource.clip.length);
 			if(progress >= 0.99f)
 			{
+				ActorPool.DestroyActor (this);
 				if(eventData != null){
 					eventData.parentEpisode.OnEventComplete(eventData.uid);
 				}
-				ActorPool.DestroyActor (this);
 			}
 		}
 
