@@ -63,4 +63,30 @@ public class StoryTests
         Assert.False(timeline.IsPaused());
         Assert.Equal(new[] { "mark" }, marks);
     }
+
+    // While only an interaction holds the story the playhead goes on (the voice-over plays on); the user's
+    // pause inside the interaction holds it, and going back to the interaction lets it go on.
+    [Fact]
+    public void ThePlayheadGoesOnDuringAnInteractionButNotDuringTheUsersPause()
+    {
+        using var app = new AppDriver();
+        Resources.Register("StoryTest/Held", AppDriver.Chapter(AppDriver.Event("Hold")));
+        var go = new GameObject("Timeline");
+        go.SetActive(false);
+        var timeline = go.AddComponent<Timeline>();
+        Scenes.Set(timeline, ("_chapterFolder", "StoryTest"), ("_chapterNames", new[] { "Held" }), ("_firstPlayheadChapter", 0), ("_starFaceChapterName", "Held"));
+        go.SetActive(true);
+
+        timeline.StartOnboarding(false);
+        timeline.Pause(Timeline.PauseType.Interaction);
+        app.Wait(1);
+        float time = timeline.GetPlayheadTime();
+        Assert.InRange(time, 0.9f, 1.1f);
+        timeline.PauseInteraction();
+        app.Wait(1);
+        Assert.Equal(time, timeline.GetPlayheadTime());
+        timeline.ResumeInteraction(Timeline.PauseType.Timeline);
+        app.Wait(1);
+        Assert.InRange(timeline.GetPlayheadTime(), time + 0.9f, time + 1.1f);
+    }
 }

@@ -104,7 +104,7 @@ public class Timeline : MonoBehaviour
 			StartPlayheadChapter();
 		}
 
-		if (!mPaused && mCurrentChapter != null)
+		if ((!mPaused || mPauseType == PauseType.Interaction) && mCurrentChapter != null)
 		{
 			mChapterTime += Time.deltaTime;
 		}
