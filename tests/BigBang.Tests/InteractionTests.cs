@@ -141,7 +141,8 @@ public class InteractionTests
         using (var app = Chapter(3))
         {
             Until(app, () => Views.IsOverlayOpen<ViewInteraction>());
-            app.Do("click _raycastTarget").Wait(0.5f);
+            // pause, then pause again resumes the interaction
+            app.Do("click _buttonPause").Do("click _buttonPause").Do("click _raycastTarget").Wait(0.5f);
             Assert.True(Triggered(app, "InteractionStop"));
             Assert.DoesNotContain("Log: auto complete", app.Log);
         }

@@ -51,8 +51,8 @@ public abstract class BaseInteraction : MonoBehaviour
         return transform.TransformPoint(pos);
     }
 
-    public virtual void Pause() { }
-    public virtual void Resume() { }
+    public virtual void Pause() { _paused = true; }
+    public virtual void Resume() { _paused = false; }
 
     protected virtual void LateUpdate()
     {
