@@ -126,10 +126,12 @@ public class InteractionTests
         Until(app, () => Views.IsOverlayOpen<ViewInteraction>());
         app.Wait(1).Do("click _buttonPause");
         Assert.True(Find<ViewInteraction>().IsPaused());
+        Assert.False(Field<bool>(Find<ViewHints>(), "_visible"));
         app.Wait(14);
         Assert.Equal(1, Count(app, "InteractionStop"));
         app.Do("click _buttonPause");
         Assert.False(Find<ViewInteraction>().IsPaused());
+        Assert.True(Field<bool>(Find<ViewHints>(), "_visible"));
         Until(app, () => app.Log.Contains("Log: auto complete"), 5.5f);
         Until(app, () => Count(app, "InteractionStop") == 2, 6.5f);
         Assert.Empty(Errors(app));

@@ -29,6 +29,7 @@ public class ViewHints : AbstractView
 
 		EventManager.StartListening("Pause", OnPause);
 		EventManager.StartListening("Resume", OnResume);
+		EventManager.StartListening("InteractionResume", OnResume);
 	}
 
 	protected override void OnShowStart(object data = null)
@@ -54,6 +55,7 @@ public class ViewHints : AbstractView
 
 		EventManager.StopListening("Pause", OnPause);
 		EventManager.StopListening("Resume", OnResume);
+		EventManager.StopListening("InteractionResume", OnResume);
 
 		float duration = this._animation.Play("HintHide");
 		// Wait for animation to complete.
