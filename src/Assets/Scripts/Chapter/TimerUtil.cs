@@ -31,7 +31,7 @@ public static class TimerUtil
         // the value as displayed: thousands grouped, no needless decimals
         public string GetValue()
         {
-            return value.ToString("#,0.##");
+            return double.Parse(value.ToString()).ToString("#,0.##");
         }
     }
 }
