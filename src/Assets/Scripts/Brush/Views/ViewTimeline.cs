@@ -221,7 +221,7 @@ public class ViewTimeline : AbstractView, IBeginDragHandler, IDragHandler, IEndD
     protected void Update ()
     {
         if(!_timeline.IsPaused() && !DG.Tweening.DOTween.IsTweening(this, true)) {
-            _time = _timeline.GetPlayheadTime();
+            _time = Mathf.Min(_timeline.GetPlayheadTime(), _timeline.GetPlayheadChapterStartTime(_timeline.GetPlayheadChapterCount()));
             UpdateTime();
         }
         _timelineRenderer.Render(_time);
