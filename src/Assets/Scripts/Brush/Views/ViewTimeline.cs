@@ -80,6 +80,7 @@ public class ViewTimeline : AbstractView, IBeginDragHandler, IDragHandler, IEndD
         var list = new System.Collections.Generic.List<Chapter>(chapters);
         list.Add(chapters[chapters.Length-1]);
         _timelineRenderer.Setup(list);
+        _scrollSFX.Setup(chapters);
 
 		// add button events
         _buttonPause.onClick.AddListener(HandlePausePressed);
@@ -238,6 +239,8 @@ public class ViewTimeline : AbstractView, IBeginDragHandler, IDragHandler, IEndD
         {
             _time = value;
             _timelineRenderer.Render(_time);
+            if(_sfxEnabled)
+                _scrollSFX.time = _time;
         }
     }
     
