@@ -36,6 +36,7 @@ public static partial class Scenes
             ("_containerChevron", chevron.transform), ("_animationChevron", chevron.AddComponent<ViewAnimationController>()),
             ("_promptTextGroup", prompt.GetComponent<CanvasGroup>()),
             ("_imagePreview", StoryChild(hud, "_imagePreview", typeof(CanvasGroup), typeof(RawImage)).AddComponent<ComponentCameraPreview>()));
+        Buttons(hud, "_buttonCamera", "_buttonPause", "_buttonChapters");
 
         // Title card: index, title, description and time; no call to action
         var title = ViewPrefab<ViewChapterTitle>(views);
@@ -51,27 +52,32 @@ public static partial class Scenes
         StorySize(selection, 1080, 1920);
         foreach (string name in new[] { "_buttonPlay", "_buttonReplay", "_buttonNext", "_buttonPrev" })
         {
-            var button = StoryChild(selection, name, typeof(Button));
-            button.AddComponent<DisableButton>();
-            Set(selection, name, button.GetComponent<Button>());
+            var button = UIButton(selection, name);
+            button.gameObject.AddComponent<DisableButton>();
+            Set(selection, name, button);
         }
+        Buttons(selection, "_buttonClose", "_buttonMenu");
         var chapters = StoryChild(selection, "_chapterScroll", typeof(RectMask2D)).AddComponent<ChapterHorizontalScroll>();
         StorySize(chapters, 1080, 1200);
         var content = StoryChild(chapters, "_content");
         StorySize(content.transform, 1080, 1200);
-        Set(chapters, ("_prefab", StoryChild(prefabs.transform, "ChapterCard").AddComponent<ComponentChapterTitle>()),
+        var chapterCard = StoryChild(prefabs.transform, "ChapterCard").AddComponent<ComponentChapterTitle>();
+        Set(chapterCard, "_buttonCTA", UIButton(chapterCard, "_buttonCTA"));
+        Set(chapters, ("_prefab", chapterCard),
             ("_viewport", chapters.transform), ("_content", content.transform));
         Set(selection, ("_chapterScroll", chapters), ("_timelineScrollAudio", scroll),
             ("_chapterStarSelfie", Resources.Load<ChapterSO>("Chapters/StarFace")));
 
         // Discover: a question button prefab, filled per info card; the CERN and Google links
-        var question = StoryChild(prefabs.transform, "_buttonQuestion", typeof(Button)).AddComponent<ComponentQuestion>();
+        var question = UIButton(prefabs.transform, "_buttonQuestion").gameObject.AddComponent<ComponentQuestion>();
         Set(question, "_button", question.GetComponent<Button>());
         Set(ViewPrefab<ViewDiscoverQuestions>(views), "_prefabQuestion", question);
+        Buttons(ViewPrefab<ViewDiscoverQuestions>(views), "_buttonBack");
         var discover = ViewPrefab<ViewDiscoverContent>(views);
+        Buttons(discover, "_buttonBack");
         foreach (var (name, key, url) in new[] { ("_buttonCern", "LinkCern", "https://home.cern"), ("_buttonGoogle", "LinkGoogle", "https://artsandculture.google.com") })
         {
-            var go = StoryChild(discover, name, typeof(Button));
+            var go = UIButton(discover, name).gameObject;
             var link = go.AddComponent<ComponentLink>();
             Set(link, ("_button", go.GetComponent<Button>()), ("_text", StoryChild(go.transform, "_text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>()));
             link.Setup(new Link { Name = key, Url = url });
