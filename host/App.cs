@@ -81,7 +81,7 @@ public static class App
     // when N is left out, to the last one that takes it.
     static bool Pointer(string[] w, int nAt, Func<GameObject, bool> deliver)
     {
-        var shown = Views().Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<LabelFactory>())
+        var shown = Views(UnityEngine.Object.FindObjectOfType<ViewController>()).Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<LabelFactory>())
             .SelectMany(v => v.GetComponentsInChildren<Transform>())
             .Where(t => t.name == w[1] && EventSystem.Reachable(t)).Select(t => t.gameObject).ToList();
         if (w.Length <= nAt) return Enumerable.Reverse(shown).Any(deliver);
@@ -90,9 +90,8 @@ public static class App
     }
 
     // The open views: the location, then the overlays.
-    static List<AbstractView> Views()
+    static List<AbstractView> Views(ViewController controller)
     {
-        var controller = UnityEngine.Object.FindObjectOfType<ViewController>();
         var views = new List<AbstractView>();
         if (controller?.currentLocation != null) views.Add(controller.currentLocation);
         if (controller != null) views.AddRange(controller.overlays);
@@ -105,7 +104,7 @@ public static class App
         var controller = UnityEngine.Object.FindObjectOfType<ViewController>();
         var text = new System.Text.StringBuilder();
         if (controller == null) return "no views\n";
-        foreach (AbstractView view in Views())
+        foreach (AbstractView view in Views(controller))
         {
             text.AppendLine((view == controller.currentLocation ? "location " : "overlay ") + view.GetType().Name);
             foreach (Component c in view.GetComponentsInChildren<Component>())

@@ -45,9 +45,10 @@ public static partial class Scenes
         cord.SetActive(false);
         var arrow = Node(cord.transform, "Arrow", typeof(MeshRenderer));
         arrow.transform.localScale = 0.05f * Vector3.one;
-        Set(cord.AddComponent<ArtefactCord>(), ("targetCamera", Camera.main), ("arrowIndicator", arrow.transform));
+        var artefactCord = cord.AddComponent<ArtefactCord>();
+        Set(artefactCord, ("targetCamera", Camera.main), ("arrowIndicator", arrow.transform));
         cord.SetActive(true);
-        Set(cord.GetComponent<ArtefactCord>(), ("target", null), ("targetCollider", null)); // empty in the scene, as its Update expects
+        Set(artefactCord, ("target", null), ("targetCollider", null)); // empty in the scene, as its Update expects
 
         ARModeButtons();
     }

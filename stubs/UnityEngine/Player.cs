@@ -87,12 +87,8 @@ namespace UnityEngine
         public static void Focus(bool hasFocus)
         {
             foreach (var c in s_comps.ToArray())
-            {
-                if (!c._enabledCalled || c._destroyed) continue;
-                for (var t = c.GetType(); t != null; t = t.BaseType)
-                    if (t.GetMethod("OnApplicationFocus", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(bool) }, null) is MethodInfo m)
-                    { Guard(() => m.Invoke(c, new object[] { hasFocus })); break; }
-            }
+                if (c._enabledCalled && !c._destroyed && FindMethod(c.GetType(), "OnApplicationFocus", typeof(bool)) is MethodInfo m)
+                    Guard(() => m.Invoke(c, new object[] { hasFocus }));
         }
 
         static void Guard(Action a)
@@ -189,11 +185,12 @@ namespace UnityEngine
             }
         }
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        // A message by name, with these parameters (none when left out); a message name has one form.
+        internal static MethodInfo FindMethod(Type type, string name, params Type[] parameters)
         {
             if (s_methods.TryGetValue((type, name), out var m)) return m;
             for (var t = type; t != null && m == null; t = t.BaseType)
-                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
             return s_methods[(type, name)] = m;
         }
         static void Call(Component c, string name) => CallMessage(c, name);
