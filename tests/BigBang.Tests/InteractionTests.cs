@@ -115,6 +115,31 @@ public class InteractionTests
     }
 
     [Fact]
+    public void WithoutAHandTheStoryGoesOnAtTheTimeoutThenTheBlobFollowsTheHandAndInflatesIntoTheHeat()
+    {
+        using var app = Chapter1();
+        Until(app, () => app.Log.Contains("Log: Detecting hand"));
+        app.Wait(10.5f);
+        Input.QueueHold(new Vector2(300, 1400), 30);
+        app.Wait(1.5f);
+        var hand = Camera.main.WorldToScreenPoint(Find<MLTracker>().GetPosition());
+        Assert.True((new Vector2(hand.x, hand.y) - new Vector2(300, 1400)).magnitude < 20, hand.ToString());
+
+        Until(app, () => Triggered(app, "DissolveBlob"));
+        Assert.Equal(GoogleARCore.ARCoreBackgroundRenderer.Effect.HeatShimmer, Camera.main.GetComponent<GoogleARCore.ARCoreBackgroundRenderer>().m_EffectType);
+    }
+
+    [Fact]
+    public void HandPlacementExpandsTheStarAtAFistAfterTheHand()
+    {
+        using var app = Chapter1().Wait(2);
+        var placement = new GameObject("HandPlacement").AddComponent<HandPlacement>();
+        app.Do("tap 540 1200").Do("key F").Wait(1);
+        Assert.Equal(1f, placement.core.StarSize, 3);
+        Assert.False(placement.enabled);
+    }
+
+    [Fact]
     public void TapPlaysTheProtonInteractionTheAtomCompletesByItselfAndAPauseHoldsIt()
     {
         using var app = Particles();

@@ -71,6 +71,7 @@ public class HandPlacement : MonoBehaviour
                     core.centerPosition = target;
                     core.draw = true;
                     core.StarSize = 0.01f;
+                    mTargetFound = true;
                 }
             }
             else if (mTargetFound)

@@ -210,7 +210,7 @@ public class MLTracker : Actor{
 	{
 		string[] s_arr 	 = parameters.Split(':');
 		string  targetStr = s_arr[0].ToLower();
-		float timeout	  = float.Parse(s_arr[1]);
+		float timeout	  = float.Parse(s_arr[1], System.Globalization.CultureInfo.InvariantCulture);
 
 		DetectTimeout  = timeout;
 		if(targetStr == "hand" || targetStr == "palm")
@@ -270,7 +270,7 @@ public class MLTracker : Actor{
 
 		mStatus		  = (DetectTarget)finder.getDetectionStatus(out mHandPos);
 		mHandBoundary = finder.getHandBoundary ();
-		if (DetectTarget.No != activeTarget && Time.time - mDetectTime > DetectTimeout)
+		if (detectEventData != null && DetectTarget.No != activeTarget && Time.time - mDetectTime > DetectTimeout)
 		{
 			mStatus	  	  = activeTarget;
 			mHandPos	  = new Vector3(0.5f*Screen.width,0.25f*Screen.height);

@@ -217,7 +217,7 @@ public class ARFeed : Actor {
 	}
 
 	public void enableHeatEffect() {
-		mARVideo.enableFogEffectNow();
+		mARVideo.enableHeatEffect();
 	}
 
 	public void triggerRippleOnce() {
