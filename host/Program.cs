@@ -19,7 +19,8 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            if (!App.Command(line, Console.Out)) break;
+            try { if (!App.Command(line, Console.Out)) break; }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is OverflowException || e is ArgumentException) { Console.WriteLine("[host] bad command: " + line); }
         }
         return 0;
     }

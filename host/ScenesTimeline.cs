@@ -211,8 +211,8 @@ public static partial class Scenes
             for (int x = 0; x < n; x++, t += 6)
             {
                 int a = y * (n + 1) + x, b = a + n + 1;
-                triangles[t] = a; triangles[t + 1] = b; triangles[t + 2] = a + 1;
-                triangles[t + 3] = a + 1; triangles[t + 4] = b; triangles[t + 5] = b + 1;
+                triangles[t] = a; triangles[t + 1] = a + 1; triangles[t + 2] = b;
+                triangles[t + 3] = a + 1; triangles[t + 4] = b + 1; triangles[t + 5] = b;
             }
         return new Mesh { name = "Sphere", vertices = vertices, uv = uv, triangles = triangles };
     }
