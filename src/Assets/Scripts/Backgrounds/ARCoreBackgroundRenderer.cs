@@ -251,7 +251,7 @@ namespace GoogleARCore
 				}else if ( m_EffectType == Effect.Background ){
 	
 					if (mForceMixBackground){
-						if (m_ActualEffect != Effect.BackgroundMix ){
+						if (prev != Effect.BackgroundMix ){
 							effectScalar = 0f;
 						}
 						
@@ -556,7 +556,7 @@ namespace GoogleARCore
 			else
 				mLastPos = Vector2.Lerp(mLastPos, pos, 0.95f);
 
-			Vector2 refpos = pos * new Vector2 (1f / Screen.width, 1f / Screen.height);
+			Vector2 refpos = mLastPos * new Vector2 (1f / Screen.width, 1f / Screen.height);
 
 			m_ClearMaterial.SetVector ("_speckPos", refpos);
 			m_SpaceMaterial.SetVector ("_speckPos", refpos);
@@ -767,6 +767,7 @@ namespace GoogleARCore
 			mARBackgroundTarget = 0f;
 			
 			mFlowRatio = 0f;
+			SetOpticalFlowEnabled (false);
 			mFlowTarget = -1f;
 			
 			mUseFadeoutMat = true;
@@ -797,6 +798,7 @@ namespace GoogleARCore
 			mARBackgroundTarget = 0f;
 			
 			mFlowRatio = 0f;
+			SetOpticalFlowEnabled (false);
 			mFlowTarget = -1f;
 			
 			mUseFadeoutMat = true;
@@ -829,6 +831,7 @@ namespace GoogleARCore
 			mARBackgroundTarget = 0f;
 			
 			mFlowRatio = 0f;
+			SetOpticalFlowEnabled (false);
 			mFlowTarget = -1f;
 			
 			mUseFadeoutMat = true;
@@ -1062,7 +1065,8 @@ namespace GoogleARCore
 		private void Disable()
 		{
 
-			_renderTarget.Release ();
+			if (_renderTarget != null)
+				_renderTarget.Release ();
 			
 			if (m_CommandBuffer != null)
 			{
