@@ -267,12 +267,13 @@ public class SolarSystem : Actor
         // Service didn't initialize in 10 seconds
         if (maxWait < 1)
         {
+            Input.location.Stop();
             spawnPinAtDefaultPosition();
             yield break;
         }
 
         // Connection has failed
-        if (Input.location.status == LocationServiceStatus.Failed)
+        if (Input.location.status != LocationServiceStatus.Running)
         {
             spawnPinAtDefaultPosition();
             yield break;
@@ -354,6 +355,14 @@ public class SolarSystem : Actor
         EventManager.StopListening("HideEarthSpinUI", HideEarthSpinUI);
         EventManager.StopListening("SwitchToModernSound", SwitchToModernSound);
         EventManager.StopListening("DisablePinSwipe", DisablePinSwipe);
+    }
+
+    /// <summary>
+    /// Stop waiting for a pending location permission answer
+    /// </summary>
+    private void OnDestroy()
+    {
+        AllowLocationPlugin.OnLocationPermissionFinished -= HandlePermissions;
     }
 
     /// <summary>

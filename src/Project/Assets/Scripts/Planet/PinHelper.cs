@@ -38,6 +38,7 @@ public class PinHelper : MonoBehaviour {
 		} else if (t >= 1f) {
 			transform.localRotation = mPinRotation;
 			mTurned = true;
+			mLastMouse = Input.mousePosition;
 		} else if (t > 0f) {
 			transform.localRotation = Quaternion.Slerp(mStartRotation, mPinRotation, Easing.easeWithType(EasingType.EaseInOutSine, t));
 		}
