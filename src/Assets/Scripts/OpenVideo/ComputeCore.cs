@@ -87,6 +87,7 @@ public class ComputeCore : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (mParticleBuffer == null) return;
         mParticleBuffer[0].Release(); mParticleBuffer[1].Release();
         mTrailBuffer[0].Release(); mTrailBuffer[1].Release();
     }
@@ -114,7 +115,7 @@ public class ComputeCore : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (!draw) return;
+        if (!draw || mParticleBuffer == null) return;
 
         mReactShader.SetBuffer(mReactKernel, "particleBufferIn", mParticleBuffer[READ]);
         mReactShader.SetBuffer(mReactKernel, "trailBufferIn", mTrailBuffer[READ]);
@@ -132,7 +133,7 @@ public class ComputeCore : MonoBehaviour
 
     private void OnPostRender()
     {
-        if (!draw) return;
+        if (!draw || mParticleBuffer == null) return;
 
         mRenderMat.SetBuffer("particleBuffer", mParticleBuffer[READ]);
         mRenderMat.SetFloat("_starSize", StarSize);

@@ -78,4 +78,9 @@ void Start()
         mMat.SetFloat("_time", 0.2f * Time.time);
         Graphics.Blit(mTex, dst, mMat, (int)mEffect);
     }
+
+    private void OnDestroy()
+    {
+        if (mTex != null) mTex.Stop();
+    }
 }

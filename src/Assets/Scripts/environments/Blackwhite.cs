@@ -47,7 +47,7 @@ public class Blackwhite : Actor {
 			if( _bufferAdded) {
 				this.GetComponent<Camera>().RemoveCommandBuffer( CameraEvent.AfterImageEffects, _buffer);
 			}
-			_buffer.Clear();
+			_buffer.Release();
 		}
 
 	}

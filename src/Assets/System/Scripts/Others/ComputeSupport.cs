@@ -32,6 +32,9 @@ public class ComputeSupport {
             Material quadMat = GameObject.Find("Quad").GetComponent<MeshRenderer>().material;
             quadMat.SetBuffer("_input", output);
             quadMat.SetTexture("_MainTex", tex);
+        } else {
+            output.Release();
+            tex.Release();
         }
 
         for (int i = 0; i < 2 * testSize; ++i) {
