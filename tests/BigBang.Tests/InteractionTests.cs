@@ -201,7 +201,10 @@ public class InteractionTests
             Views.OpenOverlay<ViewLabel>(new LabelData(phase, null), false);
             app.Wait(0.5f);
             Assert.Equal(keys.Split(' ').Select(Text), ARLabels());
+            var shown = Find<LabelFactory>().GetComponentsInChildren<CanvasGroup>();
             app.Wait(3);
+            // at full time, in their last frame, the labels are faded out (not NaN)
+            Assert.All(shown, g => Assert.Equal(0, g.alpha));
         }
     }
 

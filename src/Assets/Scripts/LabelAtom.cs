@@ -86,7 +86,7 @@ public sealed class LabelAtom : BaseLabel
     {
         // opacity
         var r = Mathf.Clamp01((TimerEventListener.GetElapsedSeconds() - _time) / 3.0f);
-        var opacity = Mathf.Sqrt(Mathf.Sin(Mathf.PI * r));
+        var opacity = Mathf.Sqrt(Mathf.Max(0.0f, Mathf.Sin(Mathf.PI * r)));
 
         _hydrogenLabel.SetTransparency(opacity);
         _heliumLabel.SetTransparency(opacity);

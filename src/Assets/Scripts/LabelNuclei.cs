@@ -77,7 +77,7 @@ public sealed class LabelNuclei : BaseLabel
     {
         // opacity
         var r = Mathf.Clamp01((TimerEventListener.GetElapsedSeconds() - _time) / 3.0f);
-        var opacity = Mathf.Sqrt(Mathf.Sin(Mathf.PI * r));
+        var opacity = Mathf.Sqrt(Mathf.Max(0.0f, Mathf.Sin(Mathf.PI * r)));
 
         _protonLabel.SetTransparency(opacity);
         _heliumLabel.SetTransparency(opacity);

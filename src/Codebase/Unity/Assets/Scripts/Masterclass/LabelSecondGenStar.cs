@@ -67,7 +67,7 @@ public sealed class LabelSecondGenStar : BaseLabel
 		float elapsedTime = TimerEventListener.GetElapsedSeconds();
 
 		float x = Mathf.Clamp01((elapsedTime-_time)/3.0f);
-		float y = Mathf.Sqrt(Mathf.Sin(Mathf.PI*x));
+		float y = Mathf.Sqrt(Mathf.Max(0.0f,Mathf.Sin(Mathf.PI*x)));
 
 		_sunLabel.SetTransparency(y);
 		_protoDiskLabel.SetTransparency(y);
