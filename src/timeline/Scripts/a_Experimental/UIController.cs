@@ -91,6 +91,10 @@ public class UIController : MonoBehaviour {
 
 	}
 
+	void OnDestroy () {
+		TtsHelper.SpeakCallbackEvent -= speakCallback;
+	}
+
 	void OnStartBtn()
 	{
 		if (!mFadeout)
@@ -207,7 +211,7 @@ public class UIController : MonoBehaviour {
 			Debug.Log("speak: " + s);
 			ttsHelper.Speak(s);
 		}
-		else
+		else if (mChapterIndex + 1 < mText.Count)
 		{
 			setCurrentChapter(mChapterIndex + 1);
 			speakNextVoiceover();
