@@ -9,7 +9,7 @@ public class InstructionsUI : MonoBehaviour
     [SerializeField]
     private Text instructionsText;
 
-    void Awake()
+    void OnEnable()
     {
         canvasGroup = GetComponent<CanvasGroup>();
 

@@ -35,8 +35,8 @@ public class OnBoardingUI : MonoBehaviour {
 	}
 
 
-	//OnDisable
-	private void OnDisable() {
+	//OnDestroy
+	private void OnDestroy() {
 		EventManager.StopListening("ProceedOnBoarding", NextPage);
 		EventManager.StopListening("RemoveOnBoarding", RemoveOnboardingUI);
 	}

@@ -133,7 +133,7 @@ public class TimelineUI : MonoBehaviour {
     }
 
 
-    private void OnDisable() {
+    private void OnDestroy() {
         EventManager.StopListening("EnableTimelineUI", EnableTimelineUI);
         EventManager.StopListening("Pause", Pause);
         EventManager.StopListening("Resume", Resume);
