@@ -21,6 +21,10 @@ public class OnboardingTests
             Assert.Equal(typeof(ViewOnBoarding), Location);
             Assert.Contains("button _buttonNext", app.Screen);
             Assert.DoesNotContain("button _buttonPrev", app.Screen);
+            // the page shows its icon and its lines, each in its own image
+            var page = UnityEngine.Object.FindObjectOfType<OnboardingHorizontalScroll>().activeDisplay.transform;
+            Assert.Equal("onboarding_welcome", page.Find("_imageIcon").GetComponent<UnityEngine.UI.Image>().sprite.name);
+            Assert.Equal("onboarding_welcome_lines", page.Find("_imageLines").GetComponent<UnityEngine.UI.Image>().sprite.name);
             app.Do("click _buttonNext").Wait(0.5f).Do("click _buttonNext").Wait(0.5f).Do("click _buttonYes").Do("click _buttonNext").Wait(0.5f);
             Assert.Contains("button _buttonPrev", app.Screen);
             Assert.DoesNotContain("button _buttonNext", app.Screen);

@@ -26,8 +26,8 @@ public class ComponentOnboardingPanel : MonoBehaviour, IDataScrollDisplay<Onboar
 	{
 		this.index			= index;
 
-		_imageIcon.sprite	= data.iconLines;
-		_imageLines.sprite	= data.icon;
+		_imageIcon.sprite	= data.icon;
+		_imageLines.sprite	= data.iconLines;
 		_imageIcon.SetNativeSize();
 		_imageLines.SetNativeSize();
 		_textInstruction.text	= LocalisationController.instance.GetString( data.text );
