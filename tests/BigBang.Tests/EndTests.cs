@@ -42,7 +42,8 @@ public class EndTests
 
         app.Do("click _buttonCamera").Wait(0.1f);
         Assert.NotNull(Object.FindObjectOfType<ComponentCameraPreview>());
-        Assert.EndsWith(".png", Assert.Single(Gallery(app)));
+        // the photo is named as a picture: .png its only extension
+        Assert.Matches(@"^[^.]*\.png$", Path.GetFileName(Assert.Single(Gallery(app))));
         app.Wait(2);
         Assert.Contains("button _buttonRetake", app.Screen);
         Assert.DoesNotContain("button _buttonCamera", app.Screen);

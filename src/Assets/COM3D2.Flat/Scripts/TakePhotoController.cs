@@ -61,7 +61,7 @@ public sealed class TakePhotoController : Singleton<TakePhotoController>
     if (permission == NativeGallery.Permission.Granted)
     {
       var appTitle = Localisation.LocalisationController.instance.GetString("AppTitle");
-      var fileName = string.Format("{1}-{0:yyyy-MM-dd_hh-mm-ss-tt}.bin", DateTime.Now, appTitle);
+      var fileName = string.Format("{1}-{0:yyyy-MM-dd_hh-mm-ss-tt}.png", DateTime.Now, appTitle);
 
       NativeGallery.SaveImageToGallery(_texture, appTitle, fileName, null);
     }
