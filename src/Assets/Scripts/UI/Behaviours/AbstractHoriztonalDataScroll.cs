@@ -110,7 +110,7 @@ public abstract class AbstractHoriztonalDataScroll<T, P> : MonoBehaviour where P
 		interactable = false;
 
 		int			i	= Mathf.Clamp( index, 0, _childCount - 1 );
-		int			dir	= i > childIndex ? 1 : -1;
+		int			dir	= Mathf.Abs( i - childIndex ) == 1 ? i - childIndex : 0;
 		Vector2		pos	= GetAnchoredPositionForIndex( i );
 
 		_content.DOKill();
