@@ -18,6 +18,7 @@ public class LabelHelper : MonoBehaviour
 
     protected float mHideTime = -1;
     protected float scalar = 1.5f;
+    protected Vector3 mScale = Vector3.one;
 
     private void Awake()
     {
@@ -33,7 +34,7 @@ public class LabelHelper : MonoBehaviour
             {
                 mHiding = false;
                 if(!mPaused && !mForceHide)
-                    mBound.localScale = new Vector3(1, 1, 1);
+                    mBound.localScale = mScale;
             }
         }
     }
@@ -41,6 +42,7 @@ public class LabelHelper : MonoBehaviour
     {
         scalar = size;
         mBound.localScale = scalar * Vector3.one;
+        mScale = mBound.localScale;
 
     }
     public string GetLabelName()
@@ -58,9 +60,9 @@ public class LabelHelper : MonoBehaviour
     public void ForceShow()
     {
         mForceHide = false;
-        if (mHiding)
+        if (mHiding || mPaused)
             return;
-        mBound.localScale = Vector3.one;
+        mBound.localScale = mScale;
     }
 
     public void Hide()
@@ -75,7 +77,7 @@ public class LabelHelper : MonoBehaviour
         mPaused = false;
         if (mHiding || mForceHide)
             return;
-        mBound.localScale = Vector3.one;
+        mBound.localScale = mScale;
     }
     public void HideLabelFor(float hideTime = 4)
     {
