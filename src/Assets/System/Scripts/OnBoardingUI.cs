@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -73,7 +74,7 @@ public class OnBoardingUI : MonoBehaviour {
 	public void NextPage(string parameters, TimeLineEventData e) {
 
 		mTime = Time.time;
-		mDuration = float.Parse(parameters);
+		mDuration = float.Parse(parameters, CultureInfo.InvariantCulture);
         e.parentEpisode.OnEventComplete(e.uid);
 
         if (mState == Status.Welcome) {

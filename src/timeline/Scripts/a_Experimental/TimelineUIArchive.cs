@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using TMPro;
 
@@ -160,7 +161,7 @@ public class TimelineUIArchive : MonoBehaviour
 			Chapter chap;
 			chap = new Chapter();
 			chap.name = chapNode["name"].InnerText;
-			chap.width = float.Parse(chapNode["width"].InnerText);
+			chap.width = float.Parse(chapNode["width"].InnerText, CultureInfo.InvariantCulture);
 			chap.color = new Color();
 			chap.accumulation = acc;
 			ColorUtility.TryParseHtmlString(chapNode["color"].InnerText, out chap.color);
@@ -177,7 +178,7 @@ public class TimelineUIArchive : MonoBehaviour
 					Node node;
 					node = new Node();
 					node.name = nodeNode.Attributes["name"].Value;
-					node.position = float.Parse(nodeNode["position"].InnerText);
+					node.position = float.Parse(nodeNode["position"].InnerText, CultureInfo.InvariantCulture);
 					node.accumulation = nacc + node.position * chap.width;
 					nacc = node.accumulation;
 					node.color = new Color();
