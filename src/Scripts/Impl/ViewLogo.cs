@@ -161,7 +161,7 @@ public class ViewLogo : AbstractView
 
 	private IEnumerator RoutineDelayComplete(TimeLineEventData e, float time)
 	{
-		while (Time.time < time && !this._animationComplete)
+		while (Time.time < time || !this._animationComplete)
 		{
 			yield return null;
 		}

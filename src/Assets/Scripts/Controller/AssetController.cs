@@ -46,7 +46,7 @@ public sealed class AssetController : Singleton<AssetController>
             if (typeof(T).IsSubclassOf(typeof(Component)))
             {
                 GameObject obj = bundle.LoadAsset<GameObject>(assetName);
-                asset = obj.GetComponent<T>();
+                asset = obj != null ? obj.GetComponent<T>() : null;
             } else
             {
                 asset = bundle.LoadAsset<T>(assetName);

@@ -26,6 +26,8 @@ public sealed class ComponentCameraPreview : MonoBehaviour
 			Init();
 		}
 
+		_transform.DOKill();
+		_group.DOKill();
 		_image.texture 		= texture;
 		_image.gameObject.SetActive( true );
 

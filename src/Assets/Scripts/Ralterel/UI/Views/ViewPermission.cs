@@ -86,6 +86,7 @@ public class ViewPermission : AbstractView
     {
         AnalyticsController.Instance.TrackButton("Camera Settings");
         AllowCameraPlugin.Instance.OpenSettings();
+        StopAllCoroutines();
         StartCoroutine(RoutineWaitForPersmissions());
     }
 }
