@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -35,8 +36,8 @@ public class OnBoardingUI : MonoBehaviour {
 	}
 
 
-	//OnDisable
-	private void OnDisable() {
+	//OnDestroy
+	private void OnDestroy() {
 		EventManager.StopListening("ProceedOnBoarding", NextPage);
 		EventManager.StopListening("RemoveOnBoarding", RemoveOnboardingUI);
 	}
@@ -73,7 +74,7 @@ public class OnBoardingUI : MonoBehaviour {
 	public void NextPage(string parameters, TimeLineEventData e) {
 
 		mTime = Time.time;
-		mDuration = float.Parse(parameters);
+		mDuration = float.Parse(parameters, CultureInfo.InvariantCulture);
         e.parentEpisode.OnEventComplete(e.uid);
 
         if (mState == Status.Welcome) {
