@@ -649,7 +649,7 @@ public class ElementaryParticle : Actor
 		{
 			starScale = Mathf.Lerp(starScale, quarkScale, 0.035f);
 
-			if (TimerEventListener.GetElapsedSeconds() < mSwitchTime)
+			if (mTime < mSwitchTime)
 			{
 				processProton(mTime);
 				processFlowInteraction();
@@ -1157,7 +1157,7 @@ public class ElementaryParticle : Actor
 			Graphics.DrawProcedural(MeshTopology.Triangles, 6, (int) (mQualityRatio * mCount));
 		}
 
-		if (mStatus == Status.Quark || (mStatus == Status.Nuclei && TimerEventListener.GetElapsedSeconds() < mSwitchTime))
+		if (mStatus == Status.Quark || (mStatus == Status.Nuclei && TimerEventListener.GetElapsedSeconds() - mQuarkTime < mSwitchTime))
 		{
 			mCrossFadeMat.SetFloat("_starSize", 0.5f * alpha * starSize);
 			mCrossFadeMat.SetVector("_center", mCentroid);

@@ -61,7 +61,8 @@ public class ActorTests
         List<string> blob = new List<string>(), particles = new List<string>();
         Vector3 blobOnScreen = Vector3.zero;
         bool fist = false;
-        for (int i = 0; i < 200 && Actor<FirstGenStar>() == null; i++)
+        float gluons = -1;
+        for (int i = 0, nuclei = 0; i < 200 && Actor<FirstGenStar>() == null; i++)
         {
             app.Wait(0.5f);
             var b = Actor<Blob>();
@@ -70,6 +71,8 @@ public class ActorTests
             if (b != null) Track(blob, F(b, "mState"));
             var p = Actor<ElementaryParticle>();
             if (p != null) Track(particles, F(p, "mStatus"));
+            // the gluons stay while the protons go on binding, before the nuclei form
+            if (particles.LastOrDefault() == "Nuclei" && ++nuclei == 4) gluons = p.mParticleMat.GetFloat("_gluonAlpha");
             var tracker = Actor<MLTracker>();
             if (!fist && tracker.activeTarget == MLTracker.DetectTarget.Fist) { Input.QueueKey(KeyCode.F, 10); fist = true; }
         }
@@ -77,6 +80,7 @@ public class ActorTests
         Assert.InRange(blobOnScreen.y, hand.y - 40, hand.y + 40);
         Before(blob, "Speck", "Inflation", "Dissolve", "Final");
         Before(particles, "Dissolve", "RandomMove", "Quark", "Nuclei", "Atom", "Fuse");
+        Assert.Equal(1f, gluons);
         Assert.NotNull(Actor<FirstGenStar>("FirstGenStar0"));
         app.Wait(10);
         Assert.Null(Actor<Blob>());
