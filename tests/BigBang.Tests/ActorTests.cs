@@ -87,6 +87,20 @@ public class ActorTests
         Assert.Empty(app.Errors);
     }
 
+    // 128 vertices: a power of two whose square root is not whole
+    static Mesh Points128() => new Mesh { vertices = Enumerable.Range(0, 128).Select(i => 0.5f * Random.onUnitSphere).ToArray() };
+
+    [Fact]
+    public void BlobOfAMeshWithAPowerOfTwoVerticesThatIsNoSquareAppearsAtTheHand()
+    {
+        using var app = Start();
+        Object.FindObjectOfType<ActorFactory>().blobPrefab.GetComponent<MeshFilter>().sharedMesh = Points128();
+        for (int i = 0; i < 60 && Actor<Blob>() == null; i++) { Input.QueueHold(new Vector2(700, 800), 14); app.Wait(0.5f); }
+        app.Wait(2);
+        Assert.Equal("Speck", F(Actor<Blob>(), "mState").ToString());
+        Assert.Empty(app.Errors);
+    }
+
     [Fact]
     public void FirstStarGrowsAndReddensTheStarInViewCollapsesIntoASupernovaAndANebulaThatFades()
     {

@@ -498,7 +498,7 @@ public class Blob : Actor
 		
 		int count = mSphereMesh.vertexCount;
 		if(Mathf.IsPowerOfTwo(count)){
-			mSqrtCnt = (int)Mathf.Sqrt (count);
+			mSqrtCnt = Mathf.CeilToInt(Mathf.Sqrt (count));
 		}else{
 			mSqrtCnt = (int)Mathf.Sqrt (Mathf.ClosestPowerOfTwo (count));
 			while(mSqrtCnt * mSqrtCnt < count){
