@@ -242,7 +242,7 @@ public class BlobCore : MonoBehaviour
         int vertCnt = mSphereMesh.vertexCount;
 
         if (Mathf.IsPowerOfTwo(vertCnt))
-            mSqrtCnt = (int)Mathf.Sqrt((float)vertCnt);
+            mSqrtCnt = Mathf.CeilToInt(Mathf.Sqrt((float)vertCnt));
         else
         {
             mSqrtCnt = (int)Mathf.Sqrt((float)(Mathf.ClosestPowerOfTwo(vertCnt)));
@@ -252,8 +252,8 @@ public class BlobCore : MonoBehaviour
             }
         }
 
-        threadX = mSqrtCnt / NUM_THREADS;
-        threadY = mSqrtCnt / NUM_THREADS;
+        threadX = Mathf.CeilToInt(mSqrtCnt / (float)NUM_THREADS);
+        threadY = Mathf.CeilToInt(mSqrtCnt / (float)NUM_THREADS);
 
         Vector3[] spherePos = mSphereMesh.vertices;
         Vector4[] tangents = new Vector4[vertCnt];
@@ -455,8 +455,8 @@ public class FoundamentalParticle : MonoBehaviour
         mAncientTime = Time.time;
         mCount = sqrtCnt * sqrtCnt;
         Size = sqrtCnt;
-        threadX = sqrtCnt / NUM_THREADS;
-        threadY = sqrtCnt / NUM_THREADS;
+        threadX = Mathf.CeilToInt(sqrtCnt / (float)NUM_THREADS);
+        threadY = Mathf.CeilToInt(sqrtCnt / (float)NUM_THREADS);
         mPhase = phase;
 
         mQuarkBuffers[1] = new ComputeBuffer(mCount, 36);
@@ -754,7 +754,7 @@ public class FoundamentalParticle : MonoBehaviour
         }
         else if (mStatus == Status.Nuclei)
         {
-            if (Time.time < mSwitchTime)
+            if (delta < mSwitchTime)
                 processProton(delta);
             else
                 processNuclei(delta);

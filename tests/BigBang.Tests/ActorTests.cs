@@ -101,6 +101,31 @@ public class ActorTests
         Assert.Empty(app.Errors);
     }
 
+    // The blob core (no scene of the host holds it) with its particle renderer: the reaction's proton phase.
+    [Fact]
+    public void BlobCoreOfAPowerOfTwoMeshStartsAndItsProtonsBindForThreeQuarkPeriodsBeforeTheNucleiForm()
+    {
+        using var app = new AppDriver();
+        app.Wait(4);
+        var go = new GameObject("BlobCore", typeof(MeshFilter), typeof(MeshRenderer));
+        foreach (string child in new[] { "ShadowPlane", "ShadowCaster", "Lightning" }) new GameObject(child).transform.SetParent(go.transform, false);
+        go.transform.Find("Lightning").gameObject.AddComponent<ParticleSystem>();
+        go.GetComponent<MeshFilter>().sharedMesh = Points128();
+        var blob = go.AddComponent<BlobCore>();
+        blob.glowColor = blob.blobColor = blob.specColor = new Color[2];
+        var particles = (FoundamentalParticle)F(blob, "mParticleRender");
+        app.Wait(0.1f);
+        blob.TriggerParticleReaction();
+        particles.setReactionStage(1);
+        app.Wait(1);
+        particles.setReactionStage(2);
+        app.Wait(1);
+        Assert.Equal(1, F(particles, "mPhase"));
+        app.Wait(1.5f);
+        Assert.Equal(2, F(particles, "mPhase"));
+        Assert.Empty(app.Errors);
+    }
+
     [Fact]
     public void FirstStarGrowsAndReddensTheStarInViewCollapsesIntoASupernovaAndANebulaThatFades()
     {
