@@ -22,8 +22,8 @@ public class BloomEffect : Actor
         mBloom.enabled = false;
         mBloom.intensity = initIntensity;
 
-        defaultThreshold = mBloom.thresholdGamma;
-        defaultRadius = mBloom.radius;
+        backupThreshold = defaultThreshold = mBloom.thresholdGamma;
+        backupRadius = defaultRadius = mBloom.radius;
     }
 
     void Update()

@@ -164,6 +164,29 @@ public class ActorTests
     }
 
     [Fact]
+    public void BloomResetGoesBackToTheBloomsOwnSettingsAndTwoSupernovaeMorphEachAtItsOwnPace()
+    {
+        using var app = Start();
+        var bloom = Camera.main.GetComponent<Kino.Bloom>();
+        var chapter = new Chapter();
+        chapter.Pause();
+        new Episode(new[] { new StringDict { mEvent = "ResetBloom", mParamater = "" } }, chapter).Trigger();
+        app.Wait(3);
+        Assert.InRange(bloom.thresholdGamma, 0.75f, 0.8f);
+        Assert.Equal(2.5f, bloom.radius, 3);
+
+        var factory = Object.FindObjectOfType<ActorFactory>();
+        factory.spawnSupernova(Camera.main.transform.position + Vector3.forward);
+        app.Wait(2);
+        factory.spawnSupernova(Camera.main.transform.position - Vector3.forward);
+        app.Wait(1);
+        var ratios = Object.FindObjectsOfType<MorphHelper>().Select(m => ((Material)F(m, "mMat")).GetFloat("_ratio")).ToArray();
+        Assert.Equal(2, ratios.Length);
+        Assert.NotEqual(ratios[0], ratios[1]);
+        Assert.Empty(app.Errors);
+    }
+
+    [Fact]
     public void SunFormsWithItsDiskPlanetsFormTheEarthIsZoomedAndThePinAtThePhonesPlaceIsTapped()
     {
         using var app = Play(Start(), 3);

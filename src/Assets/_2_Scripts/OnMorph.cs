@@ -95,7 +95,7 @@ public class MorphHelper : MonoBehaviour
         bufferUV.Release();
 
         //座標変化してくデータ
-        mMat = Resources.Load<Material>("MaterialAndroid/SupernovaMorph");
+        mMat = new Material(Resources.Load<Material>("MaterialAndroid/SupernovaMorph"));
         mMat.SetTexture("_startBuffer", startBuffer);
         mMat.SetTexture("_endBuffer", endBuffer);
         mMat.SetTexture("_uvBuffer", uvBuffer);
@@ -168,5 +168,6 @@ public class MorphHelper : MonoBehaviour
             uvBuffer.Release();
         }
         uvBuffer = null;
+        Destroy(mMat);
     }
 }
