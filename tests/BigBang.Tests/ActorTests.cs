@@ -207,15 +207,22 @@ public class ActorTests
         float lat = 48.8566f * Mathf.Deg2Rad, lon = -2.3522f * Mathf.Deg2Rad;
         Assert.True(Vector3.Distance(new Vector3(-Mathf.Sin(lon) * Mathf.Cos(lat), Mathf.Sin(lat), -Mathf.Cos(lon) * Mathf.Cos(lat)), pin.localPosition) < 1e-4f);
 
-        // the cord shows the way while the Earth is behind the phone, and hides when the Earth is in view
+        // the cord shows the way while the Earth is behind the phone, the user a few steps aside, with the arrow at the
+        // screen's edge along it, and hides when the Earth is in view
         for (int i = 0; i < 40 && (cord.target == null || cord.target.name != "Earth"); i++) app.Wait(0.5f);
         app.Wait(2);
-        var rotation = Camera.main.transform.rotation;
+        var (position, rotation) = (Camera.main.transform.position, Camera.main.transform.rotation);
+        Camera.main.transform.position = new Vector3(3, 0.5f, -2);
         Camera.main.transform.LookAt(2 * Camera.main.transform.position - cord.target.position);
         app.Wait(1);
         Assert.True(cord.GetComponent<LineRenderer>().enabled);
         Assert.True(cord.arrowIndicator.gameObject.activeSelf);
-        Camera.main.transform.rotation = rotation;
+        var (line, arrow) = (cord.GetComponent<LineRenderer>(), cord.arrowIndicator);
+        int n = Enumerable.Range(0, line.positionCount - 1).OrderBy(j => Vector3.Distance(line.GetPosition(j), arrow.position)).First();
+        Vector3 along = (Vector2)(Camera.main.WorldToScreenPoint(line.GetPosition(n + 1)) - Camera.main.WorldToScreenPoint(line.GetPosition(n)));
+        Vector3 tip = (Vector2)(Camera.main.WorldToScreenPoint(arrow.position + 0.01f * arrow.up) - Camera.main.WorldToScreenPoint(arrow.position));
+        Assert.True(Mathf.Abs(Vector3.Dot(along.normalized, tip.normalized)) > 0.95f);
+        (Camera.main.transform.position, Camera.main.transform.rotation) = (position, rotation);
         app.Wait(1);
         Assert.False(cord.GetComponent<LineRenderer>().enabled);
 

@@ -248,7 +248,7 @@ public class ArtefactCord : MonoBehaviour {
     }
 
     Vector3 CalculateQuadraticBezierTangent(float t, Vector3 p0, Vector3 p1, Vector3 p2) {
-        return (-p0 + 2f * (1f - 2f * t) * p1 + 2f * t * p2).normalized;
+        return (-2f * (1f - t) * p0 + 2f * (1f - 2f * t) * p1 + 2f * t * p2).normalized;
     }
 
     Vector3 CalculateQuadraticBezierPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2) {
