@@ -114,8 +114,6 @@ public class SecondGenStar : Actor {
 
 		mStarVisible = true;
 
-		numDust = PerformanceWatcher.getProtoParticleNumber();
-
 		if (mTriggerRipple && mInitWithDefaultPos) {
 			mInitShader.SetInt("_Size", mSqNum);
 			mInitShader.SetVector("_center", Vector3.zero);
@@ -176,6 +174,7 @@ public class SecondGenStar : Actor {
 
 		mProtoTarget = new ComputeBuffer(8, 12);
 
+		numDust = PerformanceWatcher.getProtoParticleNumber();
 		mSqNum = (int)Mathf.Sqrt(numDust);
 		mThread = Mathf.CeilToInt(mSqNum / 11.0f);
 
