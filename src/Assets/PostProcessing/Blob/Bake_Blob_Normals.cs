@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [RequireComponent(typeof(MeshFilter))]
-public class BlobBaker : MonoBehaviour
+public class Bake_Blob_Normals : MonoBehaviour
 {
     /// <summary>
     /// From http://answers.unity3d.com/questions/237821/tangent-to-vertex-offset-color-transition.html
