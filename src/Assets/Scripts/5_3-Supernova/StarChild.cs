@@ -195,6 +195,7 @@ public class StarChild : Actor {
 
         string tstamp = System.DateTime.Now.ToString("MM_dd_HH_mm_ss");
         NativeGallery.SaveImageToGallery(tex, "BigBangAR", "starselfie_" + tstamp + ".png", photoSaveCallback);
+        Destroy(tex);
     }
 
     protected void photoSaveCallback(string error) {
@@ -217,6 +218,7 @@ public class StarChild : Actor {
             mCam.Stop();
             GetComponent<Camera>().RemoveCommandBuffer(CameraEvent.BeforeForwardOpaque, mCommand);
             mCommand.Clear();
+            if (mProcessBuffer != null) mProcessBuffer.Release();
         }
         Destroy(this);
     }
