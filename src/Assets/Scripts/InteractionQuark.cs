@@ -65,9 +65,6 @@ public class InteractionQuark : BaseInteraction
         _camera.AddCommandBuffer(CameraEvent.BeforeImageEffectsOpaque, _buffer);
         _animation = GetComponent<Animation>();
 
-        _sphereMaterial = Instantiate(_sphereMaterial);
-        _crossFadeMaterial = Instantiate(_crossFadeMaterial);
-
         int singleGroupParticleCount = (_quarkCount + _atomCount);
 
         _centroid = Camera.main.transform.position + 0.5f * UnityEngine.Random.insideUnitSphere;
@@ -75,6 +72,8 @@ public class InteractionQuark : BaseInteraction
 
         _sphereMaterial = Resources.Load<Material>("Material/FoundationParticleAndroid");
         _crossFadeMaterial = Resources.Load<Material>("Material/CrossFadeParticleAndroid");
+        _sphereMaterial = Instantiate(_sphereMaterial);
+        _crossFadeMaterial = Instantiate(_crossFadeMaterial);
         _nucleiBindingBuffer = new Vector4[2 * singleGroupParticleCount * _particleGroupCount];
 
         var up = Camera.main.transform.up;
@@ -191,6 +190,7 @@ public class InteractionQuark : BaseInteraction
             controller.FadeoutSoundEffect("neutron_interaction_anim", 0.5f);
         }
 
+        if (_camera != null) _camera.RemoveCommandBuffer(CameraEvent.BeforeImageEffectsOpaque, _buffer);
         _buffer.Release();
         _buffer = null;
     }

@@ -220,8 +220,10 @@ public sealed class InteractionAtom : BaseInteraction
             sc.FadeoutSoundEffect("helium_interaction_anim", 0.5f);
         }
 
+        if (_camera != null) _camera.RemoveCommandBuffer(CameraEvent.BeforeImageEffectsOpaque, _buffer);
         _buffer.Release();
         _buffer = null;
+        Destroy(_atomMaterial);
     }
 
     public override void OnInteract(Action onComplete)
