@@ -56,8 +56,10 @@ public class RippleOverlay : MonoBehaviour {
 	private void OnDestroy() {
 		mCam.RemoveCommandBuffer(CameraEvent.AfterForwardOpaque, _buffer);
 		mCam.RemoveCommandBuffer(CameraEvent.BeforeImageEffectsOpaque, _flareBuffer);
-		_flareBuffer.Clear();
-		_buffer.Clear();	
+		_flareBuffer.Release();
+		_buffer.Release();
+		Destroy(rippleMat);
+		Destroy(flareMat);
 	}
 
 	public void Pause() {
