@@ -15,7 +15,7 @@ public class DummyAtoms : Actor
 		CreateAtoms();
 	}
 
-	private void OnDisable()
+	private void OnDestroy()
 	{
 		EventManager.StopListening("MakeAtomsStickTogether", MakeAtomsStickTogether);
 		EventManager.StopListening("DestroyAtoms", DestroyAtoms);

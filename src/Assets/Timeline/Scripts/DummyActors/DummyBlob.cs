@@ -5,7 +5,7 @@ public class DummyBlob : Actor {
 	bool mInflating;
 	bool mIsPaused;
 
-	void Awake()
+	void OnEnable()
 	{
 		EventManager.StartListening("InflateBlob", InflateBlob);
 		EventManager.StartListening("DestroyBlob", DestoyBlob);

@@ -11,7 +11,7 @@ public class DummyParticles : Actor {
 		CreateParticles();
 	}
 
-	private void OnDisable()
+	private void OnDestroy()
 	{
 		EventManager.StopListening("MakeParticlesZap", MakeParticlesZap);
 		EventManager.StopListening("DestroyParticles", DestroyParticles);

@@ -13,7 +13,7 @@ using UnityEngine;
 /// </summary>
 public class DemoActor : Actor
 {
-    void Awake()
+    void OnEnable()
     {
         EventManager.StartListening("TestActorFunctionOne", TestActorFunctionOne);
         EventManager.StartListening("TestActorFunctionTwo", TestActorFunctionTwo);
