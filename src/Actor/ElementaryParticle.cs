@@ -730,7 +730,7 @@ public class ElementaryParticle : Actor
 		mDrawNuclei = true;
 
 		int nucleiCount = mCount / 12;
-		int nucleiEdge = (int)Mathf.Sqrt(nucleiCount);
+		int nucleiEdge = Mathf.CeilToInt(Mathf.Sqrt(nucleiCount));
 
 		mNucleiBuffers[0] = ComputeRenderHelper.createRenderTexture(nucleiEdge, 2, true);
 		mNucleiBuffers[1] = ComputeRenderHelper.createRenderTexture(nucleiEdge, 2, true);
