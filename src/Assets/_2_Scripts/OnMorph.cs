@@ -153,19 +153,19 @@ public class MorphHelper : MonoBehaviour
         }
         if(startBuffer != null)
         {
-            startBuffer.Release();
+            RenderTexture.ReleaseTemporary(startBuffer);
         }
         startBuffer = null;
 
         if (endBuffer != null)
         {
-            endBuffer.Release();
+            RenderTexture.ReleaseTemporary(endBuffer);
         }
         endBuffer = null;
 
         if (uvBuffer != null)
         {
-            uvBuffer.Release();
+            RenderTexture.ReleaseTemporary(uvBuffer);
         }
         uvBuffer = null;
         Destroy(mMat);
