@@ -170,6 +170,8 @@ public class BlobCore : MonoBehaviour
     public void OnDestroy()
     {
         ReleaseBlobBuffer();
+        if (spawnStep == 0 && mParticleBuffer != null)
+            mParticleBuffer.Release();
     }
 
     private void swapBuffers(ComputeBuffer[] buffer)
