@@ -61,7 +61,8 @@ public class ActorTests
         List<string> blob = new List<string>(), particles = new List<string>();
         Vector3 blobOnScreen = Vector3.zero;
         bool fist = false;
-        for (int i = 0; i < 200 && Actor<FirstGenStar>() == null; i++)
+        float gluons = -1;
+        for (int i = 0, nuclei = 0; i < 200 && Actor<FirstGenStar>() == null; i++)
         {
             app.Wait(0.5f);
             var b = Actor<Blob>();
@@ -70,6 +71,8 @@ public class ActorTests
             if (b != null) Track(blob, F(b, "mState"));
             var p = Actor<ElementaryParticle>();
             if (p != null) Track(particles, F(p, "mStatus"));
+            // the gluons stay while the protons go on binding, before the nuclei form
+            if (particles.LastOrDefault() == "Nuclei" && ++nuclei == 4) gluons = p.mParticleMat.GetFloat("_gluonAlpha");
             var tracker = Actor<MLTracker>();
             if (!fist && tracker.activeTarget == MLTracker.DetectTarget.Fist) { Input.QueueKey(KeyCode.F, 10); fist = true; }
         }
@@ -77,9 +80,49 @@ public class ActorTests
         Assert.InRange(blobOnScreen.y, hand.y - 40, hand.y + 40);
         Before(blob, "Speck", "Inflation", "Dissolve", "Final");
         Before(particles, "Dissolve", "RandomMove", "Quark", "Nuclei", "Atom", "Fuse");
+        Assert.Equal(1f, gluons);
         Assert.NotNull(Actor<FirstGenStar>("FirstGenStar0"));
         app.Wait(10);
         Assert.Null(Actor<Blob>());
+        Assert.Empty(app.Errors);
+    }
+
+    // 128 vertices: a power of two whose square root is not whole
+    static Mesh Points128() => new Mesh { vertices = Enumerable.Range(0, 128).Select(i => 0.5f * Random.onUnitSphere).ToArray() };
+
+    [Fact]
+    public void BlobOfAMeshWithAPowerOfTwoVerticesThatIsNoSquareAppearsAtTheHand()
+    {
+        using var app = Start();
+        Object.FindObjectOfType<ActorFactory>().blobPrefab.GetComponent<MeshFilter>().sharedMesh = Points128();
+        for (int i = 0; i < 60 && Actor<Blob>() == null; i++) { Input.QueueHold(new Vector2(700, 800), 14); app.Wait(0.5f); }
+        app.Wait(2);
+        Assert.Equal("Speck", F(Actor<Blob>(), "mState").ToString());
+        Assert.Empty(app.Errors);
+    }
+
+    // The blob core (no scene of the host holds it) with its particle renderer: the reaction's proton phase.
+    [Fact]
+    public void BlobCoreOfAPowerOfTwoMeshStartsAndItsProtonsBindForThreeQuarkPeriodsBeforeTheNucleiForm()
+    {
+        using var app = new AppDriver();
+        app.Wait(4);
+        var go = new GameObject("BlobCore", typeof(MeshFilter), typeof(MeshRenderer));
+        foreach (string child in new[] { "ShadowPlane", "ShadowCaster", "Lightning" }) new GameObject(child).transform.SetParent(go.transform, false);
+        go.transform.Find("Lightning").gameObject.AddComponent<ParticleSystem>();
+        go.GetComponent<MeshFilter>().sharedMesh = Points128();
+        var blob = go.AddComponent<BlobCore>();
+        blob.glowColor = blob.blobColor = blob.specColor = new Color[2];
+        var particles = (FoundamentalParticle)F(blob, "mParticleRender");
+        app.Wait(0.1f);
+        blob.TriggerParticleReaction();
+        particles.setReactionStage(1);
+        app.Wait(1);
+        particles.setReactionStage(2);
+        app.Wait(1);
+        Assert.Equal(1, F(particles, "mPhase"));
+        app.Wait(1.5f);
+        Assert.Equal(2, F(particles, "mPhase"));
         Assert.Empty(app.Errors);
     }
 
@@ -121,6 +164,29 @@ public class ActorTests
     }
 
     [Fact]
+    public void BloomResetGoesBackToTheBloomsOwnSettingsAndTwoSupernovaeMorphEachAtItsOwnPace()
+    {
+        using var app = Start();
+        var bloom = Camera.main.GetComponent<Kino.Bloom>();
+        var chapter = new Chapter();
+        chapter.Pause();
+        new Episode(new[] { new StringDict { mEvent = "ResetBloom", mParamater = "" } }, chapter).Trigger();
+        app.Wait(3);
+        Assert.InRange(bloom.thresholdGamma, 0.75f, 0.8f);
+        Assert.Equal(2.5f, bloom.radius, 3);
+
+        var factory = Object.FindObjectOfType<ActorFactory>();
+        factory.spawnSupernova(Camera.main.transform.position + Vector3.forward);
+        app.Wait(2);
+        factory.spawnSupernova(Camera.main.transform.position - Vector3.forward);
+        app.Wait(1);
+        var ratios = Object.FindObjectsOfType<MorphHelper>().Select(m => ((Material)F(m, "mMat")).GetFloat("_ratio")).ToArray();
+        Assert.Equal(2, ratios.Length);
+        Assert.NotEqual(ratios[0], ratios[1]);
+        Assert.Empty(app.Errors);
+    }
+
+    [Fact]
     public void SunFormsWithItsDiskPlanetsFormTheEarthIsZoomedAndThePinAtThePhonesPlaceIsTapped()
     {
         using var app = Play(Start(), 3);
@@ -141,15 +207,22 @@ public class ActorTests
         float lat = 48.8566f * Mathf.Deg2Rad, lon = -2.3522f * Mathf.Deg2Rad;
         Assert.True(Vector3.Distance(new Vector3(-Mathf.Sin(lon) * Mathf.Cos(lat), Mathf.Sin(lat), -Mathf.Cos(lon) * Mathf.Cos(lat)), pin.localPosition) < 1e-4f);
 
-        // the cord shows the way while the Earth is behind the phone, and hides when the Earth is in view
+        // the cord shows the way while the Earth is behind the phone, the user a few steps aside, with the arrow at the
+        // screen's edge along it, and hides when the Earth is in view
         for (int i = 0; i < 40 && (cord.target == null || cord.target.name != "Earth"); i++) app.Wait(0.5f);
         app.Wait(2);
-        var rotation = Camera.main.transform.rotation;
+        var (position, rotation) = (Camera.main.transform.position, Camera.main.transform.rotation);
+        Camera.main.transform.position = new Vector3(3, 0.5f, -2);
         Camera.main.transform.LookAt(2 * Camera.main.transform.position - cord.target.position);
         app.Wait(1);
         Assert.True(cord.GetComponent<LineRenderer>().enabled);
         Assert.True(cord.arrowIndicator.gameObject.activeSelf);
-        Camera.main.transform.rotation = rotation;
+        var (line, arrow) = (cord.GetComponent<LineRenderer>(), cord.arrowIndicator);
+        int n = Enumerable.Range(0, line.positionCount - 1).OrderBy(j => Vector3.Distance(line.GetPosition(j), arrow.position)).First();
+        Vector3 along = (Vector2)(Camera.main.WorldToScreenPoint(line.GetPosition(n + 1)) - Camera.main.WorldToScreenPoint(line.GetPosition(n)));
+        Vector3 tip = (Vector2)(Camera.main.WorldToScreenPoint(arrow.position + 0.01f * arrow.up) - Camera.main.WorldToScreenPoint(arrow.position));
+        Assert.True(Mathf.Abs(Vector3.Dot(along.normalized, tip.normalized)) > 0.95f);
+        (Camera.main.transform.position, Camera.main.transform.rotation) = (position, rotation);
         app.Wait(1);
         Assert.False(cord.GetComponent<LineRenderer>().enabled);
 

@@ -95,7 +95,7 @@ public class MorphHelper : MonoBehaviour
         bufferUV.Release();
 
         //座標変化してくデータ
-        mMat = Resources.Load<Material>("MaterialAndroid/SupernovaMorph");
+        mMat = new Material(Resources.Load<Material>("MaterialAndroid/SupernovaMorph"));
         mMat.SetTexture("_startBuffer", startBuffer);
         mMat.SetTexture("_endBuffer", endBuffer);
         mMat.SetTexture("_uvBuffer", uvBuffer);
@@ -153,20 +153,21 @@ public class MorphHelper : MonoBehaviour
         }
         if(startBuffer != null)
         {
-            startBuffer.Release();
+            RenderTexture.ReleaseTemporary(startBuffer);
         }
         startBuffer = null;
 
         if (endBuffer != null)
         {
-            endBuffer.Release();
+            RenderTexture.ReleaseTemporary(endBuffer);
         }
         endBuffer = null;
 
         if (uvBuffer != null)
         {
-            uvBuffer.Release();
+            RenderTexture.ReleaseTemporary(uvBuffer);
         }
         uvBuffer = null;
+        Destroy(mMat);
     }
 }
