@@ -1,6 +1,7 @@
 // Jobs 8-11: the timeline HUD, chapter title cards, chapter selection and discover, from a returning user's start.
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Localisation;
 using UnityEngine;
 using UView;
@@ -49,6 +50,21 @@ public class StoryViewTests
         app.Do("click _buttonChapters").Wait(1);
         Assert.Equal(typeof(ViewChapterSelection), Location);
         Assert.Equal(Timeline.PauseType.ChapterSelect, Story.GetPauseType());
+    }
+
+    // A time section ending in a smaller unit than it starts in, or a microsecond one from zero, blends without hanging.
+    [Fact]
+    public async Task TimeSectionsOfAnyUnitsBlendWithoutHanging()
+    {
+        static ChapterTime Section(float start, int startUnit, float end, int endUnit) => (ChapterTime)JsonUtility.FromJson(
+            $"{{\"_animationDuration\":10,\"_sections\":[{{\"timelineStart\":{{\"value\":{start},\"unit\":{startUnit}}},\"timelineEnd\":{{\"value\":{end},\"unit\":{endUnit}}}," +
+            "\"curve\":{\"keys\":[{\"time\":0,\"value\":0,\"inTangent\":1,\"outTangent\":1},{\"time\":1,\"value\":1,\"inTangent\":1,\"outTangent\":1}]}}]}", typeof(ChapterTime));
+        var blend = Task.Run(() => new[] { Section(10, 3, 300, 2).Evaluate(0.5f), Section(2, 2, 0.5f, 1).Evaluate(0.5f), Section(0, 1, 1, 1).Evaluate(0.5f) });
+        Assert.Same(blend, await Task.WhenAny(blend, Task.Delay(5000)));
+        TimeBlendOutput[] time = await blend;
+        Assert.Equal((7f, TimerUtil.TimeUnit.Minute), (time[0].rawValue, time[0].unit));
+        Assert.Equal((1f, TimerUtil.TimeUnit.Second), (time[1].rawValue, time[1].unit));
+        Assert.Equal((0.5f, "0"), (time[2].rawValue, time[2].value));
     }
 
     [Fact]

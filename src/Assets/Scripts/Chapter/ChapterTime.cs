@@ -112,6 +112,12 @@ public class ChapterTime
             return value;
         }
 
+        // from small to big unit: divide by the big unit counted in the small one
+        if (current < target)
+        {
+            return value / ConvertToUnit(1, target, current);
+        }
+
         // convert from big to small unit
         while (current != target)
         {
@@ -134,6 +140,11 @@ public class ChapterTime
             {
                 value *= 60;
                 current = TimerUtil.TimeUnit.Second;
+            }
+            else
+            {
+                // microseconds (and zero) are counted in seconds
+                current = target;
             }
         }
 

@@ -123,7 +123,7 @@ public struct MicroSecondBlend
 		_start = start;
 		int steps = 0;
 		float time = _start;
-		while (time < end)
+		while (time > 0 && time < end)
 		{
 			time *= 10;
 			steps++;
