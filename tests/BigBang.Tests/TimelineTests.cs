@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -26,5 +27,33 @@ public class TimelineTests
         app.Wait(0.3f);
         Assert.Equal(new[] { "a", "b", "c" }, marks);
         Assert.Equal(1, timeline.GetPlayheadChapterIndex());
+    }
+
+    // On a phone whose numbers take a decimal comma a Wait of 0.5 s still waits half a second, and an event
+    // whose listeners have all left counts as unheard, so its episode goes on.
+    [Fact]
+    public void ADecimalWaitOnACommaLocaleAndAnEventNobodyListensToAnyMoreLeadOn()
+    {
+        using var app = new AppDriver();
+        Resources.Register("TestChapters/Comma", AppDriver.Chapter(AppDriver.Event("Wait", "0.5"), AppDriver.Event("Left"), AppDriver.Event("Mark", "a")));
+        var go = new GameObject("Timeline");
+        go.SetActive(false);
+        var timeline = go.AddComponent<Timeline>();
+        Scenes.Set(timeline, ("_chapterFolder", "TestChapters"), ("_chapterNames", new[] { "Comma" }), ("_firstPlayheadChapter", 0), ("_starFaceChapterName", "Comma"));
+        go.SetActive(true);
+        var marks = new List<string>();
+        EventManager.StartListening("Mark", (parameter, e) => { marks.Add(parameter); e.parentEpisode.OnEventComplete(e.uid); });
+        UnityEngine.Events.UnityAction<string, TimeLineEventData> left = (parameter, e) => e.parentEpisode.OnEventComplete(e.uid);
+        EventManager.StartListening("Left", left);
+        EventManager.StopListening("Left", left);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = ",", NumberGroupSeparator = "." } };
+        try
+        {
+            timeline.StartOnboarding(false);
+            app.Wait(0.7f);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Equal(new[] { "a" }, marks);
     }
 }

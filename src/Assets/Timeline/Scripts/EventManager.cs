@@ -3,7 +3,11 @@ using UnityEngine;
 using UnityEngine.Events;
 
 [System.Serializable]
-public class TimelineEvent : UnityEvent<string, TimeLineEventData> {}
+public class TimelineEvent : UnityEvent<string, TimeLineEventData>
+{
+	// the listeners added and not removed (a UnityEvent does not count them)
+	public readonly List<UnityAction<string, TimeLineEventData>> listeners = new List<UnityAction<string, TimeLineEventData>>();
+}
 
 public class TimeLineEventData
 {
@@ -60,6 +64,7 @@ public class EventManager : Singleton<EventManager>
             thisEvent.AddListener(listener);
             Instance.eventDictionary.Add(eventName, thisEvent);
         }
+        thisEvent.listeners.Add(listener);
     }
 
     public static void StopListening(string eventName, UnityAction<string, TimeLineEventData> listener)
@@ -68,6 +73,7 @@ public class EventManager : Singleton<EventManager>
         if (Instance != null && Instance.eventDictionary != null && Instance.eventDictionary.TryGetValue(eventName, out thisEvent))
         {
             thisEvent.RemoveListener(listener);
+            thisEvent.listeners.RemoveAll(listener.Equals);
         }
     }
 
@@ -75,7 +81,8 @@ public class EventManager : Singleton<EventManager>
     {
         TimelineEvent thisEvent = null;
 		bool success = false;
-        if (Instance.eventDictionary.TryGetValue(eventName, out thisEvent))
+        // an episode's event that no one listens to any more is completed below, as one never listened to
+        if (Instance.eventDictionary.TryGetValue(eventName, out thisEvent) && (thisEvent.listeners.Count > 0 || eventData == null))
         {
             thisEvent.Invoke(param, eventData);
 			success = true;

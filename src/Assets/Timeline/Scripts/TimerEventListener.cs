@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public struct TimerEvent
@@ -99,7 +100,7 @@ public class TimerEventListener : Singleton<TimerEventListener>
 
 	public void Wait(string parameters, TimeLineEventData e)
 	{
-		float timeToWait = float.Parse(parameters);
+		float timeToWait = float.Parse(parameters, CultureInfo.InvariantCulture);
 
 		Debug.Log("waiting for " + timeToWait + " seconds");
 		timerEventsInProgress.Add(new TimerEvent(mTimeElapsed + timeToWait, e));
