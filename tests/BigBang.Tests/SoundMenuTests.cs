@@ -96,6 +96,25 @@ public class SoundMenuTests
         Assert.Empty(app.Errors);
     }
 
+    // At 24 frames a second the last 1% of the 3 s voice-over 6_2 and of a 4 s sound falls between two frames:
+    // both still end, leave the pool, and the voice-over's event completes.
+    [Fact]
+    public void ShortSoundsEndingBetweenTwoFramesEndAndLeaveThePool()
+    {
+        using var app = Returning();
+        var held = new Chapter();
+        held.Pause();
+        new Episode(new[] { new StringDict { mEvent = "PlayVOAndWait", mParamater = "6_2" } }, held).Trigger();
+        for (int i = 0; i < 24 * 4; i++) Player.Step(1 / 24f);
+        Assert.Null(VO);
+        Assert.Contains("Log: Event: PlayVOAndWait completed.", app.Log);
+
+        PlayChapter3(app).Wait(1);
+        SoundController.Instance.PlaySoundAtPosition("star_collapse_1", Vector3.one);
+        for (int i = 0; i < 24 * 5; i++) Player.Step(1 / 24f);
+        Assert.Null(ActorPool.FindActor("star_collapse_1"));
+    }
+
     [Fact]
     public void ChapterSoundsLoadPlayLoopFadeDimAndFollowPositionsAndActors()
     {

@@ -117,7 +117,8 @@ namespace SoundLib
 
 			if (!loopClip)
 			{
-				float elapsed = Mathf.Clamp01(audioSource.time / audioSource.clip.length);
+				// a frame ahead: the clip's last 1% can end between two frames, and a stopped clip is back at 0
+				float elapsed = Mathf.Clamp01((audioSource.time + Time.deltaTime) / audioSource.clip.length);
 				if (elapsed >= 0.99f) {
 					ActorPool.DestroyActor(this);
 				}

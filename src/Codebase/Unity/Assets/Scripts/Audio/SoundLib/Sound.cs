@@ -109,7 +109,8 @@ namespace SoundLib
 			if(audioSource.clip == null){
 				return;
 			}
-			float progress = Mathf.Clamp01(audioSource.time/audioSource.clip.length);
+			// a frame ahead: the clip's last 1% can end between two frames, and a stopped clip is back at 0
+			float progress = Mathf.Clamp01((audioSource.time + Time.deltaTime)/audioSource.clip.length);
 			if(progress >= 0.99f)
 			{
 				ActorPool.DestroyActor (this);
