@@ -85,6 +85,20 @@ public class SoundMenuTests
         LocalisationController.instance.currentLanguage = "en";
     }
 
+    // A voice-over whose lines lack the current language plays with no subtitle.
+    [Fact]
+    public void AVoiceOverWithNoLinesInTheLanguagePlaysWithNoSubtitle()
+    {
+        using var app = Returning(settings: ",\"keySubtitles\":1");
+        VoiceOver title = VoiceOverController.Instance.GetVoiceOverForID("1_0");
+        title.groups = title.groups.Where(g => g.language != "en").ToArray();
+        EventManager.TriggerEvent("PlayVO", "1_0", null);
+        app.Wait(1);
+        Assert.Equal("1_0", VO.GetComponent<AudioSource>().clip.name);
+        Assert.Null(VoiceOverController.Instance.currentSubtitle);
+        Assert.Empty(app.Errors);
+    }
+
     // The French 3_2 outlasts its episode's 10 s wait: the next episode waits for that voice-over, and the story moves on.
     [Fact]
     public void AVoiceOverOutlastingItsEpisodesWaitIsWaitedForAndTheStoryMovesOn()

@@ -190,7 +190,7 @@ public class VoiceOver
                 return groups[ j ].lines;
             }
         }
-        return null;
+        return new SubtitleLine[ 0 ];
     }
 }
 
