@@ -76,6 +76,7 @@ public class StoryTests
         var timeline = go.AddComponent<Timeline>();
         Scenes.Set(timeline, ("_chapterFolder", "StoryTest"), ("_chapterNames", new[] { "Held" }), ("_firstPlayheadChapter", 0), ("_starFaceChapterName", "Held"));
         go.SetActive(true);
+        EventManager.StartListening("Hold", (p, e) => { });
 
         timeline.StartOnboarding(false);
         timeline.Pause(Timeline.PauseType.Interaction);

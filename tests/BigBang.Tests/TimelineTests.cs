@@ -29,6 +29,34 @@ public class TimelineTests
         Assert.Equal(1, timeline.GetPlayheadChapterIndex());
     }
 
+    // A jump made earlier in a frame than the timeline's own update starts clean in the next frame, once the
+    // actors it cleared are gone; once the last chapter has ended the playhead stands still.
+    [Fact]
+    public void AJumpStartsCleanInTheNextFrameAndThePlayheadStopsAfterTheLastChapter()
+    {
+        using var app = new AppDriver();
+        var frames = new List<int>();
+        EventManager.StartListening("Mark", (parameter, e) => { frames.Add(Time.frameCount); e.parentEpisode.OnEventComplete(e.uid); });
+        var last = AppDriver.Chapter(AppDriver.Event("Mark"));
+        last.cleanStartEpisode.events = new[] { new StringDict { mEvent = "Mark", mParamater = "" } };
+        Resources.Register("TestChapters/Jump", AppDriver.Chapter(AppDriver.Event("Wait", "0.2"), AppDriver.Event("Jump")));
+        Resources.Register("TestChapters/Last", last);
+        var go = new GameObject("Timeline");
+        go.SetActive(false);
+        var timeline = go.AddComponent<Timeline>();
+        Scenes.Set(timeline, ("_chapterFolder", "TestChapters"), ("_chapterNames", new[] { "Jump", "Last" }), ("_firstPlayheadChapter", 1), ("_starFaceChapterName", "Last"));
+        go.SetActive(true);
+        EventManager.StartListening("Jump", (parameter, e) => { frames.Add(Time.frameCount); timeline.Restart(); });
+
+        timeline.StartOnboarding(false);
+        app.Wait(0.5f);
+        Assert.Equal(3, frames.Count);
+        Assert.True(frames[1] > frames[0]);
+        float time = timeline.GetPlayheadTime();
+        app.Wait(1);
+        Assert.Equal(time, timeline.GetPlayheadTime());
+    }
+
     // On a phone whose numbers take a decimal comma a Wait of 0.5 s still waits half a second, and an event
     // whose listeners have all left counts as unheard, so its episode goes on.
     [Fact]

@@ -52,6 +52,7 @@ public class Timeline : MonoBehaviour
 	private bool mPendingStart;
 	// a clean start waits a frame, until the cleared actors are gone and no longer listen
 	private bool mCleanStartPending;
+	private int mCleanStartFrame;
 	// a stopped chapter keeps its events until the next chapter is announced, so that the
 	// listeners clearing up on "ChapterChange" can still complete them
 	private Chapter mStoppedChapter;
@@ -93,7 +94,7 @@ public class Timeline : MonoBehaviour
 
 	void Update()
 	{
-		if (mCleanStartPending)
+		if (mCleanStartPending && Time.frameCount > mCleanStartFrame)
 		{
 			mCleanStartPending = false;
 			mCurrentChapter.CleanStart();
@@ -104,7 +105,7 @@ public class Timeline : MonoBehaviour
 			StartPlayheadChapter();
 		}
 
-		if ((!mPaused || mPauseType == PauseType.Interaction) && mCurrentChapter != null)
+		if ((!mPaused || mPauseType == PauseType.Interaction) && mChapterRunning)
 		{
 			mChapterTime += Time.deltaTime;
 		}
@@ -194,6 +195,7 @@ public class Timeline : MonoBehaviour
 		if (cleanStart)
 		{
 			mCleanStartPending = true;
+			mCleanStartFrame = Time.frameCount;
 		}
 		else
 		{
