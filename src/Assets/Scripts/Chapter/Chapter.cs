@@ -229,6 +229,10 @@ public class Chapter
         {
             episodes[mEpisodeIndex].ClearAllInProgressEvents();
         }
+        else if (mEpisodeIndex == -1)
+        {
+            cleanStartepisode.ClearAllInProgressEvents();
+        }
 
         episodes.Clear();
 
