@@ -88,7 +88,7 @@ public class ChapterTime
 
                 TimerUtil.TimeData suitableTime = FindSuitableUnit(new TimerUtil.TimeData(blendedValue, section.timelineStart.unit));
                 
-                return new TimeBlendOutput(suitableTime.value, suitableTime.value.ToString("0,0"), suitableTime.unit);
+                return new TimeBlendOutput(suitableTime.value, suitableTime.value.ToString("#,0"), suitableTime.unit);
             }
         }
 
@@ -96,9 +96,9 @@ public class ChapterTime
         if(t >= 1 && len > 0)
         {
             ChapterTimeSection section = _sections[len - 1];
-            TimerUtil.TimeData suitableTime = FindSuitableUnit(new TimerUtil.TimeData( section.timelineEnd.value, section.timelineStart.unit));
+            TimerUtil.TimeData suitableTime = FindSuitableUnit(new TimerUtil.TimeData( section.timelineEnd.value, section.timelineEnd.unit));
             
-            return new TimeBlendOutput(section.timelineEnd.value, suitableTime.value.ToString("0,0"), section.timelineEnd.unit);
+            return new TimeBlendOutput(suitableTime.value, suitableTime.value.ToString("#,0"), suitableTime.unit);
         }
 
         // otherwise provide the default value

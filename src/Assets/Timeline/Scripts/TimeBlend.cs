@@ -86,7 +86,7 @@ public class TimeBlend
 
 		float output = start0 + ((end0end - start0) * curveValue);
 		output = Mathf.Floor(output);
-		return new TimeBlendOutput(output, output.ToString("0,0"), section.unit);
+		return new TimeBlendOutput(output, output.ToString("#,0"), section.unit);
 	}
 
 	public float GetEndValue(TimerUtil.TimeUnit unit, TimerUtil.TimeData end)
