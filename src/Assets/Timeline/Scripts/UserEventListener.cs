@@ -29,10 +29,13 @@ public class UserEventListener : Singleton<UserEventListener>
 		userEventsInProgress = new List<UserEvent>();
 		mTimeElapsed = 0;
 
+		timeline = FindObjectOfType<Timeline>();
+	}
+
+	private void OnEnable()
+	{
 		EventManager.StartListening("Pause", Pause);
 		EventManager.StartListening("Resume", Resume);
-
-		timeline = FindObjectOfType<Timeline>();
 	}
 
 	private void OnDisable()

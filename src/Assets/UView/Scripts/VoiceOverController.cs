@@ -30,7 +30,7 @@ public class VoiceOverController : Singleton<VoiceOverController>
 
     private Timeline _timeline;
 
-    protected void Awake( )
+    protected void OnEnable( )
     {
         _lookupAudio = new Dictionary<string, VoiceOverAudio>();
         _lookup = new Dictionary<string, VoiceOver>();
