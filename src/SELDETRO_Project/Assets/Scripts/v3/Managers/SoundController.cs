@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using DG.Tweening;
 using SoundLib;
 
@@ -281,7 +282,7 @@ public class SoundController : Singleton<SoundController> {
 		if (paraAll.Length < 2) {
 			PlaySoundAndLoopFadeIn (paraAll [0].Trim (), 2.0f);
 		} else {
-			float time = float.Parse (paraAll[1]);
+			float time = float.Parse (paraAll[1], CultureInfo.InvariantCulture);
 			PlaySoundAndLoopFadeIn( paraAll[0].Trim(), time);
 		}
 		e.parentEpisode.OnEventComplete(e.uid);
@@ -293,7 +294,7 @@ public class SoundController : Singleton<SoundController> {
 		if (paraAll.Length < 2) {
 			PlaySoundAndLoop (paraAll [0].Trim (), 0);
 		} else {
-			float loopStart = float.Parse (paraAll[1]);
+			float loopStart = float.Parse (paraAll[1], CultureInfo.InvariantCulture);
 			PlaySoundAndLoop( paraAll[0].Trim(), loopStart);
 		}
 		e.parentEpisode.OnEventComplete(e.uid);
@@ -314,7 +315,7 @@ public class SoundController : Singleton<SoundController> {
 			return;
 		}
 		string[] pos = parameter[1].Split(','); // split position values
-		Vector3 position = new Vector3(float.Parse(pos[0]), float.Parse(pos[1]), float.Parse(pos[2]));
+		Vector3 position = new Vector3(float.Parse(pos[0], CultureInfo.InvariantCulture), float.Parse(pos[1], CultureInfo.InvariantCulture), float.Parse(pos[2], CultureInfo.InvariantCulture));
 		PlaySoundAtPosition (parameter[0].Trim(), position);
 		e.parentEpisode.OnEventComplete(e.uid);
 	}
@@ -337,7 +338,7 @@ public class SoundController : Singleton<SoundController> {
     private void DimSoundEffectWithTime(string parameters, TimeLineEventData e)
     {
         string[] paraAll = parameters.Split(':');
-        this.DimSoundEffectWithTime(paraAll[0].Trim(), float.Parse(paraAll[1]), 0.2f);
+        this.DimSoundEffectWithTime(paraAll[0].Trim(), float.Parse(paraAll[1], CultureInfo.InvariantCulture), 0.2f);
         e.parentEpisode.OnEventComplete(e.uid);
     }
 
@@ -357,7 +358,7 @@ public class SoundController : Singleton<SoundController> {
 		string[] paraAll = parameters.Split(':');
 		float time = 1;
 		if (paraAll.Length >= 2) {
-			time = float.Parse (paraAll [1]);
+			time = float.Parse (paraAll [1], CultureInfo.InvariantCulture);
 		}
 		SoundLib.SoundEffect effect = ActorPool.FindActor(paraAll[0].Trim()) as SoundLib.SoundEffect;
 		if (effect != null) {
@@ -372,7 +373,7 @@ public class SoundController : Singleton<SoundController> {
 		string[] paraAll = parameters.Split(':');
 		float time = 1;
 		if (paraAll.Length >= 2) {
-			time = float.Parse (paraAll [1]);
+			time = float.Parse (paraAll [1], CultureInfo.InvariantCulture);
 		}
 		SoundLib.SoundEffect effect = ActorPool.FindActor(paraAll[0].Trim()) as SoundLib.SoundEffect;
 		if (effect != null) {
@@ -390,7 +391,7 @@ public class SoundController : Singleton<SoundController> {
 	}
 
 	// Use this for initialization
-	void Awake () {
+	void OnEnable () {
 		mSource = GetComponent<AudioSource>();
 		
 		// background music related callback
@@ -480,7 +481,7 @@ public class SoundController : Singleton<SoundController> {
 	}
 	
 	private void SetBgmTime(string parameters, TimeLineEventData e){
-		float newVal = float.Parse(parameters);
+		float newVal = float.Parse(parameters, CultureInfo.InvariantCulture);
 		jumpBackgroundTo(newVal);
 		e.parentEpisode.OnEventComplete(e.uid);
 	}
@@ -513,6 +514,7 @@ public class SoundController : Singleton<SoundController> {
 		Sound mSound = newObject.AddComponent<Sound>();
 		ActorPool.AddActor(mSound);
 		mSound.InitialiseSound(clip, null);
+		mSound.SetSoundLevel(level);
 	}
 
 	public Sound GetCurrentVO(){
@@ -556,7 +558,7 @@ public class SoundController : Singleton<SoundController> {
 		else
 		{
 			string[] parmeters = parameters.Split(':');
-			generateVO (parmeters[0].Trim(), float.Parse(parmeters[1]));
+			generateVO (parmeters[0].Trim(), float.Parse(parmeters[1], CultureInfo.InvariantCulture));
 		}
 		if (e != null){
 			e.parentEpisode.OnEventComplete(e.uid);

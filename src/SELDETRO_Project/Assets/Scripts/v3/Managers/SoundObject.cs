@@ -23,10 +23,13 @@ namespace SoundLib
 		private readonly float FadeDuration = 0.5f;
 
 		private float mInitVolume = 0;
+		// the level the volume is set to, which a dim returns to
+		private float mLevel = 1.0f;
 
 		private bool loopClip;
 		private bool loopPart;
 		private int startSample = -1;
+		private int endSample = -1;
 		private bool inLoopingPart;
 
 		private bool isBackgroundSound;
@@ -91,6 +94,7 @@ namespace SoundLib
 			AudioClip clip = audioSource.clip;
 			audioSource.loop = true;
 			startSample = (int)Mathf.Floor(clip.samples * startTime / clip.length);
+			endSample = endTime < 0 ? clip.samples : (int)Mathf.Floor(clip.samples * endTime / clip.length);
 		}
 
 		public void DimVolume(float period, float target = 0.2f)
@@ -102,7 +106,7 @@ namespace SoundLib
 
 		public void SetVolume( float level)
 		{
-			audioSource.volume = level;
+			audioSource.volume = mLevel = level;
 		}
 
 		public void SetPitch( float pitch)
@@ -127,7 +131,7 @@ namespace SoundLib
 			{
 				if (inLoopingPart)
 				{
-					audioSource.timeSamples = Mathf.Max(audioSource.timeSamples, startSample);
+					audioSource.timeSamples = audioSource.timeSamples >= endSample ? startSample : Mathf.Max(audioSource.timeSamples, startSample);
 				}
 				else
 				{
@@ -144,7 +148,7 @@ namespace SoundLib
 					Mathf.Clamp01((1.0f- (mDimPeriod - mTimeElpasd) / FadeDuration));
 
 				// the volume >= target;
-				audioSource.volume = mDimVolume + ( 1.0f - mDimVolume ) *  Mathf.Pow ( Mathf.Min(al, bl), 2.0f);
+				audioSource.volume = mDimVolume + ( mLevel - mDimVolume ) *  Mathf.Pow ( Mathf.Min(al, bl), 2.0f);
 			}
 
 			float 	timeElapsed = isSoleObject ? sysTime : currentTime;
