@@ -85,6 +85,20 @@ public class SoundMenuTests
         LocalisationController.instance.currentLanguage = "en";
     }
 
+    // A voice-over whose lines lack the current language plays with no subtitle.
+    [Fact]
+    public void AVoiceOverWithNoLinesInTheLanguagePlaysWithNoSubtitle()
+    {
+        using var app = Returning(settings: ",\"keySubtitles\":1");
+        VoiceOver title = VoiceOverController.Instance.GetVoiceOverForID("1_0");
+        title.groups = title.groups.Where(g => g.language != "en").ToArray();
+        EventManager.TriggerEvent("PlayVO", "1_0", null);
+        app.Wait(1);
+        Assert.Equal("1_0", VO.GetComponent<AudioSource>().clip.name);
+        Assert.Null(VoiceOverController.Instance.currentSubtitle);
+        Assert.Empty(app.Errors);
+    }
+
     // The French 3_2 outlasts its episode's 10 s wait: the next episode waits for that voice-over, and the story moves on.
     [Fact]
     public void AVoiceOverOutlastingItsEpisodesWaitIsWaitedForAndTheStoryMovesOn()
@@ -94,6 +108,25 @@ public class SoundMenuTests
         var timeline = Object.FindObjectOfType<Timeline>();
         Assert.Same(timeline.GetPlayheadChapter(2), timeline.GetCurrentChapter());
         Assert.Empty(app.Errors);
+    }
+
+    // At 24 frames a second the last 1% of the 3 s voice-over 6_2 and of a 4 s sound falls between two frames:
+    // both still end, leave the pool, and the voice-over's event completes.
+    [Fact]
+    public void ShortSoundsEndingBetweenTwoFramesEndAndLeaveThePool()
+    {
+        using var app = Returning();
+        var held = new Chapter();
+        held.Pause();
+        new Episode(new[] { new StringDict { mEvent = "PlayVOAndWait", mParamater = "6_2" } }, held).Trigger();
+        for (int i = 0; i < 24 * 4; i++) Player.Step(1 / 24f);
+        Assert.Null(VO);
+        Assert.Contains("Log: Event: PlayVOAndWait completed.", app.Log);
+
+        PlayChapter3(app).Wait(1);
+        SoundController.Instance.PlaySoundAtPosition("star_collapse_1", Vector3.one);
+        for (int i = 0; i < 24 * 5; i++) Player.Step(1 / 24f);
+        Assert.Null(ActorPool.FindActor("star_collapse_1"));
     }
 
     [Fact]

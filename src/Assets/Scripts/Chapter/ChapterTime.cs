@@ -88,7 +88,7 @@ public class ChapterTime
 
                 TimerUtil.TimeData suitableTime = FindSuitableUnit(new TimerUtil.TimeData(blendedValue, section.timelineStart.unit));
                 
-                return new TimeBlendOutput(suitableTime.value, suitableTime.value.ToString("0,0"), suitableTime.unit);
+                return new TimeBlendOutput(suitableTime.value, suitableTime.value.ToString("#,0"), suitableTime.unit);
             }
         }
 
@@ -96,9 +96,9 @@ public class ChapterTime
         if(t >= 1 && len > 0)
         {
             ChapterTimeSection section = _sections[len - 1];
-            TimerUtil.TimeData suitableTime = FindSuitableUnit(new TimerUtil.TimeData( section.timelineEnd.value, section.timelineStart.unit));
+            TimerUtil.TimeData suitableTime = FindSuitableUnit(new TimerUtil.TimeData( section.timelineEnd.value, section.timelineEnd.unit));
             
-            return new TimeBlendOutput(section.timelineEnd.value, suitableTime.value.ToString("0,0"), section.timelineEnd.unit);
+            return new TimeBlendOutput(suitableTime.value, suitableTime.value.ToString("#,0"), suitableTime.unit);
         }
 
         // otherwise provide the default value
@@ -110,6 +110,12 @@ public class ChapterTime
         if (current == target)
         {
             return value;
+        }
+
+        // from small to big unit: divide by the big unit counted in the small one
+        if (current < target)
+        {
+            return value / ConvertToUnit(1, target, current);
         }
 
         // convert from big to small unit
@@ -134,6 +140,11 @@ public class ChapterTime
             {
                 value *= 60;
                 current = TimerUtil.TimeUnit.Second;
+            }
+            else
+            {
+                // microseconds (and zero) are counted in seconds
+                current = target;
             }
         }
 

@@ -86,7 +86,7 @@ public class TimeBlend
 
 		float output = start0 + ((end0end - start0) * curveValue);
 		output = Mathf.Floor(output);
-		return new TimeBlendOutput(output, output.ToString("0,0"), section.unit);
+		return new TimeBlendOutput(output, output.ToString("#,0"), section.unit);
 	}
 
 	public float GetEndValue(TimerUtil.TimeUnit unit, TimerUtil.TimeData end)
@@ -123,7 +123,7 @@ public struct MicroSecondBlend
 		_start = start;
 		int steps = 0;
 		float time = _start;
-		while (time < end)
+		while (time > 0 && time < end)
 		{
 			time *= 10;
 			steps++;
