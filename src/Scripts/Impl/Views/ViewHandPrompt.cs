@@ -82,7 +82,7 @@ public class ViewHandPrompt : AbstractView
 		// Value is "hand" or "fist"
 		string[] pack = state.Split(':');
 		string value = pack[0].ToLower();
-		this._timeoutDuration = float.Parse(pack[1]) - 3f;
+		this._timeoutDuration = float.Parse(pack[1], System.Globalization.CultureInfo.InvariantCulture) - 3f;
 
 		// Transition out current state if on already.
 		float transitionTime = 0f;
