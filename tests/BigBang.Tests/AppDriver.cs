@@ -40,6 +40,18 @@ public sealed class AppDriver : IDisposable
     // The JSON of an episode with this one event.
     public static string Event(string name, string parameter = "") => "{\"events\":[{\"mEvent\":\"" + name + "\",\"mParamater\":\"" + parameter + "\"}]}";
 
+    // A timeline that plays these chapters (registered under TestChapters), the playhead on the given one, awake.
+    public static Timeline Timeline(int firstPlayheadChapter, params (string name, ChapterSO data)[] chapters)
+    {
+        foreach (var c in chapters) Resources.Register("TestChapters/" + c.name, c.data);
+        var go = new GameObject("Timeline");
+        go.SetActive(false);
+        var timeline = go.AddComponent<Timeline>();
+        Scenes.Set(timeline, ("_chapterFolder", "TestChapters"), ("_chapterNames", Array.ConvertAll(chapters, c => c.name)), ("_firstPlayheadChapter", firstPlayheadChapter), ("_starFaceChapterName", chapters[0].name));
+        go.SetActive(true);
+        return timeline;
+    }
+
     void Record(string message, string stackTrace, LogType type) => Log.Add(type + ": " + message);
 
     // Starts the app from its boot scene, as the host does.

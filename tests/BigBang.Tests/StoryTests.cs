@@ -42,12 +42,7 @@ public class StoryTests
     public void EpisodeEndingDuringAPauseGoesOnAtTheResume()
     {
         using var app = new AppDriver();
-        Resources.Register("StoryTest/One", AppDriver.Chapter(AppDriver.Event("Hold"), AppDriver.Event("Mark")));
-        var go = new GameObject("Timeline");
-        go.SetActive(false);
-        var timeline = go.AddComponent<Timeline>();
-        Scenes.Set(timeline, ("_chapterFolder", "StoryTest"), ("_chapterNames", new[] { "One" }), ("_firstPlayheadChapter", 0), ("_starFaceChapterName", "One"));
-        go.SetActive(true);
+        var timeline = AppDriver.Timeline(0, ("One", AppDriver.Chapter(AppDriver.Event("Hold"), AppDriver.Event("Mark"))));
         TimeLineEventData held = null;
         var marks = new List<string>();
         EventManager.StartListening("Hold", (p, e) => held = e);
@@ -70,12 +65,7 @@ public class StoryTests
     public void ThePlayheadGoesOnDuringAnInteractionButNotDuringTheUsersPause()
     {
         using var app = new AppDriver();
-        Resources.Register("StoryTest/Held", AppDriver.Chapter(AppDriver.Event("Hold")));
-        var go = new GameObject("Timeline");
-        go.SetActive(false);
-        var timeline = go.AddComponent<Timeline>();
-        Scenes.Set(timeline, ("_chapterFolder", "StoryTest"), ("_chapterNames", new[] { "Held" }), ("_firstPlayheadChapter", 0), ("_starFaceChapterName", "Held"));
-        go.SetActive(true);
+        var timeline = AppDriver.Timeline(0, ("Held", AppDriver.Chapter(AppDriver.Event("Hold"))));
         EventManager.StartListening("Hold", (p, e) => { });
 
         timeline.StartOnboarding(false);

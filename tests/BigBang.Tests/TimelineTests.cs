@@ -9,13 +9,8 @@ public class TimelineTests
     public void ChapterPlaysItsEpisodesInOrderWaitsAndLeadsToTheNextChapter()
     {
         using var app = new AppDriver();
-        Resources.Register("TestChapters/One", AppDriver.Chapter(AppDriver.Event("Mark", "a"), AppDriver.Event("Wait", "1"), AppDriver.Event("Mark", "b")));
-        Resources.Register("TestChapters/Two", AppDriver.Chapter(AppDriver.Event("Mark", "c")));
-        var go = new GameObject("Timeline");
-        go.SetActive(false);
-        var timeline = go.AddComponent<Timeline>();
-        Scenes.Set(timeline, ("_chapterFolder", "TestChapters"), ("_chapterNames", new[] { "One", "Two" }), ("_firstPlayheadChapter", 0), ("_starFaceChapterName", "One"));
-        go.SetActive(true);
+        var timeline = AppDriver.Timeline(0, ("One", AppDriver.Chapter(AppDriver.Event("Mark", "a"), AppDriver.Event("Wait", "1"), AppDriver.Event("Mark", "b"))),
+            ("Two", AppDriver.Chapter(AppDriver.Event("Mark", "c"))));
         var marks = new List<string>();
         EventManager.StartListening("Mark", (parameter, e) => { marks.Add(parameter); e.parentEpisode.OnEventComplete(e.uid); });
 
@@ -39,13 +34,7 @@ public class TimelineTests
         EventManager.StartListening("Mark", (parameter, e) => { frames.Add(Time.frameCount); e.parentEpisode.OnEventComplete(e.uid); });
         var last = AppDriver.Chapter(AppDriver.Event("Mark"));
         last.cleanStartEpisode.events = new[] { new StringDict { mEvent = "Mark", mParamater = "" } };
-        Resources.Register("TestChapters/Jump", AppDriver.Chapter(AppDriver.Event("Wait", "0.2"), AppDriver.Event("Jump")));
-        Resources.Register("TestChapters/Last", last);
-        var go = new GameObject("Timeline");
-        go.SetActive(false);
-        var timeline = go.AddComponent<Timeline>();
-        Scenes.Set(timeline, ("_chapterFolder", "TestChapters"), ("_chapterNames", new[] { "Jump", "Last" }), ("_firstPlayheadChapter", 1), ("_starFaceChapterName", "Last"));
-        go.SetActive(true);
+        var timeline = AppDriver.Timeline(1, ("Jump", AppDriver.Chapter(AppDriver.Event("Wait", "0.2"), AppDriver.Event("Jump"))), ("Last", last));
         EventManager.StartListening("Jump", (parameter, e) => { frames.Add(Time.frameCount); timeline.Restart(); });
 
         timeline.StartOnboarding(false);
@@ -63,12 +52,7 @@ public class TimelineTests
     public void ADecimalWaitOnACommaLocaleAndAnEventNobodyListensToAnyMoreLeadOn()
     {
         using var app = new AppDriver();
-        Resources.Register("TestChapters/Comma", AppDriver.Chapter(AppDriver.Event("Wait", "0.5"), AppDriver.Event("Left"), AppDriver.Event("Mark", "a")));
-        var go = new GameObject("Timeline");
-        go.SetActive(false);
-        var timeline = go.AddComponent<Timeline>();
-        Scenes.Set(timeline, ("_chapterFolder", "TestChapters"), ("_chapterNames", new[] { "Comma" }), ("_firstPlayheadChapter", 0), ("_starFaceChapterName", "Comma"));
-        go.SetActive(true);
+        var timeline = AppDriver.Timeline(0, ("Comma", AppDriver.Chapter(AppDriver.Event("Wait", "0.5"), AppDriver.Event("Left"), AppDriver.Event("Mark", "a"))));
         var marks = new List<string>();
         EventManager.StartListening("Mark", (parameter, e) => { marks.Add(parameter); e.parentEpisode.OnEventComplete(e.uid); });
         UnityEngine.Events.UnityAction<string, TimeLineEventData> left = (parameter, e) => e.parentEpisode.OnEventComplete(e.uid);
