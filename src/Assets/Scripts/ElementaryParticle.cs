@@ -850,10 +850,9 @@ public class ElementaryParticle : Actor
 	private void processQuark(float deltaTime)
 	{
 		ComputeShader curCompute = mLoopShader;
-		float dt = deltaTime;
 
 		curCompute.SetFloat("_radius", starScale);
-		curCompute.SetFloat("_time", 4.0f * dt);
+		curCompute.SetFloat("_time", 4.0f * deltaTime);
 		curCompute.SetInt("_Size", Size);
 		curCompute.SetFloat("_dt", reactionSpeed * 0.016666668f);
 		curCompute.SetInt("_maxCnt", mCount);
@@ -869,12 +868,11 @@ public class ElementaryParticle : Actor
 	{
 		ComputeShader curCompute = mQuarkShader;
 
-		float dt = deltaTime;
-		float ratio = Mathf.Clamp01(dt / quarkPeriod);
+		float ratio = Mathf.Clamp01(deltaTime / quarkPeriod);
 		curCompute.SetFloat("_ratio", 1f - ratio);
 		curCompute.SetFloat("_radius", starScale);
 		curCompute.SetFloat("_dt", reactionSpeed * 0.016666668f);
-		curCompute.SetFloat("_time", dt);
+		curCompute.SetFloat("_time", deltaTime);
 		curCompute.SetInt("_Size", Size);
 		curCompute.SetInt("_maxCnt", mCount);
 		curCompute.SetFloat("_edge", Size);
@@ -915,7 +913,7 @@ public class ElementaryParticle : Actor
 		curCompute.SetVector("_camPos", transform.position);
 		curCompute.SetVector("_camRight", transform.right);
 		curCompute.SetVector("_camUp", transform.up);
-		curCompute.SetFloat("_edgeNuclei", (float) mNucleiBuffers[1].height);
+		curCompute.SetFloat("_edgeNuclei", mNucleiBuffers[1].height);
 		curCompute.SetFloat("_edge", Size);
 		curCompute.SetTexture(0, "particleBufferIn", mQuarkBuffers[0]);
 		curCompute.SetTexture(0, "particleBufferOut", mQuarkBuffers[1]);
@@ -933,15 +931,14 @@ public class ElementaryParticle : Actor
 	{
 		ComputeShader curCompute = mAtomShader;
 
-		float dt = deltaTime;
-		float ratio = dt / atomPeriod;
+		float ratio = deltaTime / atomPeriod;
 		float sRatio = Mathf.Clamp01(ratio);
 
 		curCompute.SetFloat("_ratio", 1f - sRatio);
 		curCompute.SetFloat("_scale", ratio);
 		curCompute.SetFloat("_radius", starScale);
 		curCompute.SetFloat("_dt", reactionSpeed * 0.016666668f);
-		curCompute.SetFloat("_time", dt);
+		curCompute.SetFloat("_time", deltaTime);
 		curCompute.SetInt("_Size", Size);
 		curCompute.SetInt("_maxCnt", mCount);
 		curCompute.SetVector("_camPos", transform.position);
@@ -963,11 +960,10 @@ public class ElementaryParticle : Actor
 		mAtomMat.SetFloat("_atomSize", 0.51000005f * starSize);
 	}
 
-	private void processFuse(float deltaTime)
+	private void processFuse(float duration)
 	{
 		processCPUNuclei();
 
-		float duration = deltaTime;
 		float ratio = duration / 10f;
 		float sRatio = Mathf.Clamp01(ratio);
 		float fuseRatio = Mathf.Clamp01(1.2f * ratio);
