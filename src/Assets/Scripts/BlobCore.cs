@@ -41,7 +41,7 @@ public class BlobCore : MonoBehaviour
         public Vector3 velocity;
     };
 
-    private BlobCore.BlobState mState;
+    private BlobState mState;
 
     [Range(0.1f,5.0f)]
     public float blobExpandPeriod = 4.0f;
@@ -244,10 +244,10 @@ public class BlobCore : MonoBehaviour
         int vertCnt = mSphereMesh.vertexCount;
 
         if (Mathf.IsPowerOfTwo(vertCnt))
-            mSqrtCnt = Mathf.CeilToInt(Mathf.Sqrt((float)vertCnt));
+            mSqrtCnt = Mathf.CeilToInt(Mathf.Sqrt(vertCnt));
         else
         {
-            mSqrtCnt = (int)Mathf.Sqrt((float)(Mathf.ClosestPowerOfTwo(vertCnt)));
+            mSqrtCnt = (int)Mathf.Sqrt(Mathf.ClosestPowerOfTwo(vertCnt));
             while (mSqrtCnt * mSqrtCnt < vertCnt)
             {
                 mSqrtCnt++;
@@ -610,10 +610,9 @@ public class FoundamentalParticle : MonoBehaviour
 
         var shader = mLoopShader;
         var kernel = mLoopKernel;
-        var dt = deltaTime;
 
         shader.SetFloat("_radius", starScale);
-        shader.SetFloat("_time", 4.0f * dt);
+        shader.SetFloat("_time", 4.0f * deltaTime);
         shader.SetInt("_Size", Size);
         shader.SetFloat("_dt", reactionSpeed * 0.016666668f);
         shader.SetInt("_maxCnt", mCount);
@@ -632,13 +631,12 @@ public class FoundamentalParticle : MonoBehaviour
 
         var shader = mQuarkShader;
         var kernel = mQuarkKernel;
-        var dt = deltaTime;
-        var rat = Mathf.Clamp01(dt / quarkPeriod);
+        var rat = Mathf.Clamp01(deltaTime / quarkPeriod);
 
         shader.SetFloat("_ratio", 1f - rat);
         shader.SetFloat("_radius", starScale);
         shader.SetFloat("_dt", reactionSpeed * 0.016666668f);
-        shader.SetFloat("_time", dt);
+        shader.SetFloat("_time", deltaTime);
         shader.SetInt("_Size", Size);
         shader.SetInt("_maxCnt", mCount);
         
@@ -689,15 +687,14 @@ public class FoundamentalParticle : MonoBehaviour
 
         var shader = mAtomShader;
         var kernel = mAtomKernel;
-        var dtime = (deltaTime);
-        var scale = dtime / atomPeriod;
+        var scale = deltaTime / atomPeriod;
         var rat = Mathf.Clamp01(scale);
 
         shader.SetFloat("_ratio", 1f - rat);
         shader.SetFloat("_scale", scale);
         shader.SetFloat("_radius", starScale);
         shader.SetFloat("_dt", reactionSpeed * 0.018333334f);
-        shader.SetFloat("_time", dtime);
+        shader.SetFloat("_time", deltaTime);
         shader.SetInt("_Size", Size);
         shader.SetInt("_maxCnt", mCount);
 
@@ -719,8 +716,7 @@ public class FoundamentalParticle : MonoBehaviour
 
         var shader = mFuseShader;
         var kernel = mFuseKernel;
-        var dtime = (deltaTime);
-        var scale = dtime / (5f);
+        var scale = deltaTime / (5f);
         var rat = Mathf.Clamp01(scale);
 
         shader.SetFloat("_ratio", 1 - rat);
