@@ -141,10 +141,10 @@ public class Blob : Actor
 		mSpawnShader.SetInt("_Size", mSqrtCnt);
 
 		// update 顶点位置
-		mReactShader.SetFloat ("_blobEdge", (float)mSqrtCnt);
-		mSpawnShader.SetFloat("_blobEdge", (float)mSqrtCnt);
-		mSpawnShader.SetFloat("_particleEdge", (float)(ParticleMultiply * mSqrtCnt));
-		mRenderMat.SetFloat("_particleEdge", (float)mSqrtCnt);
+		mReactShader.SetFloat ("_blobEdge", mSqrtCnt);
+		mSpawnShader.SetFloat("_blobEdge", mSqrtCnt);
+		mSpawnShader.SetFloat("_particleEdge", ParticleMultiply * mSqrtCnt);
+		mRenderMat.SetFloat("_particleEdge", mSqrtCnt);
 	}
 
 	// 1. 我们generate blob, 得到粒子具有position and velocity。
@@ -160,7 +160,7 @@ public class Blob : Actor
 
 		buffer.SetData(data);
 		var computeInit = Resources.Load<ComputeShader>("AndroidCompute/BlobInit");
-		computeInit.SetFloat("_edgeSize", (float)mSqrtCnt);
+		computeInit.SetFloat("_edgeSize", mSqrtCnt);
 		computeInit.SetInt ("_Size", mSqrtCnt);
 		computeInit.SetBuffer(0, "blobBuffer", buffer);
 		computeInit.SetTexture(0, "_texture", mBlobBuffer[0]);
@@ -476,8 +476,8 @@ public class Blob : Actor
 
 		mLightningParticle = GetComponentInChildren<ParticleSystem> (true).gameObject;
 		
-		var mesh = GetComponent<MeshFilter> ();
-		mSphereMesh = mesh.mesh;
+		var filter = GetComponent<MeshFilter> ();
+		mSphereMesh = filter.mesh;
 		
 		mRenderer = GetComponent<MeshRenderer>();
 
