@@ -44,7 +44,7 @@ public class StarChild : Actor {
     }
 
     protected void initComputeProcss(int width, int height) {
-        mProcessCnt = Mathf.CeilToInt((((float)height + 63f) / 64f) / 2f);
+        mProcessCnt = Mathf.CeilToInt(((height + 63f) / 64f) / 2f);
         mProcessBuffer = new ComputeBuffer(mProcessCnt, sizeof(float) * 3);
         mProcessData = new Vector3[mProcessCnt];
 
@@ -126,8 +126,8 @@ public class StarChild : Actor {
     }
 
     private void ParseTexcoords() {
-        float extends = mCam.height * (float)(Screen.height / (float)mCam.width);
-        float start = (extends - (float)Screen.width) / 2f / (float)extends;
+        float extends = mCam.height * (Screen.height / (float)mCam.width);
+        float start = (extends - Screen.width) / 2f / extends;
         mTexcoords = new Vector4(start, 0f, 1f - start, 1f);
         mMat.SetVector("_uvBounds", mTexcoords);
         initComputeProcss(mCam.width, mCam.height);
