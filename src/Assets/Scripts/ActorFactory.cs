@@ -192,7 +192,7 @@ public class ActorFactory : Singleton<ActorFactory>
       //We create two furthur ahead of the star to the left and right
       for (int i = 0; i < 3; i++)
       {
-        float index = i > 0? (float)i: 1.5f;
+        float index = i > 0? i: 1.5f;
 
         Vector3 pos = center + 2.6f * (index - 1.5f) * cameraTransform.right;
 
@@ -529,7 +529,7 @@ public class ActorFactory : Singleton<ActorFactory>
       
       Debug.Log("Creating Elementary Particle actor");
 
-      ElementaryParticle SST1 = Camera.main.gameObject.AddComponent(typeof(ElementaryParticle)) as ElementaryParticle;
+      ElementaryParticle elementaryParticle = Camera.main.gameObject.AddComponent(typeof(ElementaryParticle)) as ElementaryParticle;
 
       //load color scheme
 
@@ -553,30 +553,30 @@ public class ActorFactory : Singleton<ActorFactory>
       Shader.SetGlobalVectorArray("_specCol", specCol);
 
       //set up local constant
-      SST1.backgroundGradient = colorScheme.backgroundGradient;
-      SST1.mNucleiShader = Resources.Load<ComputeShader>("AndroidCompute/nucleiReact");
-      SST1.mQuarkShader = Resources.Load<ComputeShader>("AndroidCompute/quarkReactSameTime");
-      SST1.mAtomShader = Resources.Load<ComputeShader>("AndroidCompute/atomReactSameTime");
-      SST1.mLoopShader = Resources.Load<ComputeShader>("AndroidCompute/particleReact");
-      SST1.mFuseShader = Resources.Load<ComputeShader>("AndroidCompute/fuseReact");
-      SST1.mNucleiSpawnShader = Resources.Load<ComputeShader>("AndroidCompute/nucleiSpawn");
-      SST1.mNucleiCleanShader = Resources.Load<ComputeShader>("AndroidCompute/nucleiClean");
-      SST1.mAtomGenShader = Resources.Load<ComputeShader>("AndroidCompute/atomGen");
-      SST1.mAtomCopyShader = Resources.Load<ComputeShader>("AndroidCompute/atomCopy");
-      SST1.mNucleiAxisShader = Resources.Load<ComputeShader>("AndroidCompute/axisCopy");
-      SST1.mNucleiRotateShader = Resources.Load<ComputeShader>("AndroidCompute/nucleiRotate");
-      SST1.mParticleMat = Resources.Load<Material>("Material/ParticleAndroid");
-      SST1.mSphereMat = Resources.Load<Material>("Material/FoundationParticleAndroid");
-      SST1.mCrossFadeMat = Resources.Load<Material>("Material/CrossFadeParticleAndroid");
-      SST1.mAtomMat = Resources.Load<Material>("MaterialAndroid/ElectronMeshAndroid");
+      elementaryParticle.backgroundGradient = colorScheme.backgroundGradient;
+      elementaryParticle.mNucleiShader = Resources.Load<ComputeShader>("AndroidCompute/nucleiReact");
+      elementaryParticle.mQuarkShader = Resources.Load<ComputeShader>("AndroidCompute/quarkReactSameTime");
+      elementaryParticle.mAtomShader = Resources.Load<ComputeShader>("AndroidCompute/atomReactSameTime");
+      elementaryParticle.mLoopShader = Resources.Load<ComputeShader>("AndroidCompute/particleReact");
+      elementaryParticle.mFuseShader = Resources.Load<ComputeShader>("AndroidCompute/fuseReact");
+      elementaryParticle.mNucleiSpawnShader = Resources.Load<ComputeShader>("AndroidCompute/nucleiSpawn");
+      elementaryParticle.mNucleiCleanShader = Resources.Load<ComputeShader>("AndroidCompute/nucleiClean");
+      elementaryParticle.mAtomGenShader = Resources.Load<ComputeShader>("AndroidCompute/atomGen");
+      elementaryParticle.mAtomCopyShader = Resources.Load<ComputeShader>("AndroidCompute/atomCopy");
+      elementaryParticle.mNucleiAxisShader = Resources.Load<ComputeShader>("AndroidCompute/axisCopy");
+      elementaryParticle.mNucleiRotateShader = Resources.Load<ComputeShader>("AndroidCompute/nucleiRotate");
+      elementaryParticle.mParticleMat = Resources.Load<Material>("Material/ParticleAndroid");
+      elementaryParticle.mSphereMat = Resources.Load<Material>("Material/FoundationParticleAndroid");
+      elementaryParticle.mCrossFadeMat = Resources.Load<Material>("Material/CrossFadeParticleAndroid");
+      elementaryParticle.mAtomMat = Resources.Load<Material>("MaterialAndroid/ElectronMeshAndroid");
       
       //set up mat properties
-      SST1.mParticleMat.SetColor("_color", colorScheme.photonColor);
-      SST1.mParticleMat.SetColor("_electronCol", colorScheme.electronColor);
-      SST1.mAtomMat.SetColor("_starColor", colorScheme.atomColorCenter);
-      SST1.mAtomMat.SetColor("_coreColor", colorScheme.atomColorEdge);
+      elementaryParticle.mParticleMat.SetColor("_color", colorScheme.photonColor);
+      elementaryParticle.mParticleMat.SetColor("_electronCol", colorScheme.electronColor);
+      elementaryParticle.mAtomMat.SetColor("_starColor", colorScheme.atomColorCenter);
+      elementaryParticle.mAtomMat.SetColor("_coreColor", colorScheme.atomColorEdge);
 
-      ActorPool.AddActor(SST1);
+      ActorPool.AddActor(elementaryParticle);
       e.parentEpisode.OnEventComplete(e.uid);
   }
 
@@ -643,8 +643,8 @@ public class ActorFactory : Singleton<ActorFactory>
 
       if (ActorPool.FindActor<BloomEffect>() == null) {
 
-        Actor blomeffct = Camera.main.gameObject.AddComponent(typeof(BloomEffect)) as Actor;  
-        ActorPool.AddActor(blomeffct);
+        Actor bloomEffect = Camera.main.gameObject.AddComponent(typeof(BloomEffect)) as Actor;  
+        ActorPool.AddActor(bloomEffect);
 
       }
        
