@@ -200,7 +200,7 @@ public class SecondGenStar : Actor {
 				(TimerEventListener.GetElapsedSeconds () - mLabelTimeout) > labelDuration) {
 						mLabelTimeout = TimerEventListener.GetElapsedSeconds();
 						_viewCon.OpenOverlay<ViewLabel>(
-							(object)new LabelData("star", null), false);
+							new LabelData("star", null), false);
 			}
 		}
 	}
