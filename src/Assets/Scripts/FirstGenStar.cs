@@ -22,7 +22,7 @@ public class FirstGenStar : Actor
     public AnimationCurve ExpandCurve;   
     public AnimationCurve ExplodeCurve;   
 
-    protected FirstGenStar.Status mStatus = FirstGenStar.Status.Normal;
+    protected Status mStatus = Status.Normal;
     protected Vector3 targetScale;
     protected Vector3 originScale;
     protected Vector3 cloudScale;
