@@ -118,14 +118,13 @@ public sealed class InteractionAtom : BaseInteraction
         var direction = Vector3.Normalize(new Vector3(cameraTransform.forward.x, 0, cameraTransform.forward.z));
         _icon.transform.position = cameraTransform.position + direction * _ringDistance + new Vector3(0, -.04f, 0);
 
-        var atomCount = kAtomCount;
         var quarkCount = kHeliumParticleCount + kHydrogenParticleCount;
-        _atomPositions = new Vector4[atomCount];
-        _atomRotations = new float[atomCount];
+        _atomPositions = new Vector4[kAtomCount];
+        _atomRotations = new float[kAtomCount];
         _quarkData = new Quark[quarkCount];
         _quarkStartPositions = new Vector3[quarkCount];
         _quarkRotationPositions = new Vector3[quarkCount];
-        _nucleiBindingBuffer = new Vector4[atomCount * quarkCount];
+        _nucleiBindingBuffer = new Vector4[kAtomCount * quarkCount];
 
         var cursor = 0; // used for storing atompositions in nucleibuffer
         for (var i = 0; i < kAtomCount; i++)
