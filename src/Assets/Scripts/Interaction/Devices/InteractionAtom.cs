@@ -283,7 +283,7 @@ public sealed class InteractionAtom : BaseInteraction
     /// </summary>
     private void InitNuclei() {
         var cursor = 0; // used for storing atompositions in quarkbuffer
-        var i = 1f;
+        var formAmount = 1f;
         for (var n = 0; n < kAtomCount; n++)
         {
             var heavierAtom = (n % 2 == 0);
@@ -314,7 +314,7 @@ public sealed class InteractionAtom : BaseInteraction
                     var currentDistance = Vector3.Distance(quarkPosition, _atomPositions[n]);
                     var pushBack = Mathf.Clamp(currentDistance, 0.02f, 0.03f) * quarkDirection;
                     _quarkRotationPositions[cursor] = Vector3.Lerp(quarkPosition, (Vector3)_atomPositions[n] + pushBack, 0.6f);
-                    _quarkData[cursor].position = Vector3.Lerp(_quarkStartPositions[cursor], _quarkRotationPositions[cursor], i);
+                    _quarkData[cursor].position = Vector3.Lerp(_quarkStartPositions[cursor], _quarkRotationPositions[cursor], formAmount);
                 }
             }
         }
@@ -330,7 +330,7 @@ public sealed class InteractionAtom : BaseInteraction
     private void ProcessNuclie()
     {
         var cursor = 0; // used for storing atompositions in quarkbuffer
-        var i = 1f;
+        var formAmount = 1f;
         if (!_hasAtomFormed)
         {
             _hasAtomFormed = _ARFade > .99f;
@@ -368,7 +368,7 @@ public sealed class InteractionAtom : BaseInteraction
                     var direction = Vector3.Normalize(Mathf.Cos(theta) * right + Mathf.Sin(theta) * up);
                     var previousPosition = _quarkRotationPositions[cursor]; // here we just recycle this variable
                     _quarkRotationPositions[cursor] = Vector3.Lerp(previousPosition, center + 0.0195f * direction, 0.1f);
-                    _quarkData[cursor].position = Vector3.Lerp(_quarkStartPositions[cursor], _quarkRotationPositions[cursor], i);
+                    _quarkData[cursor].position = Vector3.Lerp(_quarkStartPositions[cursor], _quarkRotationPositions[cursor], formAmount);
                 }
             }
         }
