@@ -74,7 +74,7 @@ public class ComputeRenderHelper {
     }
 
     public static Vector2 calculateUV(int idx, int size, int sizeOfStruct) {
-        return new Vector2((float)sizeOfStruct * ((float)(idx % size)) / (float)((sizeOfStruct * size) - 1), Mathf.Floor((float)idx / (float)size) / (float)(size - 1));
+        return new Vector2((float)sizeOfStruct * (idx % size) / ((sizeOfStruct * size) - 1), Mathf.Floor((float)idx / size) / (size - 1));
     }
 
 }
