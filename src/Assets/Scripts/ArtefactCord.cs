@@ -201,7 +201,7 @@ public class ArtefactCord : MonoBehaviour {
 
     void DrawQuadraticCurve() {
         for (int i = 0; i < segmentCount; i++) {
-            float t = ((float)i) / ((float)segmentCount);
+            float t = ((float)i) / segmentCount;
             pixel = CalculateQuadraticBezierPoint(t, controlPoints[0], controlPoints[1], controlPoints[2]);
             lineRenderer.positionCount = segmentCount;
 
