@@ -185,8 +185,7 @@ public class ArtefactCord : MonoBehaviour {
 
     bool checkPointVisibility(Vector3 pos) {
         Vector3 screenPoint = targetCamera.WorldToViewportPoint(pos);
-        bool onScreen = screenPoint.x <= 0.935f && screenPoint.x >= 0.065f && screenPoint.y <= 0.9f && screenPoint.y >= 0.1f && screenPoint.z >= 0;
-        return onScreen;
+        return screenPoint.x <= 0.935f && screenPoint.x >= 0.065f && screenPoint.y <= 0.9f && screenPoint.y >= 0.1f && screenPoint.z >= 0;
     }
 
     float CalculateArrowRotation(Vector3 direction) {
