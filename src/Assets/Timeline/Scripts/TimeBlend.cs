@@ -51,14 +51,14 @@ public class TimeBlend
 	public TimeBlendOutput Evaluate(TimerUtil.TimeData start, TimerUtil.TimeData end, float t)
 	{
 		float nextStartRatio = 1;
-		float end0end = -1;
+		float sectionEnd = -1;
 		TimeBlendSection section  = _sections[0];
 		for (int i = 0, len = _sections.Length - 1; i < len; ++i)
 		{
 			TimeBlendSection nextSection = _sections[i + 1];
 
 			nextStartRatio = nextSection.startRatio;
-			end0end = nextSection.endValue;
+			sectionEnd = nextSection.endValue;
 
 			if (nextSection.startRatio > t)
 			{
@@ -69,22 +69,22 @@ public class TimeBlend
 			nextStartRatio = 1;
 		}
 
-		float start0 = section == _sections[0] ? start.value : (section.endValue > -Mathf.Epsilon ? section.endValue : 1);
+		float sectionStart = section == _sections[0] ? start.value : (section.endValue > -Mathf.Epsilon ? section.endValue : 1);
 
-		if (end0end <= 0)
+		if (sectionEnd <= 0)
 		{
-			end0end = GetEndValue(section.unit, end);
+			sectionEnd = GetEndValue(section.unit, end);
 		}
 
 		float curveValue = section.curve.Evaluate(Mathf.Clamp01((t - section.startRatio) / (nextStartRatio - section.startRatio)));
 
 		if (section.unit == TimerUtil.TimeUnit.MicroSecond)
 		{
-			MicroSecondBlend mSec = new MicroSecondBlend(start.value, end0end);
-			return new TimeBlendOutput(Mathf.Lerp(start.value, end0end, curveValue), mSec.Evaluate(curveValue), TimerUtil.TimeUnit.MicroSecond);
+			MicroSecondBlend mSec = new MicroSecondBlend(start.value, sectionEnd);
+			return new TimeBlendOutput(Mathf.Lerp(start.value, sectionEnd, curveValue), mSec.Evaluate(curveValue), TimerUtil.TimeUnit.MicroSecond);
 		}
 
-		float output = start0 + ((end0end - start0) * curveValue);
+		float output = sectionStart + ((sectionEnd - sectionStart) * curveValue);
 		output = Mathf.Floor(output);
 		return new TimeBlendOutput(output, output.ToString("#,0"), section.unit);
 	}
