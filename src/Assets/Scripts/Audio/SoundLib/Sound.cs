@@ -78,10 +78,10 @@ namespace SoundLib
 		public override void Pause(string param, TimeLineEventData eventData)
 		{
 			
-			Timeline.PauseType param2 = (Timeline.PauseType)((int.Parse(param)));
+			Timeline.PauseType pauseType = (Timeline.PauseType)((int.Parse(param)));
 			
 			// Dont stop sounds being played during user interaction, to prevent page turn audio getting lost as its playing
-			if(param2 == Timeline.PauseType.Interaction){
+			if(pauseType == Timeline.PauseType.Interaction){
 				return;
 			}
 			audioSource.Pause();
@@ -89,8 +89,8 @@ namespace SoundLib
 		
 		public override void Resume(string param, TimeLineEventData eventData)
 		{
-			Timeline.PauseType param2 = (Timeline.PauseType)((int.Parse(param)));
-			if(param2 == Timeline.PauseType.Interaction)
+			Timeline.PauseType pauseType = (Timeline.PauseType)((int.Parse(param)));
+			if(pauseType == Timeline.PauseType.Interaction)
 			{
 				return;
 			}
