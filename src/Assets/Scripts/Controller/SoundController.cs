@@ -220,9 +220,9 @@ public class SoundController : Singleton<SoundController> {
 			return;
 		}
 		GameObject stageObject = ActorPool.FindActor(nameActor).gameObject;
-		SoundLib.SoundEffect soundEffect2 = stageObject.AddComponent<SoundLib.SoundEffect> ();
-		ActorPool.AddActor(soundEffect2);
-		soundEffect2.InitialiseSound (nameClip, stringClip [nameClip], false, false);
+		SoundLib.SoundEffect soundEffect = stageObject.AddComponent<SoundLib.SoundEffect> ();
+		ActorPool.AddActor(soundEffect);
+		soundEffect.InitialiseSound (nameClip, stringClip [nameClip], false, false);
 
 	}
 
@@ -234,9 +234,9 @@ public class SoundController : Singleton<SoundController> {
 			return;
 		}
 		GameObject stageObject = ActorPool.FindActor(nameActor).gameObject;
-		SoundLib.SoundEffect soundEffect2 = stageObject.AddComponent<SoundLib.SoundEffect>();
-		ActorPool.AddActor(soundEffect2);
-		soundEffect2.InitialiseSound (nameClip, stringClip [nameClip], true, false);
+		SoundLib.SoundEffect soundEffect = stageObject.AddComponent<SoundLib.SoundEffect>();
+		ActorPool.AddActor(soundEffect);
+		soundEffect.InitialiseSound (nameClip, stringClip [nameClip], true, false);
 
 	}
 
