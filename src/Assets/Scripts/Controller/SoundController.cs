@@ -43,7 +43,7 @@ public class SoundController : Singleton<SoundController> {
 		//determin match 2: clear useless sound from dictionary
 		if( stringClip.Count > 0)
 		{
-			List<string> mRemoveIndex = new List<string>();
+			List<string> removeKeys = new List<string>();
 			foreach (string key in stringClip.Keys)
 			{
 				bool mContain = false;
@@ -57,12 +57,12 @@ public class SoundController : Singleton<SoundController> {
 				}
 				if( !mContain)
 				{
-					mRemoveIndex.Add( key);
+					removeKeys.Add( key);
 				}
 
 			}
 
-			foreach( var removeKey in mRemoveIndex)
+			foreach( var removeKey in removeKeys)
 			{
 				stringClip.Remove( removeKey);
 				if( !removeKey.Equals( mBackgroundName))
