@@ -142,13 +142,13 @@ namespace SoundLib
 			// mDimStartTime > 0 means that there is UI sound effect currently playing
 			if( mDimStartTime > 0 && sysTime < (mDimStartTime + mDimPeriod))
 			{
-				float mTimeElpasd = sysTime - mDimStartTime;
-				float al = 2.0f * Mathf.Abs (Mathf.Clamp01(mTimeElpasd / mDimPeriod) - 0.5f);
-				float bl = Mathf.Clamp01 (1.0f - mTimeElpasd / FadeDuration) + 
-					Mathf.Clamp01((1.0f- (mDimPeriod - mTimeElpasd) / FadeDuration));
+				float dimElapsed = sysTime - mDimStartTime;
+				float middleDistance = 2.0f * Mathf.Abs (Mathf.Clamp01(dimElapsed / mDimPeriod) - 0.5f);
+				float edgeFade = Mathf.Clamp01 (1.0f - dimElapsed / FadeDuration) + 
+					Mathf.Clamp01((1.0f- (mDimPeriod - dimElapsed) / FadeDuration));
 
 				// the volume >= target;
-				audioSource.volume = mDimVolume + ( mLevel - mDimVolume ) *  Mathf.Pow ( Mathf.Min(al, bl), 2.0f);
+				audioSource.volume = mDimVolume + ( mLevel - mDimVolume ) *  Mathf.Pow ( Mathf.Min(middleDistance, edgeFade), 2.0f);
 			}
 
 			float 	timeElapsed = isSoleObject ? sysTime : currentTime;
