@@ -56,7 +56,7 @@ public class LogicController : MonoBehaviour
 
     void Start()
     {
-        Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
         UIController.VOCallbackEvent += new UIController.VOCallback(this.voCallback);
         Hotspot.HotspotEvent += new Hotspot.HotspotActionCallback(this.hotspotCallback);
 
