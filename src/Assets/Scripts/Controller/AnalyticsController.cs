@@ -103,9 +103,9 @@ public class AnalyticsController : Singleton<AnalyticsController>
         foreach (var pair in data)
         {
             if (pair.Value is int)
-                arr[i] = new Parameter(pair.Key, (long) (int) pair.Value);
+                arr[i] = new Parameter(pair.Key, (int) pair.Value);
             else if (pair.Value is float)
-                arr[i] = new Parameter(pair.Key, (double) (float) pair.Value);
+                arr[i] = new Parameter(pair.Key, (float) pair.Value);
             else if (pair.Value is double)
                 arr[i] = new Parameter(pair.Key, (double) pair.Value);
             else if (pair.Value != null)
