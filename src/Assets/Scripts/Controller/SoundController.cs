@@ -43,7 +43,7 @@ public class SoundController : Singleton<SoundController> {
 		//determin match 2: clear useless sound from dictionary
 		if( stringClip.Count > 0)
 		{
-			List<string> mRemoveIndex = new List<string>();
+			List<string> removeKeys = new List<string>();
 			foreach (string key in stringClip.Keys)
 			{
 				bool mContain = false;
@@ -57,12 +57,12 @@ public class SoundController : Singleton<SoundController> {
 				}
 				if( !mContain)
 				{
-					mRemoveIndex.Add( key);
+					removeKeys.Add( key);
 				}
 
 			}
 
-			foreach( var removeKey in mRemoveIndex)
+			foreach( var removeKey in removeKeys)
 			{
 				stringClip.Remove( removeKey);
 				if( !removeKey.Equals( mBackgroundName))
@@ -220,9 +220,9 @@ public class SoundController : Singleton<SoundController> {
 			return;
 		}
 		GameObject stageObject = ActorPool.FindActor(nameActor).gameObject;
-		SoundLib.SoundEffect soundEffect2 = stageObject.AddComponent<SoundLib.SoundEffect> ();
-		ActorPool.AddActor(soundEffect2);
-		soundEffect2.InitialiseSound (nameClip, stringClip [nameClip], false, false);
+		SoundLib.SoundEffect soundEffect = stageObject.AddComponent<SoundLib.SoundEffect> ();
+		ActorPool.AddActor(soundEffect);
+		soundEffect.InitialiseSound (nameClip, stringClip [nameClip], false, false);
 
 	}
 
@@ -234,9 +234,9 @@ public class SoundController : Singleton<SoundController> {
 			return;
 		}
 		GameObject stageObject = ActorPool.FindActor(nameActor).gameObject;
-		SoundLib.SoundEffect soundEffect2 = stageObject.AddComponent<SoundLib.SoundEffect>();
-		ActorPool.AddActor(soundEffect2);
-		soundEffect2.InitialiseSound (nameClip, stringClip [nameClip], true, false);
+		SoundLib.SoundEffect soundEffect = stageObject.AddComponent<SoundLib.SoundEffect>();
+		ActorPool.AddActor(soundEffect);
+		soundEffect.InitialiseSound (nameClip, stringClip [nameClip], true, false);
 
 	}
 
