@@ -2,7 +2,6 @@ using Localisation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UViewEventListener;
 
 public class HotspotHelper: MonoBehaviour
 {
