@@ -78,7 +78,7 @@ public class GeneralMenuUI : MonoBehaviour
                 canvasGroup.alpha = mAlpha;
                 mAnimating = false;
 
-                if (mState == 0)
+                if (mState == Status.Closed)
                 {
                     mAlreadyPaused = false;
                     canvasGroup.interactable = false;
