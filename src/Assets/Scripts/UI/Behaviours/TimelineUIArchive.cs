@@ -104,7 +104,7 @@ public class TimelineUIArchive : MonoBehaviour
 
 				for (int j=acc; j<end; ++j)
 				{
-					float ratio = (float)(j - acc) / (float)(end - acc);
+					float ratio = (float)(j - acc) / (end - acc);
 					Color color = Color.Lerp(start, s, ratio);
 					cdata[j] = color;
 					cdata[j + textureWidth] = color;
@@ -123,7 +123,7 @@ public class TimelineUIArchive : MonoBehaviour
 					// interpolate nodes
 					for (int j=acc; j<ne; ++j)
 					{
-						float ratio = (float)(j - acc) / (float)(ne - acc);
+						float ratio = (float)(j - acc) / (ne - acc);
 						Color color = Color.Lerp(start, s, ratio);
 						cdata[j] = color;
 						cdata[j + textureWidth] = color;
@@ -215,11 +215,11 @@ public class TimelineUIArchive : MonoBehaviour
 		mMat.mainTexture = mTex;
 
 		// initialize rect
-		float x = -1f + 2f * (float)marginHorizontal / (float)Screen.width;
-		float y = 1f - 2f * (float)marginBottom / (float)Screen.height;
-		float width = 2f * (float)(Screen.width - 2 * marginHorizontal) / (float)Screen.width;
+		float x = -1f + 2f * marginHorizontal / Screen.width;
+		float y = 1f - 2f * marginBottom / Screen.height;
+		float width = 2f * (Screen.width - 2 * marginHorizontal) / Screen.width;
 		float fullWidth = 2f * totalTimelineWidth;
-		float h = 2f * (float)height / (float)Screen.height;
+		float h = 2f * height / Screen.height;
 		mZoomedSize = new Vector4(x, -y, width, h);
 		mFullSize = new Vector4(x, -y, fullWidth, h);
 		mCurrSize = showDetail ? mFullSize : mZoomedSize;
@@ -241,9 +241,9 @@ public class TimelineUIArchive : MonoBehaviour
 
 	void OnGUI()
 	{
-		GUI.DrawTexture(new Rect((float)marginHorizontal, (float)(Screen.height - marginBottom - height),
-			(float)(Screen.width - 2 * marginHorizontal),
-			(float)height), mTex);
+		GUI.DrawTexture(new Rect(marginHorizontal, Screen.height - marginBottom - height,
+			Screen.width - 2 * marginHorizontal,
+			height), mTex);
 	}
 #endregion
 }
