@@ -400,7 +400,7 @@ public class TimelineUI : MonoBehaviour {
             informationCardListUI.ShowInfoCardList();
 
             // Store current position incase user drags the circle and then clicks the resume button.
-            Fraction = targetFraction = (float)timeLineChapterIndex / (float)(items.Length - 1);
+            Fraction = targetFraction = (float)timeLineChapterIndex / (items.Length - 1);
             CurrentSlideIndex = Mathf.RoundToInt(Fraction * (items.Length - 1));
         }
     }
