@@ -164,10 +164,10 @@ public class TimelineUI : MonoBehaviour {
         Line.rectTransform.anchoredPosition = new Vector3(Mathf.Lerp((Fraction * -NormalTimelineWidth) + (width * 0.5f), PausedBorder, PauseFadeLevel), 0f, 0f);
 
         for (var i = 0; i < items.Length; i++) {
-            var r = items[i].Position;
-            var r2 = i / (items.Length - 1.0f);
-            var p = Mathf.Lerp(r, r2, PauseFadeLevel);
-            ItemsContainer.GetChild(i).localPosition = new Vector3(p * ItemsContainer.rect.width, 0.0f, 0.0f);
+            var timelinePosition = items[i].Position;
+            var pausedPosition = i / (items.Length - 1.0f);
+            var position = Mathf.Lerp(timelinePosition, pausedPosition, PauseFadeLevel);
+            ItemsContainer.GetChild(i).localPosition = new Vector3(position * ItemsContainer.rect.width, 0.0f, 0.0f);
         }
 
         if (CurrentState == State.Timeline) {
@@ -189,10 +189,10 @@ public class TimelineUI : MonoBehaviour {
 
         } else if (CurrentState == State.Pausing) {
 
-            var v1 = Mathf.Min(1.0f, (Time.time - mTime) / transitionTime);
-            PauseFadeLevel = Easing.easeWithType(EasingType.EaseOutQuad, v1);
+            var progress = Mathf.Min(1.0f, (Time.time - mTime) / transitionTime);
+            PauseFadeLevel = Easing.easeWithType(EasingType.EaseOutQuad, progress);
             
-            if (v1 >= 1.0f) {
+            if (progress >= 1.0f) {
                 CurrentState = State.Paused;
                 PauseFadeLevel = 1.0f;
             }
@@ -203,10 +203,10 @@ public class TimelineUI : MonoBehaviour {
             // Lerp Circle based on the fade level.
             Fraction = Mathf.Lerp(items[CurrentSlideIndex].Position, targetFraction, PauseFadeLevel);
 
-            var v1 = Mathf.Min(1.0f, (Time.time - mTime) / transitionTime);
-            PauseFadeLevel = Easing.easeWithType(EasingType.EaseOutQuad, 1 - v1);
+            var progress = Mathf.Min(1.0f, (Time.time - mTime) / transitionTime);
+            PauseFadeLevel = Easing.easeWithType(EasingType.EaseOutQuad, 1 - progress);
             
-            if (v1 >= 1.0f) {
+            if (progress >= 1.0f) {
 
                 CurrentState = State.Timeline;
                 PauseFadeLevel = 0.0f;
@@ -219,8 +219,8 @@ public class TimelineUI : MonoBehaviour {
             Vector2 mousePositionInRect;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(TimeLineContainer, Input.mousePosition, MainCanvas.worldCamera, out mousePositionInRect);
 
-            var f = Mathf.Min(mousePositionInRect.x - PausedBorder, pausedWidth);
-            var v1 = Mathf.Clamp01(f / pausedWidth);
+            var mouseOffset = Mathf.Min(mousePositionInRect.x - PausedBorder, pausedWidth);
+            var mouseFraction = Mathf.Clamp01(mouseOffset / pausedWidth);
             var containsMousePosition = TimeLineContainer.rect.Contains(mousePositionInRect);
 
             if (Input.GetMouseButtonDown(0) && containsMousePosition) {
@@ -251,7 +251,7 @@ public class TimelineUI : MonoBehaviour {
             }
 
             if (dragging) {
-                targetFraction = v1;
+                targetFraction = mouseFraction;
             }
 
             
