@@ -49,10 +49,10 @@ public class OnBoardingUI : MonoBehaviour {
 		// Desolve text and icon.
 
         if (mState == Status.Fadeout) {
-			var v1 = Mathf.Min(1f, (Time.time - mTime) / mDuration);
-			var v2 = Easing.easeWithType(EasingType.EaseOutQuad, v1);
-			canvasGroup.alpha = 1 - v2;
-            if (v2 >= 1f) {
+			var progress = Mathf.Min(1f, (Time.time - mTime) / mDuration);
+			var eased = Easing.easeWithType(EasingType.EaseOutQuad, progress);
+			canvasGroup.alpha = 1 - eased;
+            if (eased >= 1f) {
 				Debug.Log("Removing on boarding ui component");
 				Destroy(gameObject);
 			}
