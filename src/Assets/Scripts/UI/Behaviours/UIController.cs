@@ -39,35 +39,35 @@ public class UIController : MonoBehaviour {
 	void Awake () {
 
 		// parse intro text
-		var N = JSON.Parse(textFile.text);
+		var json = JSON.Parse(textFile.text);
 		mText = new Dictionary<string, List<string>>();
 
 		// the length of first-chapter's text is used to determine the length of loading
-		int q = 0;
+		int chapterIndex = 0;
 
-		foreach (KeyValuePair<string, JSONNode> p in N)
+		foreach (KeyValuePair<string, JSONNode> chapter in json)
 		{
-			string key = p.Key;
+			string key = chapter.Key;
 			List<string> value = new List<string>();
 
-			foreach (var q2 in p.Value)
+			foreach (var sentence in chapter.Value)
 			{
 				// first chapter length
-				if (q == 0 && value.Count == 0)
+				if (chapterIndex == 0 && value.Count == 0)
 				{
-					mSentenceLength = timeScale * (((string)q2.Value).Length / 96.0f);
+					mSentenceLength = timeScale * (((string)sentence.Value).Length / 96.0f);
 				}
 				
-				value.Add( (string)q2.Value );
+				value.Add( (string)sentence.Value );
 			}
 
 			mText[key] = value;
 
 			// the first chapter title
-			if (q == 0)
+			if (chapterIndex == 0)
 				mChapterTitle = key;
 
-			q++;
+			chapterIndex++;
 		}
 
 		// record current time
@@ -127,9 +127,9 @@ public class UIController : MonoBehaviour {
 		if (mState == 0)
 		{
 			// fadeout
-			float p = (Time.time - mTime) / loadingTime;
+			float progress = (Time.time - mTime) / loadingTime;
 
-			if (p > 1)
+			if (progress > 1)
 			{
 				Debug.Log("fadeout loading title");
 
@@ -140,13 +140,13 @@ public class UIController : MonoBehaviour {
 		else if (mState == 1)
 		{
 			// title fadeout
-			float p = (Time.time - mTime) / fadeoutTime;
+			float progress = (Time.time - mTime) / fadeoutTime;
 
 			// fadeout title, [1, 4] exponetial
-			loadingTitle.color = new Color(1, 1, 1, Mathf.Pow(1f - p, 4.0f));
-			introText.color = new Color(1, 1, 1, Mathf.Sqrt(p));
+			loadingTitle.color = new Color(1, 1, 1, Mathf.Pow(1f - progress, 4.0f));
+			introText.color = new Color(1, 1, 1, Mathf.Sqrt(progress));
 
-			if (p > 1)
+			if (progress > 1)
 			{
 				mState = 2;
 				mTime = Time.time;
@@ -177,22 +177,22 @@ public class UIController : MonoBehaviour {
 
 	public void setCurrentChapter(int chapter)
 	{
-		string s = string.Empty;
+		string title = string.Empty;
 
-		int chapter2 = chapter;
+		int chapterIndex = chapter;
 
-		foreach (KeyValuePair<string, List<string>> q in mText)
+		foreach (KeyValuePair<string, List<string>> entry in mText)
 		{
 			if (chapter == 0)
 			{
-				s = q.Key;
+				title = entry.Key;
 				break;
 			}
 			chapter--;
 		}
 
-		mChapterIndex = chapter2;
-		mChapterTitle = s;
+		mChapterIndex = chapterIndex;
+		mChapterTitle = title;
 		mContentIndex = 0;
 		titleText.text = mChapterTitle;
 
@@ -207,9 +207,9 @@ public class UIController : MonoBehaviour {
 
 		if (mContentIndex < mText[mChapterTitle].Count)
 		{
-			string s = mText[mChapterTitle][mContentIndex++];
-			Debug.Log("speak: " + s);
-			ttsHelper.Speak(s);
+			string sentence = mText[mChapterTitle][mContentIndex++];
+			Debug.Log("speak: " + sentence);
+			ttsHelper.Speak(sentence);
 		}
 		else if (mChapterIndex + 1 < mText.Count)
 		{
@@ -225,15 +225,15 @@ public class UIController : MonoBehaviour {
 
 	public void speak(int chapter, int index)
 	{
-		string s = string.Empty;
+		string title = string.Empty;
 
 		mContentIndex = index;
 
-		foreach (KeyValuePair<string, List<string>> q in mText)
+		foreach (KeyValuePair<string, List<string>> entry in mText)
 		{
 			if (chapter == 0)
 			{
-				s = q.Key;
+				title = entry.Key;
 				break;
 			}
 			chapter--;
@@ -241,8 +241,8 @@ public class UIController : MonoBehaviour {
 
 		mSpeaking = true;
 
-		Debug.Log("speak: " + mText[s][index]);
-		ttsHelper.Speak(mText[s][index]);
+		Debug.Log("speak: " + mText[title][index]);
+		ttsHelper.Speak(mText[title][index]);
 	}
 
 	public void showText(int index)
@@ -252,11 +252,11 @@ public class UIController : MonoBehaviour {
 			mChapterIndex = index;
 			mContentIndex = 0;
 
-			foreach (KeyValuePair<string, List<string>> q in mText)
+			foreach (KeyValuePair<string, List<string>> entry in mText)
 			{
 				if (index == 0)
 				{
-					mChapterTitle = q.Key;
+					mChapterTitle = entry.Key;
 					break;
 				}
 				index--;
@@ -272,11 +272,11 @@ public class UIController : MonoBehaviour {
 		else
 		{
 			// continuous
-			string s = mText[mChapterTitle][mContentIndex];
+			string sentence = mText[mChapterTitle][mContentIndex];
 
-			mSentenceLength = timeScale * (s.Length / 96.0f);
+			mSentenceLength = timeScale * (sentence.Length / 96.0f);
 
-			contentText.text += "\r\n\r\n" + s;
+			contentText.text += "\r\n\r\n" + sentence;
 		}
 
 		mTime = Time.time;
