@@ -114,9 +114,9 @@ public sealed class LabelProton : BaseLabel
 			angle       += 2.0f*Mathf.PI/3.0f;
 		}
 
-		_protonLabel  .UpdatePosition((Vector3)_position[0],0.5f);
-		_neutronLabel .UpdatePosition((Vector3)_position[1],0.5f);
-		_electronLabel.UpdatePosition((Vector3)_position[2],0.5f);
+		_protonLabel  .UpdatePosition(_position[0],0.5f);
+		_neutronLabel .UpdatePosition(_position[1],0.5f);
+		_electronLabel.UpdatePosition(_position[2],0.5f);
 
 		_material.SetVectorArray("_buffer",_position);
 	}

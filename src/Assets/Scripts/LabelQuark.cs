@@ -63,9 +63,9 @@ public sealed class LabelQuark : BaseLabel
 		_material.SetFloat("_gluonTime",Time.time);
 		_material.SetFloat("_gluonHeight",96.0f/(Singleton<LabelFactory>.Instance.GetCanvasScale()*Screen.height));
 		_material.SetFloat("_gluonAlpha",1.0f);
-		_material.SetVector("_position0",(Vector4)_position0);
-		_material.SetVector("_position1",(Vector4)_position1);
-		_material.SetVector("_centroid" ,(Vector4)_centroid );
+		_material.SetVector("_position0",_position0);
+		_material.SetVector("_position1",_position1);
+		_material.SetVector("_centroid" ,_centroid );
 		_material.SetFloat("_lineWidth",1.0f/(Singleton<LabelFactory>.Instance.GetCanvasScale()*Screen.height));
 	}
 
@@ -113,7 +113,7 @@ public sealed class LabelQuark : BaseLabel
 			angle       += 2.0f*Mathf.PI/3.0f;
 		}
 
-		_quarkLabel.UpdatePosition(_centroid,(Vector3)_position[0],(Vector3)_position[1],(Vector3)_position[2],0.5f);
+		_quarkLabel.UpdatePosition(_centroid,_position[0],_position[1],_position[2],0.5f);
 		_gluonLabel.UpdatePosition((_position0 + _position1)/2.0f,0.5f);
 
 		_material.SetVectorArray("_buffer",_position);
