@@ -33,11 +33,11 @@ public sealed class LabelProton : BaseLabel
 
 		_time = TimerEventListener.GetElapsedSeconds();
 
-		Transform transform = _followCamera.transform;
-		_centroid = transform.position + 0.3f*transform.forward;
+		Transform cameraTransform = _followCamera.transform;
+		_centroid = cameraTransform.position + 0.3f*cameraTransform.forward;
 
-		Vector3 up    = transform.up;
-		Vector3 right = transform.right;
+		Vector3 up    = cameraTransform.up;
+		Vector3 right = cameraTransform.right;
 
 		_angle  = 2.0f*Mathf.PI*Random.value;
 
@@ -52,8 +52,8 @@ public sealed class LabelProton : BaseLabel
 
 		for(int i=0;i<3;i++)
 		{
-			Vector3 q = Vector3.Normalize(Mathf.Cos(angle)*right + Mathf.Sin(angle)*up);
-			Vector3 p = _centroid + _radius[i]*q;
+			Vector3 direction = Vector3.Normalize(Mathf.Cos(angle)*right + Mathf.Sin(angle)*up);
+			Vector3 p = _centroid + _radius[i]*direction;
 
 			_position[i] = new Vector4(p.x,p.y,p.z,0.0f);
 			angle       += 2.0f*Mathf.PI/3.0f;
@@ -89,17 +89,17 @@ public sealed class LabelProton : BaseLabel
 	{
 		float elapsedTime = TimerEventListener.GetElapsedSeconds();
 
-		float x = Mathf.Clamp01((elapsedTime-_time)/3.0f);
-		float y = Mathf.Sqrt(Mathf.Max(0.0f,Mathf.Sin(Mathf.PI*x)));
+		float progress = Mathf.Clamp01((elapsedTime-_time)/3.0f);
+		float opacity = Mathf.Sqrt(Mathf.Max(0.0f,Mathf.Sin(Mathf.PI*progress)));
 
-		_protonLabel  .SetTransparency(y);
-		_neutronLabel .SetTransparency(y);
-		_electronLabel.SetTransparency(y);
+		_protonLabel  .SetTransparency(opacity);
+		_neutronLabel .SetTransparency(opacity);
+		_electronLabel.SetTransparency(opacity);
 
-		Transform transform = _followCamera.transform;
+		Transform cameraTransform = _followCamera.transform;
 
-		Vector3 up    = transform.up;
-		Vector3 right = transform.right;
+		Vector3 up    = cameraTransform.up;
+		Vector3 right = cameraTransform.right;
 
 		_angle += 0.1f*Mathf.PI*Time.deltaTime;
 
@@ -107,10 +107,10 @@ public sealed class LabelProton : BaseLabel
 
 		for(int j=0;j<3;j++)
 		{
-			Vector3 q = Vector3.Normalize(Mathf.Cos(angle)*right + Mathf.Sin(angle)*up);
-			Vector3 p = _centroid + (0.02f + (_radius[j]-0.01f)*Mathf.PerlinNoise(angle,Time.time+5.0f*j))*q;
+			Vector3 direction = Vector3.Normalize(Mathf.Cos(angle)*right + Mathf.Sin(angle)*up);
+			Vector3 p = _centroid + (0.02f + (_radius[j]-0.01f)*Mathf.PerlinNoise(angle,Time.time+5.0f*j))*direction;
 
-			_position[j] = new Vector4(p.x,p.y,p.z,y);
+			_position[j] = new Vector4(p.x,p.y,p.z,opacity);
 			angle       += 2.0f*Mathf.PI/3.0f;
 		}
 

@@ -33,11 +33,11 @@ public sealed class LabelQuark : BaseLabel
 
 		_time = TimerEventListener.GetElapsedSeconds();
 
-		Transform transform = _followCamera.transform;
-		_centroid = transform.position + 0.3f*transform.forward;
+		Transform cameraTransform = _followCamera.transform;
+		_centroid = cameraTransform.position + 0.3f*cameraTransform.forward;
 
-		Vector3 up    = transform.up;
-		Vector3 right = transform.right;
+		Vector3 up    = cameraTransform.up;
+		Vector3 right = cameraTransform.right;
 
 		_angle  = 2.0f*Mathf.PI*(0.35f + 0.1f*Random.value);
 
@@ -47,8 +47,8 @@ public sealed class LabelQuark : BaseLabel
 
 		for(int i=0;i<3;i++)
 		{
-			Vector3 q = Vector3.Normalize(Mathf.Cos(angle)*right + Mathf.Sin(angle)*up);
-			Vector3 p = _centroid + 0.04f*q;
+			Vector3 direction = Vector3.Normalize(Mathf.Cos(angle)*right + Mathf.Sin(angle)*up);
+			Vector3 p = _centroid + 0.04f*direction;
 
 			_position[i] = new Vector4(p.x,p.y,p.z,0.0f);
 			angle       += 2.0f*Mathf.PI/3.0f;
@@ -91,25 +91,25 @@ public sealed class LabelQuark : BaseLabel
 	{
 		float elapsedTime = TimerEventListener.GetElapsedSeconds();
 
-		float x = Mathf.Clamp01((elapsedTime-_time)/3.0f);
-		float y = Mathf.Sqrt(Mathf.Max(0.0f,Mathf.Sin(Mathf.PI*x)));
+		float progress = Mathf.Clamp01((elapsedTime-_time)/3.0f);
+		float opacity = Mathf.Sqrt(Mathf.Max(0.0f,Mathf.Sin(Mathf.PI*progress)));
 
-		_quarkLabel .SetTransparency(y);
-		_gluonLabel.SetTransparency(y);
+		_quarkLabel .SetTransparency(opacity);
+		_gluonLabel.SetTransparency(opacity);
 
-		Transform transform = _followCamera.transform;
+		Transform cameraTransform = _followCamera.transform;
 
-		Vector3 up    = transform.up;
-		Vector3 right = transform.right;
+		Vector3 up    = cameraTransform.up;
+		Vector3 right = cameraTransform.right;
 
 		float angle = _angle;
 
 		for(int j=0;j<3;j++)
 		{
-			Vector3 q = Vector3.Normalize(Mathf.Cos(angle)*right + Mathf.Sin(angle)*up);
-			Vector3 p = _centroid + (0.02f + 0.03f*Mathf.PerlinNoise(angle,Time.time+5.0f*j))*q;
+			Vector3 direction = Vector3.Normalize(Mathf.Cos(angle)*right + Mathf.Sin(angle)*up);
+			Vector3 p = _centroid + (0.02f + 0.03f*Mathf.PerlinNoise(angle,Time.time+5.0f*j))*direction;
 
-			_position[j] = new Vector4(p.x,p.y,p.z,y);
+			_position[j] = new Vector4(p.x,p.y,p.z,opacity);
 			angle       += 2.0f*Mathf.PI/3.0f;
 		}
 
@@ -118,6 +118,6 @@ public sealed class LabelQuark : BaseLabel
 
 		_material.SetVectorArray("_buffer",_position);
 		_material.SetFloat("_gluonTime",Time.time);
-		_material.SetFloat("_gluonAlpha",y);
+		_material.SetFloat("_gluonAlpha",opacity);
 	}
 }

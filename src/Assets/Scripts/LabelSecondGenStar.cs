@@ -66,16 +66,16 @@ public sealed class LabelSecondGenStar : BaseLabel
 	{
 		float elapsedTime = TimerEventListener.GetElapsedSeconds();
 
-		float x = Mathf.Clamp01((elapsedTime-_time)/3.0f);
-		float y = Mathf.Sqrt(Mathf.Max(0.0f,Mathf.Sin(Mathf.PI*x)));
+		float progress = Mathf.Clamp01((elapsedTime-_time)/3.0f);
+		float opacity = Mathf.Sqrt(Mathf.Max(0.0f,Mathf.Sin(Mathf.PI*progress)));
 
-		_sunLabel.SetTransparency(y);
-		_protoDiskLabel.SetTransparency(y);
+		_sunLabel.SetTransparency(opacity);
+		_protoDiskLabel.SetTransparency(opacity);
 
-		Transform transform = _followCamera.transform;
+		Transform cameraTransform = _followCamera.transform;
 
-		Vector3 up    = transform.up;
-		Vector3 right = transform.right;
+		Vector3 up    = cameraTransform.up;
+		Vector3 right = cameraTransform.right;
 
 		_sunLabel.UpdatePosition(_star.transform.position,1.0f);
 		_protoDiskLabel.UpdatePosition(_star.transform.position - 0.15f*right - 0.02f*up,1.0f);
