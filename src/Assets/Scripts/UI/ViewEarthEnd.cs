@@ -27,9 +27,9 @@ public class ViewEarthEnd : AbstractView
         _time = Time.time;
 
         SoundController sc = SoundController.Instance;
-        Sound se = sc.GetCurrentVO();
-        if(se != null)
-            _btnTime = Mathf.Max(0,se.GetRemainingTime() - 6.5f) + _time;
+        Sound vo = sc.GetCurrentVO();
+        if(vo != null)
+            _btnTime = Mathf.Max(0,vo.GetRemainingTime() - 6.5f) + _time;
         else
             _btnTime = _time;
 
@@ -38,8 +38,8 @@ public class ViewEarthEnd : AbstractView
     private void Update()
     {
 
-        float delchange = Time.time - _time;
-        float alpha = delchange / FadeoutTime;
+        float elapsed = Time.time - _time;
+        float alpha = elapsed / FadeoutTime;
 
         if (_opening || _fadeBtn)
         {
@@ -52,8 +52,8 @@ public class ViewEarthEnd : AbstractView
             }
             if (_fadeBtn)
             {
-                delchange = Time.time - _btnTime;
-                alpha = delchange / FadeoutTime;
+                elapsed = Time.time - _btnTime;
+                alpha = elapsed / FadeoutTime;
                 _fadeBtn = (alpha <= 1f);
 
                 alpha = Easing.easeWithType(EasingType.EaseInOutSine, Mathf.Clamp01(alpha));
@@ -64,13 +64,13 @@ public class ViewEarthEnd : AbstractView
         {
             alpha = Easing.easeWithType(EasingType.EaseInOutSine, 1f-alpha);
             _canvas.alpha = alpha;
-            if (delchange > FadeoutTime)
+            if (elapsed > FadeoutTime)
             {
                 _closing = false;
                 CloseOverlay(this);
                 _event.parentEpisode.OnEventComplete(_event.uid);
             }
-            else if (!_frontCameraEnabled && FadeoutTime - delchange < 0.6f)
+            else if (!_frontCameraEnabled && FadeoutTime - elapsed < 0.6f)
             {
                 _frontCameraEnabled = true;
                 EventManager.TriggerEvent("EnableChildrenOfStar", "1.7", null);
@@ -91,9 +91,9 @@ public class ViewEarthEnd : AbstractView
     private void HandleNextPressed()
     {
         SoundController sc = SoundController.Instance;
-        Sound se = sc.GetCurrentVO();
-        if(se != null)
-            FadeoutTime = se.GetRemainingTime() + 0.6f;
+        Sound vo = sc.GetCurrentVO();
+        if(vo != null)
+            FadeoutTime = vo.GetRemainingTime() + 0.6f;
         
         EventManager.TriggerEvent("FadeToDark", string.Empty, null);
         _group.alpha = 0f;
