@@ -182,9 +182,9 @@ public class ViewChapterSelection : AbstractLocationView, IBeginDragHandler, IEn
 
     private void OnToggleIdle(string parameters, TimeLineEventData e)
     {
-        bool hasNextEvent = bool.Parse(parameters);
+        bool isIdle = bool.Parse(parameters);
 
-        if (hasNextEvent)
+        if (isIdle)
         {
             _animation.Play("ChapterSelectionIdleIn");
         }
