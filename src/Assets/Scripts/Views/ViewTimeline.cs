@@ -388,15 +388,15 @@ public class ViewTimeline : AbstractView, IBeginDragHandler, IDragHandler, IEndD
 			return;
 
         if(_controller.IsOverlayOpen<ViewInteraction>()) {
-            ViewInteraction query = FindObjectOfType<ViewInteraction>();
-            if(query.IsPaused()) {
+            ViewInteraction interactionView = FindObjectOfType<ViewInteraction>();
+            if(interactionView.IsPaused()) {
                 _timeline.ResumeInteraction(Timeline.PauseType.Timeline);
-                query.ResumeFromTimeline();
+                interactionView.ResumeFromTimeline();
             } else {
                 _timeline.PauseInteraction();
-                query.PauseForTimeline();
+                interactionView.PauseForTimeline();
             }
-            UpdateButtons(query.IsPaused());
+            UpdateButtons(interactionView.IsPaused());
         } else {
             _dragDelta = 0;
             if(_timeline.IsPaused()) {
