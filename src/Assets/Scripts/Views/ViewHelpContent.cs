@@ -87,7 +87,6 @@ public class ViewHelpContent : AbstractLocationView
 
 		// Page dots.
 		float scroll = this._scroll.scroll;
-		float maxDist = this._dots.Length;
 		for (int i = 0, l = this._dots.Length; i < l; i++)
 		{
 			float diff = Mathf.Abs(scroll - i);

@@ -112,7 +112,6 @@ public class ViewOnBoarding : AbstractView
 	protected void Update()
 	{
 		float scroll = _scroll.scroll;
-		float max = _dots.Length;
 		int i = 0;
 		int length = _dots.Length;
 
