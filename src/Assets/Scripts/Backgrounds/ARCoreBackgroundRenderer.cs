@@ -143,7 +143,7 @@ namespace GoogleARCore
 			if (!mOpticalFlow)
 				return;
 
-			Graphics.Blit(null, _flowTarget, m_ClearMaterial, 14);
+			Graphics.Blit(null, _flowTarget, m_ClearMaterial, (int) Effect.Direct);
 			mFlow.Calculate (_flowTarget);
 
 		}
