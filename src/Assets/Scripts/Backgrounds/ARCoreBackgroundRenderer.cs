@@ -994,8 +994,8 @@ namespace GoogleARCore
 				if (m_ActualMode == Mode.Space) {
 					//skybox scalar 
 					
-					var timebleed = Mathf.Abs (mSkyboxTarget - mSkyboxIntensity);
-					if (timebleed > 0.003f) {
+					var diff = Mathf.Abs (mSkyboxTarget - mSkyboxIntensity);
+					if (diff > 0.003f) {
 						float skyblend = (Time.time - mSkyboxTime) / 1.5f;
 						
 						float scalar = Easing.easeWithType (EasingType.EaseInQuad,Mathf.Clamp01(skyblend));
