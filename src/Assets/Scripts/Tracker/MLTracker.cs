@@ -62,9 +62,8 @@ public class MLTracker : Actor{
 		{
 		    mCastDistance = Mathf.Max(minHandDistance, Mathf.Min(maxHandDistance,Vector3.Distance(Camera.main.transform.position, hit.Pose.position)));
 			Ray ray = Camera.main.ScreenPointToRay (mHandPos);
-		    Vector3 tmpPos = Camera.main.transform.position + mCastDistance * ray.direction;
 
-			targetPos 	= tmpPos;
+			targetPos 	= Camera.main.transform.position + mCastDistance * ray.direction;
 			return true;
 		}
 
@@ -100,8 +99,7 @@ public class MLTracker : Actor{
 			if(!mTargetFound)
 			{
 				Ray ray = Camera.main.ScreenPointToRay (mHandPos);
-				Vector3 tmpPos = Camera.main.transform.position + mCastDistance * ray.direction;
-				targetPos 	= tmpPos;
+				targetPos 	= Camera.main.transform.position + mCastDistance * ray.direction;
 			}
 		}
 		else if(mTargetFound)
@@ -116,9 +114,9 @@ public class MLTracker : Actor{
 		        mCastDistance   = Mathf.Lerp(castDis, mCastDistance, smoothRate);
 		        Ray ray         = Camera.main.ScreenPointToRay(mHandPos);
 
-		        Vector3 tmpPos  = Camera.main.transform.position + mCastDistance * ray.direction;
+		        Vector3 castPos = Camera.main.transform.position + mCastDistance * ray.direction;
 
-		        targetPos       = Vector3.Lerp(targetPos, tmpPos, smoothRate);
+		        targetPos       = Vector3.Lerp(targetPos, castPos, smoothRate);
 		    }
 		    else
 		    {
@@ -242,8 +240,7 @@ public class MLTracker : Actor{
 	{
 		Transform tr = Camera.main.transform;
 
-		Vector3 tmpPos  = tr.position + mCastDistance * tr.forward;
-		targetPos       = tmpPos;
+		targetPos       = tr.position + mCastDistance * tr.forward;
 
 		e.parentEpisode.OnEventComplete (e.uid);
 	}
