@@ -206,9 +206,9 @@ public class MLTracker : Actor{
 
 	void WaitTillTargetDetected(string parameters, TimeLineEventData e)
 	{
-		string[] s_arr 	 = parameters.Split(':');
-		string  targetStr = s_arr[0].ToLower();
-		float timeout	  = float.Parse(s_arr[1], System.Globalization.CultureInfo.InvariantCulture);
+		string[] parts 	 = parameters.Split(':');
+		string  targetStr = parts[0].ToLower();
+		float timeout	  = float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
 
 		DetectTimeout  = timeout;
 		if(targetStr == "hand" || targetStr == "palm")
