@@ -40,8 +40,7 @@ public class HandTracker : MonoBehaviour
         {
             mCastDistance = Mathf.Max(minHandDistance, Mathf.Min(maxHandDistance, Vector3.Distance(Camera.main.transform.position, hit.Pose.position)));
             Ray ray = Camera.main.ScreenPointToRay(mHandPos);
-            Vector3 castPos = Camera.main.transform.position + mCastDistance * ray.direction;
-            targetPos = castPos;
+            targetPos = Camera.main.transform.position + mCastDistance * ray.direction;
 
 
             return true;
@@ -79,8 +78,7 @@ public class HandTracker : MonoBehaviour
             {
                 // updates hand position
                 Ray ray = Camera.main.ScreenPointToRay(mHandPos);
-                Vector3 castPos = Camera.main.transform.position + mCastDistance * ray.direction;
-                targetPos = castPos;
+                targetPos = Camera.main.transform.position + mCastDistance * ray.direction;
             }
         }
         else if (mTargetFound)
