@@ -84,12 +84,12 @@ public class HandTracker : MonoBehaviour
         else if (mTargetFound)
         {
             float rememberCast = mCastDistance;
-            bool boolhit = false;
-            Vector3 boolpos = new Vector3();
+            bool hitFound = false;
+            Vector3 hitPos = new Vector3();
 
-            boolhit = UpdateHandHitPosition(mHandPos, raycastFilter, ref boolpos);
+            hitFound = UpdateHandHitPosition(mHandPos, raycastFilter, ref hitPos);
 
-            if (!boolhit || Mathf.Abs(mCastDistance - rememberCast) / mCastDistance > 0.15f)
+            if (!hitFound || Mathf.Abs(mCastDistance - rememberCast) / mCastDistance > 0.15f)
             {
                 mCastDistance = Mathf.Lerp(rememberCast, mCastDistance, smoothRate);
                 Ray ray = Camera.main.ScreenPointToRay(mHandPos);
@@ -98,7 +98,7 @@ public class HandTracker : MonoBehaviour
             }
             else
             {
-                targetPos = Vector3.Lerp(targetPos, boolpos, smoothRate);
+                targetPos = Vector3.Lerp(targetPos, hitPos, smoothRate);
             }
         }
     }
