@@ -39,7 +39,7 @@ public static partial class Scenes
         var go = Child(view.gameObject, "_scroll");
         go.AddComponent<RectMask2D>();
         var content = Child(go, "_content");
-        ((RectTransform)go.transform).sizeDelta = ((RectTransform)content.transform).sizeDelta = new Vector2(1080, 1200);
+        ((RectTransform)go.transform).sizeDelta = ((RectTransform)content.transform).sizeDelta = new Vector2(Screen.width, 1200);
 
         var panel = new GameObject("Panel", typeof(RectTransform));
         panel.transform.SetParent(prefabs.transform, false);

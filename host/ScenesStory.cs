@@ -15,9 +15,9 @@ public static partial class Scenes
         // HUD: full screen; the chapter bar across it; subtitles and the swipe-up prompt in their containers;
         // the camera preview with the components it looks up; the scroll tick sound
         var hud = ViewPrefab<ViewTimeline>(views);
-        StorySize(hud, 1080, 1920);
+        StorySize(hud, Screen.width, Screen.height);
         var bar = StoryChild(hud, "_timelineRenderer").AddComponent<TimelineRenderer>();
-        StorySize(bar, 1080, 160);
+        StorySize(bar, Screen.width, 160);
         Set(bar, "_timelineMarkerPrefab", StoryChild(prefabs.transform, "TimelineMarker", typeof(RawImage)).GetComponent<RawImage>());
         var subtitles = StoryChild(hud, "_containerSubtitles");
         var chevron = StoryChild(hud, "_containerChevron", typeof(Animator));
@@ -49,7 +49,7 @@ public static partial class Scenes
         // Chapter selection: full screen; buttons that grey out; the chapter cards in a scroll that clips
         // to one card; the star-selfie entry after the chapters
         var selection = ViewPrefab<ViewChapterSelection>(views);
-        StorySize(selection, 1080, 1920);
+        StorySize(selection, Screen.width, Screen.height);
         foreach (string name in new[] { "_buttonPlay", "_buttonReplay", "_buttonNext", "_buttonPrev" })
         {
             var button = UIButton(selection, name);
@@ -58,9 +58,9 @@ public static partial class Scenes
         }
         Buttons(selection, "_buttonClose", "_buttonMenu");
         var chapters = StoryChild(selection, "_chapterScroll", typeof(RectMask2D)).AddComponent<ChapterHorizontalScroll>();
-        StorySize(chapters, 1080, 1200);
+        StorySize(chapters, Screen.width, 1200);
         var content = StoryChild(chapters, "_content");
-        StorySize(content.transform, 1080, 1200);
+        StorySize(content.transform, Screen.width, 1200);
         var chapterCard = StoryChild(prefabs.transform, "ChapterCard").AddComponent<ComponentChapterTitle>();
         Set(chapterCard, "_buttonCTA", UIButton(chapterCard, "_buttonCTA"));
         Set(chapters, ("_prefab", chapterCard),
