@@ -52,20 +52,20 @@ public static class App
     // Runs one command line; false when the app should end.
     public static bool Command(string line, TextWriter output)
     {
-        string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (w.Length == 0) return true;
-        switch (w[0])
+        string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return true;
+        switch (words[0])
         {
-            case "wait": Wait(Number(w[1])); break;
-            case "click": if (!Pointer(w, 2, EventSystem.Click)) output.WriteLine("[host] nothing to click: " + w[1]); Wait(FrameTime); break;
-            case "tap": Input.QueueTap(new Vector2(Number(w[1]), Number(w[2]))); Wait(2 * FrameTime); break;
-            case "key": Input.QueueKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Wait(FrameTime); break;
-            case "drag": if (!Pointer(w, 4, go => EventSystem.Drag(go, new Vector2(Number(w[2]), Number(w[3]))))) output.WriteLine("[host] nothing to drag: " + w[1]); Wait(FrameTime); break;
+            case "wait": Wait(Number(words[1])); break;
+            case "click": if (!Pointer(words, 2, EventSystem.Click)) output.WriteLine("[host] nothing to click: " + words[1]); Wait(FrameTime); break;
+            case "tap": Input.QueueTap(new Vector2(Number(words[1]), Number(words[2]))); Wait(2 * FrameTime); break;
+            case "key": Input.QueueKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); Wait(FrameTime); break;
+            case "drag": if (!Pointer(words, 4, go => EventSystem.Drag(go, new Vector2(Number(words[2]), Number(words[3]))))) output.WriteLine("[host] nothing to drag: " + words[1]); Wait(FrameTime); break;
             // the user changes a permission in the phone's settings, then comes back to the app
-            case "grant": case "revoke": SetPermission(w[1], w[0] == "grant"); Player.Focus(true); Wait(FrameTime); break;
+            case "grant": case "revoke": SetPermission(words[1], words[0] == "grant"); Player.Focus(true); Wait(FrameTime); break;
             case "screen": output.Write(Screen()); break;
             case "quit": return false;
-            default: output.WriteLine("[host] unknown command: " + w[0]); break;
+            default: output.WriteLine("[host] unknown command: " + words[0]); break;
         }
         if (Application.quitRequested)
         {
@@ -79,13 +79,13 @@ public static class App
 
     // Delivers to the N-th object of that name (word nAt) that a pointer reaches, in the order `screen` lists them;
     // when N is left out, to the last one that takes it.
-    static bool Pointer(string[] w, int nAt, Func<GameObject, bool> deliver)
+    static bool Pointer(string[] words, int nAt, Func<GameObject, bool> deliver)
     {
         var shown = Views(UnityEngine.Object.FindObjectOfType<ViewController>()).Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<LabelFactory>())
             .SelectMany(v => v.GetComponentsInChildren<Transform>())
-            .Where(t => t.name == w[1] && EventSystem.Reachable(t)).Select(t => t.gameObject).ToList();
-        if (w.Length <= nAt) return Enumerable.Reverse(shown).Any(deliver);
-        int n = int.Parse(w[nAt]);
+            .Where(t => t.name == words[1] && EventSystem.Reachable(t)).Select(t => t.gameObject).ToList();
+        if (words.Length <= nAt) return Enumerable.Reverse(shown).Any(deliver);
+        int n = int.Parse(words[nAt]);
         return n >= 1 && n <= shown.Count && deliver(shown[n - 1]);
     }
 
