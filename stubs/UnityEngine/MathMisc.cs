@@ -11,7 +11,7 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / PI;
         public static readonly float Epsilon = float.Epsilon;
         // One decimal as Unity prints vectors; no "-0.0" (Unity's runtime prints "0.0").
-        internal static string F(float v) { double r = Math.Round((double)v, 1, MidpointRounding.AwayFromZero); return (r == 0 ? 0 : r).ToString("F1", CultureInfo.InvariantCulture); }
+        internal static string F(float v) { double r = Math.Round(v, 1, MidpointRounding.AwayFromZero); return (r == 0 ? 0 : r).ToString("F1", CultureInfo.InvariantCulture); }
 
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
