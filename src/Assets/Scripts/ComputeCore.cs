@@ -46,9 +46,9 @@ public class ComputeCore : MonoBehaviour
         float r = 0.6f + 0.8f*Random.value;
         float x = r*Mathf.Cos(theta);
         float z = r*Mathf.Sin(theta);
-         Vector3 temp = new Vector3(x, 1, z);
+         Vector3 axis = new Vector3(x, 1, z);
 
-        mReactShader.SetVector("_axis", temp.normalized);
+        mReactShader.SetVector("_axis", axis.normalized);
     }
 
     private void initShader()
