@@ -128,8 +128,8 @@ public class InflationTester : MonoBehaviour
             float phase = 0.7f * blobExpandPeriod;
 
             float t = Mathf.Min(1.0f, (Time.time - mDesolveTime) / phase);
-            float pi = Mathf.Sqrt(t);
-            if (pi < 1.0f)
+            float opaq = Mathf.Sqrt(t);
+            if (opaq < 1.0f)
             {
                 core.NoiseScale = 0.5f + 0.8f * powerCurve(t);
                 core.NoisePower = 0.4f + 0.6f * Mathf.Pow(t, 0.3f);
