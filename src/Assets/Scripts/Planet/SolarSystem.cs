@@ -180,12 +180,12 @@ public class SolarSystem : Actor
         float latitudeRadian = Mathf.Deg2Rad * latitude;
         float longtitudeRadian = Mathf.Deg2Rad * longtitude;
 
-        float tempX = Mathf.Cos(latitudeRadian);
-        float tempY = Mathf.Sin(latitudeRadian);
+        float cosLatitude = Mathf.Cos(latitudeRadian);
+        float localY = Mathf.Sin(latitudeRadian);
 
-        float localX = -Mathf.Sin(longtitudeRadian) * tempX;
-        float localZ = -Mathf.Cos(longtitudeRadian) * tempX;
-        Vector3 localPosition = new Vector3(localX, tempY, localZ);
+        float localX = -Mathf.Sin(longtitudeRadian) * cosLatitude;
+        float localZ = -Mathf.Cos(longtitudeRadian) * cosLatitude;
+        Vector3 localPosition = new Vector3(localX, localY, localZ);
 
         GameObject pin = Instantiate(pinPrefab, Vector3.zero, Quaternion.identity);
 
