@@ -40,8 +40,7 @@ public class HandTracker : MonoBehaviour
         {
             mCastDistance = Mathf.Max(minHandDistance, Mathf.Min(maxHandDistance, Vector3.Distance(Camera.main.transform.position, hit.Pose.position)));
             Ray ray = Camera.main.ScreenPointToRay(mHandPos);
-            Vector3 castPos = Camera.main.transform.position + mCastDistance * ray.direction;
-            targetPos = castPos;
+            targetPos = Camera.main.transform.position + mCastDistance * ray.direction;
 
 
             return true;
@@ -79,19 +78,18 @@ public class HandTracker : MonoBehaviour
             {
                 // updates hand position
                 Ray ray = Camera.main.ScreenPointToRay(mHandPos);
-                Vector3 castPos = Camera.main.transform.position + mCastDistance * ray.direction;
-                targetPos = castPos;
+                targetPos = Camera.main.transform.position + mCastDistance * ray.direction;
             }
         }
         else if (mTargetFound)
         {
             float rememberCast = mCastDistance;
-            bool boolhit = false;
-            Vector3 boolpos = new Vector3();
+            bool hitFound = false;
+            Vector3 hitPos = new Vector3();
 
-            boolhit = UpdateHandHitPosition(mHandPos, raycastFilter, ref boolpos);
+            hitFound = UpdateHandHitPosition(mHandPos, raycastFilter, ref hitPos);
 
-            if (!boolhit || Mathf.Abs(mCastDistance - rememberCast) / mCastDistance > 0.15f)
+            if (!hitFound || Mathf.Abs(mCastDistance - rememberCast) / mCastDistance > 0.15f)
             {
                 mCastDistance = Mathf.Lerp(rememberCast, mCastDistance, smoothRate);
                 Ray ray = Camera.main.ScreenPointToRay(mHandPos);
@@ -100,7 +98,7 @@ public class HandTracker : MonoBehaviour
             }
             else
             {
-                targetPos = Vector3.Lerp(targetPos, boolpos, smoothRate);
+                targetPos = Vector3.Lerp(targetPos, hitPos, smoothRate);
             }
         }
     }
